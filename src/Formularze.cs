@@ -195,7 +195,7 @@ namespace NORREMEX.UI
                 "ComboBox1", 24, 138, 472, 26);
             // The saved paper name, or the A4 default when none is saved, is the only item until
             // the full list is loaded. This means a selection exists from the start.
-            papier.Items.Add(NuiForm.CzytajStan("ComboBox1") ?? Papier);
+            papier.Items.Add(CzytajStan("ComboBox1") ?? Papier);
             papier.SelectedIndex = 0;
             Lbl("LabelOrientacja", 24, 172, 260, 16, "Orientacja papieru", bold: true);
             Lbl("LabelSkala", 300, 172, 196, 16, "Skala (papier : teren)", bold: true);
@@ -254,7 +254,7 @@ namespace NORREMEX.UI
                 // Clearing the list gives SelectedIndex -1. That case is skipped so no empty paper
                 // name is stored.
                 if (papier.SelectedIndex >= 0)
-                    NuiForm.ZapiszStan("ComboBox1", papier.Text);
+                    ZapiszStan("ComboBox1", papier.Text);
             };
 
             Stretch();

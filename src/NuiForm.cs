@@ -168,10 +168,11 @@ namespace NORREMEX.UI
             return c;
         }
 
-        protected Label Lbl(string name, int x, int y, int w, int h, string text, bool dim = true)
+        protected Label Lbl(string name, int x, int y, int w, int h, string text, bool dim = true, bool bold = false)
         {
             DLabel l = Add(new DLabel { AutoSize = false, TextAlign = ContentAlignment.MiddleLeft }, name, x, y, w, h, text);
             l.ForeColor = dim ? Theme.TextDim : Theme.Text;
+            if (bold) l.Font = new Font(FontName, FontSize, FontStyle.Bold);
             return l;
         }
 
@@ -440,16 +441,16 @@ namespace NORREMEX.UI
         protected void Wiersz(Control pole, params Control[] przyciskiOdPrawej)
             => rzedy.Add(new Rzad { Pole = pole, Przyciski = przyciskiOdPrawej });
 
-        internal void Widocznosc(Control c, bool widoczna)
+        internal void Widocznosc(Control c, bool on)
         {
             if (c == null) return;
             // The hidden set is remembered so that tab switches and strips do not show the control
             // again.
-            if (widoczna) ukryte.Remove(c); else ukryte.Add(c);
+            if (on) ukryte.Remove(c); else ukryte.Add(c);
             Item it = Of(c);
             // Controls inside cards are not tab-filtered here, because their card carries the tab.
-            c.Visible = widoczna && (it == null || it.Card != null || NaZakladce(it));
-            PoZmianieWidocznosci(c, widoczna);
+            c.Visible = on && (it == null || it.Card != null || NaZakladce(it));
+            PoZmianieWidocznosci(c, on);
             if (rzedy.Exists(r => ReferenceEquals(r.Pole, c) || Array.IndexOf(r.Przyciski, c) >= 0))
                 Bezpiecznie(() => Relayout(true));
         }
@@ -460,6 +461,8 @@ namespace NORREMEX.UI
         protected void Fixed(params Control[] cs) { foreach (Control c in cs) Of(c).Fixed = true; }
 
         protected void PrzyLewej(params Control[] cs) { foreach (Control c in cs) Of(c).Lewa = true; }
+
+        protected void Stretch() => Stretch(new Control[0]);
 
         protected void Stretch(Control[] rosnace, params Control[] ponizej)
         {
@@ -492,8 +495,9 @@ namespace NORREMEX.UI
             };
         }
 
-        protected Button Btn(string name, int x, int y, int w, int h, string text, string tip = null, bool primary = false)
+        protected Button Btn(string name, int x, int y, int w, int h, string text, string tip = null, bool primary = false, bool ziel = false, bool prim = false)
         {
+            primary |= ziel || prim;
             DButton b = Add(new DButton { Primary = primary }, name, x, y, w, h, text);
             if (primary) b.Font = new Font(FontName, FontSize, FontStyle.Bold);
             if (tip != null) Tips.SetToolTip(b, tip);
@@ -662,11 +666,12 @@ namespace NORREMEX.UI
 
         internal bool JakoOkno => jakoOkno;
 
-        protected NuiForm(string name, string title, int width, int height, bool zmiennyRozmiar, int margin = 12)
-            : this(name, title, Guid.Empty, width, height, margin)
+        protected NuiForm(string name, string title, int width, int height, bool zmiennyRozmiar = false, int margin = 12,
+            bool stale = false, bool modalne = false, int? headerH = null)
+            : this(name, title, Guid.Empty, width, height, headerH ?? margin)
         {
             jakoOkno = true;
-            this.zmiennyRozmiar = zmiennyRozmiar;
+            this.zmiennyRozmiar = zmiennyRozmiar || stale || modalne;
         }
 
         private void UtworzOkno()

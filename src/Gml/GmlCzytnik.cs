@@ -105,24 +105,27 @@ namespace NORREMEX.UI.Gml
                 // added below, with whatever parts were read before the error.
                 if (o.JestPrezentacja) Prezentacja(o, f, zamienOsie);
                 else
-                    foreach (var atr in f.Elements())
-                    {
-                        var geo = atr.Elements().FirstOrDefault(JestGml);
-                        if (geo == null) continue;
-                        var lok = geo.Name.LocalName;
-                        // Temporal GML elements are attribute values, not shapes. Without this
-                        // check they would hit the unsupported-geometry exception.
-                        if (lok == "TimeInstant" || lok == "TimePeriod") continue;
-                        int before = o.Czesci.Count;
-                        Geometria(geo, o.Czesci, zamienOsie);
-                        // Only the parts added by this property are tagged with its name, which is
-                        // why the count is captured before the call.
-                        for (int i = before; i < o.Czesci.Count; i++)
-                            o.Czesci[i].Wlasciwosc = atr.Name.LocalName;
-                    }
+                    foreach (var atr in f.Elements()) Wlasciwosc(o, atr, zamienOsie);
             }
             catch (Exception ex) { Ostrzez(plik, (o.GmlId ?? o.Klasa) + ": błąd geometrii – " + ex.Message); }
             plik.Obiekty.Add(o);
+        }
+
+        /// <summary>Geometria GML we właściwości obiektu dopisywana do jego części.</summary>
+        private static void Wlasciwosc(GmlObiekt o, XElement atr, bool zamienOsie)
+        {
+            var geo = atr.Elements().FirstOrDefault(JestGml);
+            if (geo == null) return;
+            var lok = geo.Name.LocalName;
+            // Temporal GML elements are attribute values, not shapes. Without this
+            // check they would hit the unsupported-geometry exception.
+            if (lok == "TimeInstant" || lok == "TimePeriod") return;
+            int before = o.Czesci.Count;
+            Geometria(geo, o.Czesci, zamienOsie);
+            // Only the parts added by this property are tagged with its name, which is
+            // why the count is captured before the call.
+            for (int i = before; i < o.Czesci.Count; i++)
+                o.Czesci[i].Wlasciwosc = atr.Name.LocalName;
         }
 
         private static GmlEtykieta Etykieta(XElement et, bool zamienOsie)

@@ -17,6 +17,15 @@ namespace NORREMEX.UI.Gml
         { X = x; Y = y; Z = z; Wypuklosc = b; }
     }
 
+    /// <summary>Rodzaj części geometrii; wartości zapisywane są w danych elementów rysunku.</summary>
+    internal enum GmlRodzajCzesci
+    {
+        Punkt = 0,
+        Linia = 1,
+        PierscienZewnetrzny = 2,
+        PierscienWewnetrzny = 3,
+    }
+
     internal sealed class GmlCzesc
     {
         public GmlRodzajCzesci Rodzaj;

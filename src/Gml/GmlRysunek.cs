@@ -195,7 +195,7 @@ namespace NORREMEX.UI.Gml
         /// <summary>Element geometryczny rysunku: punkt albo polilinia; null, gdy linia ma mniej niż dwa wierzchołki.</summary>
         private static Autodesk.AutoCAD.DatabaseServices.Entity Element(GmlCzesc cz)
         {
-            if (cz.Rodzaj == RodzajCz.Punkt)
+            if (cz.Rodzaj == GmlRodzajCzesci.Punkt)
             {
                 GmlWierzcholek w = cz.W[0];
                 return new DBPoint(new Point3d(w.X, w.Y, w.Z));
