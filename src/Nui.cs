@@ -58,7 +58,6 @@ namespace NORREMEX.UI
         /// <summary>Okno o tej nazwie, tworzone przy pierwszym użyciu; null dla nieznanej nazwy.</summary>
         public static NuiForm Form(string name)
         {
-            if (name == null) return null;
             if (!okna.TryGetValue(name, out NuiForm f) && Klasy.TryGetValue(name, out var nowe))
                 okna[name] = f = nowe();
             return f;
@@ -67,7 +66,7 @@ namespace NORREMEX.UI
         /// <summary>Kontrolka „FormN/Nazwa”: podział przy pierwszym ukośniku.</summary>
         public static Control Ctrl(string path)
         {
-            int i = path == null ? -1 : path.IndexOf('/');
+            int i = path.IndexOf('/');
             return i < 0 ? null : Form(path.Substring(0, i))?.Find(path.Substring(i + 1));
         }
 

@@ -18,6 +18,8 @@ namespace AutoCADStandIn.Host
         [STAThread]
         private static void Main(string[] args)
         {
+            // wyjątek z pętli komunikatów (np. z okna wtyczki) trafia na linię poleceń, a program działa dalej
+            Application.ThreadException += (s, e) => Lisp.Output.WriteLine("; error: " + e.Exception.Message);
             var okno = new Form { Text = "AutoCAD (stand-in)", Size = new Size(1024, 700), StartPosition = FormStartPosition.CenterScreen };
             Lisp.MainForm = okno;
             Lisp.QuitRequested += (s, e) => { koniec = true; okno.BeginInvoke((Action)okno.Close); };
