@@ -13,7 +13,7 @@ using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 namespace NORREMEX.UI
 {
     /// <summary>
-    /// Okna wystaw po nazwie (tworzone przy pierwszym użyciu), wydarzenia do LISP-u i komunikaty
+    /// Okna po nazwie (tworzone przy pierwszym użyciu), wydarzenia do LISP-u i komunikaty
     /// w wierszu poleceń.
     /// </summary>
     internal static class Nui
