@@ -47,7 +47,7 @@ namespace NORREMEX.UI
             {
                 zrodlo = value ?? "";
                 string[] t = zrodlo.Split('|');
-                Wczytaj(t[0], t.Length > 1 ? t[1].Trim() : "", t.Length > 2 ? t[2].Trim() : "");
+                Wczytaj(t[0].Trim(), t.Length > 1 ? t[1].Trim() : "", t.Length > 2 ? t[2].Trim() : "");
             }
         }
 

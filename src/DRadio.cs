@@ -26,21 +26,24 @@ namespace NORREMEX.UI
         protected override void OnClick(EventArgs e)
         {
             // Clicking a checked button changes nothing, so a group cannot be left empty by
-            // clicking. A null Grupa groups with other null ones, and only siblings are unchecked.
-            if (!Checked)
-            {
-                if (Parent != null)
-                    foreach (Control c in Parent.Controls)
-                    {
-                        DRadio d = c as DRadio;
-                        if (d != null && d != this && d.Grupa == Grupa) d.Checked = false;
-                    }
-                Checked = true;
-            }
+            // clicking.
+            Checked = true;
             base.OnClick(e);
+            Checked = true;   // Mono's RadioButton.OnClick flips Checked even with AutoCheck off
         }
 
-        protected override void OnCheckedChanged(EventArgs e) { Invalidate(); base.OnCheckedChanged(e); }
+        protected override void OnCheckedChanged(EventArgs e)
+        {
+            // Checking, by a click or from LISP, unchecks the others of the group. A null Grupa
+            // groups with other null ones, and only siblings are unchecked.
+            if (Checked && Parent != null)
+                foreach (Control c in Parent.Controls)
+                {
+                    DRadio d = c as DRadio;
+                    if (d != null && d != this && d.Grupa == Grupa) d.Checked = false;
+                }
+            Invalidate(); base.OnCheckedChanged(e);
+        }
 
         protected override void OnMouseEnter(EventArgs e) { hover = true; Invalidate(); base.OnMouseEnter(e); }
         protected override void OnMouseLeave(EventArgs e) { hover = false; Invalidate(); base.OnMouseLeave(e); }

@@ -160,7 +160,8 @@ namespace NORREMEX.UI
                 b.Click += (s, e) => { wynik = kod; Close(); };
                 Controls.Add(b);
                 przyciski.Add((b, kod));
-                if (i == domyslny) AcceptButton = b;
+                // The default button also takes the focus, as Enter presses the focused button.
+                if (i == domyslny) { AcceptButton = b; ActiveControl = b; }
             }
 
             ClientSize = new Size(P(Szer), y + P(PrzyciskH) + P(12));

@@ -550,12 +550,6 @@ namespace NORREMEX.UI
 
         private void SprawdzDok(bool poPokazaniu)
         {
-            // Sprawdzenie doku po chwili (TickDok); poszerzanie wyłącza DokPoszerzaj.
-            if (!DokPoszerzaj) return;
-            dokPoPokazaniu |= poPokazaniu;
-            if (dokTimer == null) { dokTimer = new Timer { Interval = DokSprawdzMs }; dokTimer.Tick += TickDok; }
-            dokTimer.Stop();
-            dokTimer.Start();
         }
 
         /// <summary>Poszerza zadokowaną paletę, gdy za wąska na sloty Nui (layout/zoom gubią kliknięcia).</summary>

@@ -198,6 +198,17 @@ namespace NORREMEX.UI.Tests
         }
 
         [Fact]
+        public void Przycisk_opcji_z_LISP_u_i_klikniety_odznacza_reszte_grupy()
+        {
+            string Wartosci() => L("(nui-Control-GetValue \"Form8/OptionButton6\")") + L("(nui-Control-GetValue \"Form8/OptionButton7\")");
+            L("(nui-Control-SetValue \"Form8/OptionButton7\" 1)");
+            Assert.Equal("01", Wartosci());
+            typeof(RadioButton).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(Nui.Ctrl("Form8/OptionButton6"), new object[] { EventArgs.Empty });
+            Assert.Equal("10", Wartosci());
+        }
+
+        [Fact]
         public void Kreator_formatu_wykrywa_kolumny_z_tekstu_przykladu()
         {
             L("(nui-Control-SetText \"Form6/TextBox2\" \"P1;7400100.5;5600200.25;101.2;slup\\nP2;7400110.0;5600210.75;100.9;studnia\")");

@@ -38,7 +38,8 @@ public class KontrolkiTests
             var b = f.Controls.OfType<DButton>().OrderBy(x => x.Left).ToList();
             napisy = string.Join(" ", b.Select(x => x.Text));
             wyrozniony = string.Join(" ", b.Where(x => x.Primary).Select(x => x.Text));
-            ((Button)f.AcceptButton).PerformClick();
+            typeof(Form).GetMethod("ProcessDialogKey", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(f, new object[] { Keys.Enter });
         });
         int wynikEsc = Pokaz(flagi, f => typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic)
             .Invoke(f, new object[] { new KeyEventArgs(Keys.Escape) }));
@@ -59,7 +60,7 @@ public class KontrolkiTests
             string wynik = null;
             var n = new DNowosci();
             n.Wczytano += t => wynik = t;
-            n.Text = plik + "|" + od + "|" + doW;
+            n.Text = plik + " | " + od + " | " + doW;
             Assert.Equal(tytul, wynik);
         }
         finally { File.Delete(plik); }
