@@ -63,6 +63,12 @@ namespace NORREMEX.UI
         /// Guards against re-entry: EnableWindow itself sends WM_ENABLE back to this window.
         /// </summary>
         private bool wlaczanie;
+        /// <summary>
+        /// Set when WndProc takes a left button press in painting mode, as it does under Windows.
+        /// Under Mono the press goes to the list's inner row control and never reaches WndProc, so
+        /// the click that follows toggles the tick in OnMouseClick instead.
+        /// </summary>
+        private bool wcisniecieWndProc;
 
         private Naglowek naglowek;
         private const int LVM_GETHEADER = 0x1000 + 31;
@@ -522,10 +528,12 @@ namespace NORREMEX.UI
         protected override void OnMouseClick(MouseEventArgs e)
         {
             base.OnMouseClick(e);
+            bool przezWndProc = wcisniecieWndProc;
+            wcisniecieWndProc = false;
             if (e.Button != MouseButtons.Left) { return; }
-            if (KolumnaWyboru && !MalowanieWyboru)
+            if (KolumnaWyboru && !(MalowanieWyboru && przezWndProc))
             {
-                var h = HitTest(e.Location);       // w trybie malowania obsluguje to WndProc
+                var h = HitTest(e.Location);       // w trybie malowania obsluguje to WndProc, jesli dostal wcisniecie
                 if (h.Item != null && PoleWyboru(h.Item).Contains(e.Location))
                 {
                     UstawObraz(h.Item.Index, Obraz(h.Item) == 1 ? 0 : 1);
@@ -551,7 +559,7 @@ namespace NORREMEX.UI
                 {
                     switch (m.Msg)
                     {
-                        case 0x0201: polkniete = MyszStart(m); break;                    // lewy w dol
+                        case 0x0201: wcisniecieWndProc = true; polkniete = MyszStart(m); break;   // lewy w dol
                         // The double-click is swallowed unless Ctrl is held, so it cannot start
                         // the stock editing or activation behaviour.
                         case 0x0203: polkniete = ((long)m.WParam & 8) == 0; break;       // dwuklik - bez domyslnej obslugi
