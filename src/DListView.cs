@@ -640,6 +640,16 @@ namespace NORREMEX.UI
             base.OnHandleDestroyed(e);
         }
 
+        protected override void OnVisibleChanged(EventArgs e)
+        {
+            base.OnVisibleChanged(e);
+            // Under Mono a list whose window was made while hidden (nui-ListView-AddColumns calls
+            // CreateGraphics) makes its header and row area only when first shown, the row area
+            // on top, and restacks them only in its layout. The batch end redoes that layout, so
+            // the header shows and takes clicks; under Windows it only repaints.
+            if (Visible) { Paczka(); }
+        }
+
         // Naglowek: po WM_PAINT domalowuje tlo za ostatnia kolumna
 
         private class Naglowek : NativeWindow
