@@ -1,4 +1,4 @@
-// Zastępuje AutoCAD-a (Autodesk.AutoCAD.Colors, .Windows): paleta ACI, palety narzędzi, wybór koloru, okno główne – napisane dla tego projektu, nie kod AutoCAD-a.
+// Zastępuje AutoCAD-a (Autodesk.AutoCAD.Colors, .Windows): paleta ACI, palety narzędzi (ustawienie minimum nie zmienia ich rozmiaru), wybór koloru, okno główne – napisane dla tego projektu, nie kod AutoCAD-a.
 using System;
 using System.Drawing;
 using System.Windows.Forms;
@@ -81,6 +81,13 @@ namespace Autodesk.AutoCAD.Windows
         public bool Anchored => false;
         public bool AutoRollUp => false;
         public bool RolledUp => false;
+
+        /// <summary>Jak w AutoCAD-zie ustawienie minimum nie zmienia rozmiaru palety (Form od razu by się do niego powiększył); zmianę rozmiaru przez użytkownika minimum dalej ogranicza.</summary>
+        public override Size MinimumSize
+        {
+            get => base.MinimumSize;
+            set { Size rozmiar = Size; base.MinimumSize = value; Size = rozmiar; }
+        }
 
         public void Add(string name, Control control)
         {
