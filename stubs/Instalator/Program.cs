@@ -1,9 +1,14 @@
 // Zastępuje instalator wtyczki (NORREMEX_Setup.exe) – napisane dla tego projektu, niczego nie instaluje.
 // Robi dla AutoCAD-a to, co instalator: czeka na koniec procesu /CZEKAJ=<pid>, a przy /URUCHOM=1
 // uruchamia ponownie program z argumentami z uruchom.txt (obok siebie); /SILENT /SP- /NORESTART pomija.
+// Pod Mono proces nosiłby nazwę pliku środowiska (mono-sgen), a wtyczka szuka procesu NORREMEX_Setup, więc
+// instalator uruchamia się ponownie przez kopię Mono o tej nazwie (<temp>/NORREMEX_mono/, poza folderem pobierania,
+// który każde pobranie czyści). Gdy pierwszy wiersz uruchom.txt to Mono, drugi ma samą wtyczkę bez AutoCADHost.exe:
+// program i folder roboczy daje wtedy zastępnik AutoCAD-a w zmiennych AUTOCADHOST_EXE i AUTOCADHOST_FOLDER.
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 
 namespace NORREMEX.Instalator
@@ -12,6 +17,15 @@ namespace NORREMEX.Instalator
     {
         private static void Main(string[] args)
         {
+            string mono = Type.GetType("Mono.Runtime") != null ? Process.GetCurrentProcess().MainModule.FileName : null;
+            if (mono != null && Path.GetFileName(mono) != "NORREMEX_Setup")
+            {
+                string kopia = Path.Combine(Path.GetTempPath(), "NORREMEX_mono", "NORREMEX_Setup");
+                Directory.CreateDirectory(Path.GetDirectoryName(kopia));
+                if (!File.Exists(kopia) || new FileInfo(kopia).Length != new FileInfo(mono).Length) File.Copy(mono, kopia, true);
+                Process.Start(new ProcessStartInfo(kopia, "\"" + Assembly.GetEntryAssembly().Location + "\" " + string.Join(" ", args)) { UseShellExecute = false });
+                return;
+            }
             bool uruchom = false;
             foreach (string a in args)
             {
@@ -26,7 +40,9 @@ namespace NORREMEX.Instalator
             string plik = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "uruchom.txt");
             if (!uruchom || !File.Exists(plik)) return;
             string[] linie = File.ReadAllLines(plik);
-            Process.Start(new ProcessStartInfo(linie[0], linie.Length > 1 ? linie[1] : "") { UseShellExecute = false });
+            string host = Path.GetFileName(linie[0]).StartsWith("mono") ? Environment.GetEnvironmentVariable("AUTOCADHOST_EXE") : null;
+            Process.Start(new ProcessStartInfo(linie[0], (host != null ? "\"" + host + "\" " : "") + (linie.Length > 1 ? linie[1] : ""))
+                { UseShellExecute = false, WorkingDirectory = host != null ? Environment.GetEnvironmentVariable("AUTOCADHOST_FOLDER") : "" });
         }
     }
 }

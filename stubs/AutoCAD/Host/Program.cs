@@ -1,4 +1,5 @@
 // Zastępuje program AutoCAD: okno główne, pętla komunikatów WinForms i linia poleceń na stdin/stdout – napisane dla tego projektu, nie kod AutoCAD-a.
+// Swój program i folder roboczy podaje procesom potomnym w AUTOCADHOST_EXE i AUTOCADHOST_FOLDER (zastępnik instalatora uruchamia go nimi ponownie).
 using System;
 using System.Drawing;
 using System.Reflection;
@@ -18,6 +19,9 @@ namespace AutoCADStandIn.Host
         [STAThread]
         private static void Main(string[] args)
         {
+            // pod Mono wtyczka zapisuje w uruchom.txt środowisko Mono i samą wtyczkę, bez tego programu
+            Environment.SetEnvironmentVariable("AUTOCADHOST_EXE", Assembly.GetEntryAssembly().Location);
+            Environment.SetEnvironmentVariable("AUTOCADHOST_FOLDER", Environment.CurrentDirectory);
             // wyjątek z pętli komunikatów (np. z okna wtyczki) trafia na linię poleceń, a program działa dalej
             Application.ThreadException += (s, e) => Lisp.Output.WriteLine("; error: " + e.Exception.Message);
             var okno = new Form { Text = "AutoCAD (stand-in)", Size = new Size(1024, 700), StartPosition = FormStartPosition.CenterScreen };
