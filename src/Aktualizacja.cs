@@ -149,9 +149,6 @@ namespace NORREMEX.UI
         // uruchomił potem AutoCADa ponownie. Zwraca null albo opis błędu.
         internal static string Instaluj(bool uruchom)
         {
-            if (InstalatorCzeka)
-                return null; // instalator już czeka – drugi nic nie zrobi
-
             try
             {
                 string exe = IoPath.Combine(Folder, PlikInstalatora);
@@ -175,6 +172,8 @@ namespace NORREMEX.UI
                 {
                     File.Delete(uruchomPlik);
                 }
+                if (InstalatorCzeka)
+                    return null; // instalator już czeka – drugi nic nie zrobi, a uruchom.txt przeczyta po zamknięciu AutoCADa
 
                 Process.Start(new ProcessStartInfo(exe,
                     "/SILENT /SP- /NORESTART /CZEKAJ=" + ja.Id + (uruchom ? " /URUCHOM=1" : ""))

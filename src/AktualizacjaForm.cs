@@ -215,16 +215,13 @@ namespace NORREMEX.UI
 
 		private void Instaluj(bool teraz)
 		{
-			// When the installer is already waiting it is not started again; the dialog closes and
-			// the chosen follow-up runs.
-			if (!Aktualizacja.InstalatorCzeka)
+			// When the installer is already waiting it is not started again, only told whether to
+			// restart AutoCAD; the dialog closes and the chosen follow-up runs.
+			string blad = Aktualizacja.Instaluj(teraz);
+			if (blad != null)
 			{
-				string blad = Aktualizacja.Instaluj(teraz);
-				if (blad != null)
-				{
-					stan.Text = "Nie udało się uruchomić instalatora: " + blad + ".";
-					return;
-				}
+				stan.Text = "Nie udało się uruchomić instalatora: " + blad + ".";
+				return;
 			}
 			Close();
 			if (teraz)

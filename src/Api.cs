@@ -467,8 +467,9 @@ namespace NORREMEX.UI
             {
                 case LispDataType.Int16:
                 case LispDataType.Int32:
-                case LispDataType.Double:
                     return Int(v) != 0;
+                case LispDataType.Double:
+                    return (double)v.Value != 0;
                 case LispDataType.Nil:
                     return false;
                 default: return true;

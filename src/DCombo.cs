@@ -122,7 +122,8 @@ namespace NORREMEX.UI
 			int pasOdstep = Theme.Px(this, 18);
 			int px = Theme.Px(this, 3);
 			// A mark for the selected item takes precedence, and Znak is the fallback.
-			string znak = Znaki != null && SelectedIndex >= 0 && SelectedIndex < Znaki.Length ? Znaki[SelectedIndex] : Znak;
+			string znak = Znaki != null && SelectedIndex >= 0 && SelectedIndex < Znaki.Length ? Znaki[SelectedIndex] : null;
+			if (string.IsNullOrEmpty(znak)) znak = Znak;
 			if (!string.IsNullOrEmpty(znak))
 			{
 				int pole = Theme.Px(this, 24);

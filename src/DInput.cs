@@ -157,7 +157,7 @@ namespace NORREMEX.UI
         protected override void OnResize(EventArgs e) { base.OnResize(e); Layout2(); }
         protected override void OnEnabledChanged(EventArgs e)
         {
-            box.ForeColor = Enabled ? Theme.Text : Theme.Disabled;
+            box.ForeColor = !Enabled ? Theme.Disabled : box.ReadOnly ? Theme.TextDim : Theme.Text;
             Invalidate();
             base.OnEnabledChanged(e);
         }
@@ -234,7 +234,7 @@ namespace NORREMEX.UI
                     znak, ZnakTekst, !Enabled ? Theme.Disabled : (KolorZnaku ?? Theme.AkcentIkony), 11f);
             if (SzerJednostki > 0)
             {
-                Rectangle rj = new Rectangle(Width - Theme.Px(this, 7) - SzerJednostki, 0, SzerJednostki, Height);
+                Rectangle rj = new Rectangle(Width - Theme.Px(this, 7) - SzerX - SzerJednostki, 0, SzerJednostki, Height);
                 TextRenderer.DrawText(g, jednostka, Font, rj, Theme.TextDim,
                     TextFormatFlags.NoPrefix | TextFormatFlags.Right | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
             }

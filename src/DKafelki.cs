@@ -35,13 +35,16 @@ namespace NORREMEX.UI
 			get => lista;
 			set
 			{
+				if (lista is DListView stara) stara.ZmianaDanych -= Odswiez;
+				if (lista != null) lista.SelectedIndexChanged -= Zaznaczenie;
 				lista = value;
 				if (lista is DListView d) d.ZmianaDanych += Odswiez;
-				if (lista != null) lista.SelectedIndexChanged += (s, e) => Invalidate();
+				if (lista != null) lista.SelectedIndexChanged += Zaznaczenie;
 				Odswiez();
 			}
 		}
 
+		private void Zaznaczenie(object s, EventArgs e) => Invalidate();
 		private int P(int v) => Theme.Px(this, v);
 		private int Liczba => lista?.Items.Count ?? 0;
 		private const int Odstep = 6, Margines = 6;
@@ -93,10 +96,9 @@ namespace NORREMEX.UI
 
 		internal void Kolko(int delta)
 		{
-			// The delta is divided by 120 first, so each notch scrolls half a row and a partial
-			// delta below 120 scrolls nothing. A positive delta lowers the offset, which scrolls
-			// up.
-			przew -= delta / 120 * (P(KafelekH) + P(Odstep)) / 2;
+			// Each notch of 120 scrolls half a row, and a partial delta a part of it. A positive
+			// delta lowers the offset, which scrolls up.
+			przew -= delta * (P(KafelekH) + P(Odstep)) / 2 / 120;
 			Odswiez();
 		}
 		protected override void OnMouseWheel(MouseEventArgs e)
@@ -218,9 +220,12 @@ namespace NORREMEX.UI
 				if (MalyPodpis)
 				{
 					// Caches a font at 80% of Font's size and rebuilds it only when the font
-					// family changes.
-					if (malaCzcionka == null || malaCzcionka.FontFamily.Name != Font.FontFamily.Name)
+					// family or size changes.
+					if (malaCzcionka == null || malaCzcionka.FontFamily.Name != Font.FontFamily.Name || malaCzcionka.Size != Font.Size * 0.8f)
+					{
+						malaCzcionka?.Dispose();
 						malaCzcionka = new Font(Font.FontFamily, Font.Size * 0.8f, Font.Style, Font.Unit);
+					}
 					var pr = new Rectangle(k.X + P(2), ram.Bottom + P(1), k.Width - P(4), k.Bottom - ram.Bottom - P(2));
 					TextRenderer.DrawText(g, lista.Items[i].Text, malaCzcionka, pr, zaznaczony ? Theme.Text : Theme.TextDim,
 						TextFormatFlags.EndEllipsis | TextFormatFlags.HorizontalCenter | TextFormatFlags.NoPrefix

@@ -386,11 +386,12 @@ namespace NORREMEX.UI
             // Shift extends from the stored anchor only while that row still belongs to the list.
             // Otherwise the click starts a new anchor.
             zakShift = (klaw & 4) != 0 && PoczatekOk;        // wiersz startu nadal jest na liscie
+            // The frame's start is stored before Zakres, whose EnsureVisible may scroll the list.
+            zakStartTresc = new Point((short)(xy & 0xffff), (short)(xy >> 16 & 0xffff) - GoraTresci);
             if (zakShift) { Zakres(zakPocz.Index, wiersz, true); }   // zakres od startu do nowego wiersza
             else { NowyPoczatek(h.Item); Zakres(wiersz, wiersz, false); }
             zakKoniec = wiersz;
             zakMysz = true;
-            zakStartTresc = new Point((short)(xy & 0xffff), (short)(xy >> 16 & 0xffff) - GoraTresci);
             zakProst = Rectangle.Empty;
             // Capture keeps the move and button-up messages coming while the pointer is outside
             // the list, so the drag can run above or below it.

@@ -160,7 +160,7 @@ namespace NORREMEX.UI
         protected override void OnResize(EventArgs e) { base.OnResize(e); Uloz(); }
         protected override void OnMouseWheel(MouseEventArgs e)
         {
-            przew = Math.Max(0, Math.Min(Math.Max(0, wysTresci - Height), przew - e.Delta / 120 * P(48)));
+            przew = Math.Max(0, Math.Min(Math.Max(0, wysTresci - Height), przew - e.Delta * P(48) / 120));
             pasek.Ustaw(wysTresci, Height, przew);
             Invalidate();
             HandledMouseEventArgs h = e as HandledMouseEventArgs; if (h != null) h.Handled = true;

@@ -335,10 +335,12 @@ namespace NORREMEX.UI
                 {
                     // The previous clip is saved and restored so the outline and arrow drawn
                     // afterwards are not cut to the area.
-                    var wyjscie = g.Clip;
-                    g.SetClip(gp);
-                    RysujWzor(g, w);
-                    g.Clip = wyjscie;
+                    using (var wyjscie = g.Clip)
+                    {
+                        g.SetClip(gp);
+                        RysujWzor(g, w);
+                        g.Clip = wyjscie;
+                    }
                 }
 
                 using (var pen = new Pen(KolorWzoru, 1f))
@@ -513,9 +515,11 @@ namespace NORREMEX.UI
                         foreach (double rozpietosc in r.Kreski)
                         {
                             double any = Math.Abs(rozpietosc) * skalaWzoru;
-                            if (rozpietosc > 0)
+                            // A zero-length entry is a dot, drawn one pixel long.
+                            double kreska = rozpietosc == 0 ? 1 / skala : any;
+                            if (rozpietosc >= 0)
                                 kr.Add((Ekran(wb + ss * ca, wy + ss * sa),
-                                        Ekran(wb + (ss + any) * ca, wy + (ss + any) * sa)));
+                                        Ekran(wb + (ss + kreska) * ca, wy + (ss + kreska) * sa)));
                             ss += any;
                         }
                         // The count grows by the number of dash entries per repetition, positive

@@ -225,7 +225,9 @@ namespace NORREMEX.UI
 
         internal static int Pokaz(string tekst, string tytul, int flagi)
         {
-            using (var f = new Komunikat(tekst, tytul, flagi))
+            var f = new Komunikat(tekst, tytul, flagi);
+            // The dialog's own fonts (the form's and the bold default button's) go with it.
+            using (f.Font) using (((Control)f.AcceptButton).Font) using (f)
             {
                 IntPtr s = IntPtr.Zero;
                 // When the main window cannot be read, s stays zero, the position is left

@@ -127,8 +127,7 @@ namespace NORREMEX.UI
             body.Controls.Add(pasek);
             pasek.BringToFront();
             pasek.Przewin += v => Bezpiecznie(() => PrzewinNa(v));
-            // Integer division here means wheel deltas below 120 scroll nothing on this path.
-            body.Kolko += d => Bezpiecznie(() => PrzewinNa(przew - d / 120 * S(KolkoKrok)));
+            body.Kolko += d => Bezpiecznie(() => PrzewinNa(przew - d * S(KolkoKrok) / 120));
             body.Resize += (s, e) =>
             {
                 Bezpiecznie(() => Relayout(false));

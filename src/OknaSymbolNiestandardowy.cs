@@ -44,12 +44,12 @@ namespace NORREMEX.UI
                     Kod = pola[0].Trim(), Kategoria = pola[1], Rodzaj = pola[2], Nazwa = pola[3],
                     Kolor = Color.Black
                 };
-                // A colour that cannot be read leaves the symbol black. FromArgb throws when a
-                // component is outside 0–255, and that stops reading the whole text.
+                // A colour that cannot be read, or has a component outside 0–255, leaves the
+                // symbol black.
                 string[] rgb = pola[4].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 int cr, cg, cb;
                 if (rgb.Length >= 3 && int.TryParse(rgb[0], out cr) && int.TryParse(rgb[1], out cg)
-                    && int.TryParse(rgb[2], out cb))
+                    && int.TryParse(rgb[2], out cb) && ((cr | cg | cb) & ~0xFF) == 0)
                     z.Kolor = Color.FromArgb(cr, cg, cb);
                 foreach (string p in pola[5].Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
                 {

@@ -289,13 +289,15 @@ namespace NORREMEX.UI.Gml
 
         private static void ZapiszPlik(Transaction tr, DBDictionary slownik, GmlPlik plik, string sciezka)
         {
-            var xr = new Xrecord { Data = new ResultBuffer(
+            var dane = new ResultBuffer(
                 new TypedValue(70, Format), new TypedValue(1, sciezka),
                 new TypedValue(1, DateTime.Now.ToString("s", CultureInfo.InvariantCulture)),
-                new TypedValue(1, plik.UkladSrs ?? "")) };
+                new TypedValue(1, plik.UkladSrs ?? ""));
             string xml = plik.Korzen.ToString(SaveOptions.DisableFormatting);
             for (int p = 0; p < xml.Length; p += Kawalek)
-                xr.Data.Add(new TypedValue(1, xml.Substring(p, Math.Min(Kawalek, xml.Length - p))));
+                dane.Add(new TypedValue(1, xml.Substring(p, Math.Min(Kawalek, xml.Length - p))));
+            // Xrecord.Data returns a copy, so the buffer is filled before it is assigned.
+            var xr = new Xrecord { Data = dane };
             // Only one file record is kept. A later load erases the previous record before putting
             // in the new one, while object records accumulate.
             if (slownik.Contains("Plik")) tr.GetObject(slownik.GetAt("Plik"), OpenMode.ForWrite).Erase();

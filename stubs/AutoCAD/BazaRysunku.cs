@@ -161,8 +161,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class Xrecord : DBObject
     {
-        public ResultBuffer Data { get; set; }
-        internal override void Pogleb() => Data = Data == null ? null : new ResultBuffer(Data.AsArray());
+        private ResultBuffer data;
+        // jak w AutoCAD-zie: odczyt daje kopię bufora, a zapis bierze kopię podanego
+        public ResultBuffer Data { get => Kopia(data); set => data = Kopia(value); }
+        private static ResultBuffer Kopia(ResultBuffer b) => b == null ? null : new ResultBuffer(b.AsArray());
+        internal override void Pogleb() => data = Kopia(data);
     }
 
     public class DBDictionary : DBObject, IEnumerable

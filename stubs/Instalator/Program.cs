@@ -1,6 +1,7 @@
 // Zastępuje instalator wtyczki (NORREMEX_Setup.exe) – napisane dla tego projektu, niczego nie instaluje.
-// Robi dla AutoCAD-a to, co instalator: czeka na koniec procesu /CZEKAJ=<pid>, a przy /URUCHOM=1
-// uruchamia ponownie program z argumentami z uruchom.txt (obok siebie); /SILENT /SP- /NORESTART pomija.
+// Robi dla AutoCAD-a to, co instalator: czeka na koniec procesu /CZEKAJ=<pid>, a gdy po nim obok leży uruchom.txt
+// (wtyczka pisze go przy /URUCHOM=1 albo później, gdy instalator już czeka), uruchamia ponownie program
+// z argumentami z tego pliku; /URUCHOM=1 /SILENT /SP- /NORESTART pomija.
 // Pod Mono proces nosiłby nazwę pliku środowiska (mono-sgen), a wtyczka szuka procesu NORREMEX_Setup, więc
 // instalator uruchamia się ponownie przez kopię Mono o tej nazwie (<temp>/NORREMEX_mono/, poza folderem pobierania,
 // który każde pobranie czyści). Gdy pierwszy wiersz uruchom.txt to Mono, drugi ma samą wtyczkę bez AutoCADHost.exe:
@@ -26,7 +27,6 @@ namespace NORREMEX.Instalator
                 Process.Start(new ProcessStartInfo(kopia, "\"" + Assembly.GetEntryAssembly().Location + "\" " + string.Join(" ", args)) { UseShellExecute = false });
                 return;
             }
-            bool uruchom = false;
             foreach (string a in args)
             {
                 if (a.StartsWith("/CZEKAJ=", StringComparison.OrdinalIgnoreCase))
@@ -35,10 +35,9 @@ namespace NORREMEX.Instalator
                     try { for (Process p = Process.GetProcessById(int.Parse(a.Substring(8))); !p.HasExited; ) Thread.Sleep(250); }
                     catch (ArgumentException) { } // proces już się skończył
                 }
-                else if (a.Equals("/URUCHOM=1", StringComparison.OrdinalIgnoreCase)) uruchom = true;
             }
             string plik = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "uruchom.txt");
-            if (!uruchom || !File.Exists(plik)) return;
+            if (!File.Exists(plik)) return;
             string[] linie = File.ReadAllLines(plik);
             string host = Path.GetFileName(linie[0]).StartsWith("mono") ? Environment.GetEnvironmentVariable("AUTOCADHOST_EXE") : null;
             Process.Start(new ProcessStartInfo(linie[0], (host != null ? "\"" + host + "\" " : "") + (linie.Length > 1 ? linie[1] : ""))

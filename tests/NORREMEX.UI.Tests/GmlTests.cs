@@ -90,6 +90,16 @@ namespace NORREMEX.UI.Tests
             Assert.Equal("12", tekst.TextString);
             Assert.IsType<Line>(opis[1].E);
             Assert.Equal(3, opis[1].Dane.Rola);
+            // Rekord pliku w słowniku rysunku: po czterech polach nagłówka XML korzenia pliku w porcjach.
+            Database db = Core.DocumentManager.MdiActiveDocument.Database;
+            using (Transaction tr = db.TransactionManager.StartTransaction())
+            {
+                var nod = (DBDictionary)tr.GetObject(db.NamedObjectsDictionaryId, OpenMode.ForRead);
+                var ngml = (DBDictionary)tr.GetObject(nod.GetAt(GmlRysunek.Klucz), OpenMode.ForRead);
+                TypedValue[] rekord = ((Xrecord)tr.GetObject(ngml.GetAt("Plik"), OpenMode.ForRead)).Data.AsArray();
+                string xml = string.Concat(rekord.Skip(4).Select(t => (string)t.Value));
+                Assert.StartsWith("<ot:FeatureCollection xmlns:ot=\"urn:test:ot\"", xml);
+            }
 
             string drugi = GmlRysunek.Wczytaj(plik, new GmlRysunek.Opcje());
             Assert.Contains("Pominięte – już są w rysunku (ten sam gml:id): 6", drugi);

@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -44,6 +45,18 @@ public class KontrolkiTests
         int wynikEsc = Pokaz(flagi, f => typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic)
             .Invoke(f, new object[] { new KeyEventArgs(Keys.Escape) }));
         Assert.Equal((przyciski, domyslny, enter, esc), (napisy, wyrozniony, wynikEnter, wynikEsc));
+    }
+
+    [Fact]
+    public void DButton_usuwania_rysuje_wlasny_znak()
+    {
+        Rectangle? znak = null;
+        using var b = new DButton { Usuwanie = true, Text = "Wyczyść", Size = new Size(84, 21), RysunekZnaku = (g, r, c) => znak = r };
+        using var obraz = new Bitmap(84, 21);
+        using var g = Graphics.FromImage(obraz);
+        typeof(Control).GetMethod("OnPaint", BindingFlags.Instance | BindingFlags.NonPublic)
+            .Invoke(b, new object[] { new PaintEventArgs(g, new Rectangle(0, 0, 84, 21)) });
+        Assert.NotNull(znak);
     }
 
     [Theory]
