@@ -28,10 +28,10 @@ namespace NORREMEX.UI
 
 			var fUst = Frame("FrameUstawienia", 12, 292, 536, 80, "Ustawienia", false);
 			fUst.Znak = "\uE713"; fUst.Linia = true;
-			var ch1 = Add<DCheck>(new DCheck(), "CheckBox1", 24, 322, 250, 22, "Automatyczne aktualizacje");
-			var ch2 = Add<DCheck>(new DCheck(), "CheckBox2", 286, 322, 250, 22, "Log konsoli");
-			Tips.SetToolTip(ch1, "Sprawdzaj i instaluj nowe wersje narzędzi NORREMEX");
-			Tips.SetToolTip(ch2, "Zapisuj przebieg pracy z wiersza poleceń do pliku logu");
+			var chAktualizacje = Add<DCheck>(new DCheck(), "CheckBox1", 24, 322, 250, 22, "Automatyczne aktualizacje");
+			var chLog = Add<DCheck>(new DCheck(), "CheckBox2", 286, 322, 250, 22, "Log konsoli");
+			Tips.SetToolTip(chAktualizacje, "Sprawdzaj i instaluj nowe wersje narzędzi NORREMEX");
+			Tips.SetToolTip(chLog, "Zapisuj przebieg pracy z wiersza poleceń do pliku logu");
 
 			var brZamknij = Btn("TextButton1", 316, 382, 100, 32, "Zamknij", null, false);
 			var brDodaj = Btn("TextButton2", 424, 382, 124, 32, "Dodaj zakładkę",
@@ -48,7 +48,7 @@ namespace NORREMEX.UI
 			{
 				Click(c);
 			}
-			foreach (var cb in new[] { ch1, ch2 })
+			foreach (var cb in new[] { chAktualizacje, chLog })
 			{
 				// Sends the new state as 1 or 0. Click is raised after Checked has already
 				// changed, so the value sent is the state after the click.
