@@ -14,7 +14,7 @@ namespace NORREMEX.UI
 		private const string IkonaGwiazdka = "\uE734";
 
 		public NowosciForm()
-			: base("Form23", "NORREMEX – Co nowego", 600, 540, stale: true)
+			: base("Form23", Title, W, H, stale: true)
 		{
 			DCard karta = Frame("FrameNowosci", 12, 10, 576, 472, "Co nowego w NORREMEX");
 			karta.Znak = IkonaGwiazdka;
@@ -23,14 +23,14 @@ namespace NORREMEX.UI
 			DNowosci lista = Add(new DNowosci(), "Lista", 24, 66, 552, 404);
 			// The list reports a summary text after loading and it is shown in the label above.
 			lista.Wczytano += t => opis.Text = t;
-			Button button = Btn("TextButton1", 488, 494, 100, 32, "Zamknij", null, primary: true);
+			Button zamknij = Btn("TextButton1", 488, 494, 100, 32, "Zamknij", null, primary: true);
 			// The Close button serves as both Enter and Esc.
-			Zatwierdz = (Anuluj = button);
-			button.Click += delegate
+			Zatwierdz = Anuluj = zamknij;
+			zamknij.Click += delegate
 			{
 				Close();
 			};
-			Stretch(new Control[2] { karta, lista }, new Control[1] { button });
+			Stretch(new Control[] { karta, lista }, new Control[] { zamknij });
 		}
 	}
 }
