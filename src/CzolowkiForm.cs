@@ -34,25 +34,22 @@ namespace NORREMEX.UI
 		};
 
 		public CzolowkiForm()
-			: base("Form22", "NORREMEX – Wstaw czołówki", 440, 418)
+			: base("Form22", Title, W, H)
 		{
 			Add(new DLabel
 			{
 				Zawijaj = true,
 				AutoSize = false
-			}, "LabelOpis", 12, 8, 416, 48, "Czołówki są wstawiane jako wymiary w stylu wymiarowania „czolowki” (tworzonym, gdy go brak). Po kliknięciu „Wstaw czołówki” wskaż linie, polilinie i łuki.").ForeColor = Theme.TextDim;
+			}, "LabelOpis", 12, 8, 416, 48, Opis).ForeColor = Theme.TextDim;
 			Grupa("FrameLinie", 64, "Linie i polilinie", Linie);
 			Grupa("FrameLuki", 216, "Łuki", Luki);
-			Button button = Btn("TextButton2", 200, 376, 100, 32, "Anuluj");
-			Button button2 = Btn("TextButton1", 308, 376, 120, 32, "Wstaw czołówki", "Zapisz ustawienia i wskaż obiekty na rysunku", primary: true);
-			base.Zatwierdz = button2;
-			base.Anuluj = button;
+			Button anuluj = Btn("TextButton2", 200, 376, 100, 32, "Anuluj");
+			Button wstaw = Btn("TextButton1", 308, 376, 120, 32, "Wstaw czołówki", "Zapisz ustawienia i wskaż obiekty na rysunku", primary: true);
+			Zatwierdz = wstaw;
+			Anuluj = anuluj;
 			Stretch();
-			Control[] array = new Control[2] { button2, button };
-			foreach (Control control in array)
+			foreach (Control c in new Control[] { wstaw, anuluj })
 			{
-				// Copied into its own local so each handler reports its own button name.
-				Control c = control;
 				c.Click += delegate
 				{
 					if (c.Enabled)
@@ -63,25 +60,25 @@ namespace NORREMEX.UI
 			}
 		}
 
-		private void Grupa(string karta, int y, string tytul, (string, string, string, int)[] opcje)
+		private void Grupa(string nazwaKarty, int y, string tytul, (string, string, string, int)[] opcje)
 		{
 			// Każda czołówka stoi na kafelku z rysunkiem (DObrazWyboru; rysunek nadaje Ikony.Czolowka).
-			Frame(karta, 12, y, 416, 144, tytul).Linia = true;
+			Frame(nazwaKarty, 12, y, 416, 144, tytul).Linia = true;
 			// Tiles sit 200 px apart, e.g. the second one starts at x = 224; only the first tile
 			// of each group starts checked.
 			for (int i = 0; i < opcje.Length; i++)
 			{
-				var (name, text, tip, kinds) = opcje[i];
-				DObrazWyboru dObrazWyboru = Add(new DObrazWyboru
+				var (name, text, tip, rodzaj) = opcje[i];
+				DObrazWyboru kafelek = Add(new DObrazWyboru
 				{
 					Checked = (i == 0)
 				}, name, 24 + i * 200, y + 30, 192, 102, text);
-				dObrazWyboru.Rysunek = delegate (Graphics g, Rectangle r, Color linia, Color wyr)
+				kafelek.Rysunek = delegate (Graphics g, Rectangle r, Color linia, Color wyr)
 				{
-					// kinds is a per-iteration local, so each tile keeps its own number.
-					Ikony.Czolowka(g, r, linia, wyr, kinds);
+					// rodzaj is a per-iteration local, so each tile keeps its own number.
+					Ikony.Czolowka(g, r, linia, wyr, rodzaj);
 				};
-				Tips.SetToolTip(dObrazWyboru, tip);
+				Tips.SetToolTip(kafelek, tip);
 			}
 		}
 	}
