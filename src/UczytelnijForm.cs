@@ -16,9 +16,9 @@ namespace NORREMEX.UI
 
 			public DLabel opis;
 
-			public DInput tx2;
+			public DInput odstep;
 
-			public DCheck cb15;
+			public DCheck zOdstepem;
 
 			internal void Odswiez()
 			{
@@ -32,7 +32,7 @@ namespace NORREMEX.UI
 					}
 				}
 				// The spacing value can be edited only while "add spacing" is ticked.
-				tx2.Enabled = cb15.Checked;
+				odstep.Enabled = zOdstepem.Checked;
 			}
 
 			internal void PrzyZmianieOpcji(object s, EventArgs e)
@@ -70,48 +70,48 @@ namespace NORREMEX.UI
 		};
 
 		public UczytelnijForm()
-			: base("Form21", "NORREMEX – Uczytelnij napisy", 520, 490, false, 12)
+			: base("Form21", Title, W, H, false, 12)
 		{
 			Stan stan = new Stan();
-			DCard dCard = Frame("FrameUwagi", 12, 10, 496, 104, "Zanim zaczniesz");
-			dCard.Znak = "\uE946";
-			dCard.Linia = true;
-			DLabel dLabel = Add(new DLabel
+			DCard kartaUwag = Frame("FrameUwagi", 12, 10, 496, 104, "Zanim zaczniesz");
+			kartaUwag.Znak = "\uE946";
+			kartaUwag.Linia = true;
+			DLabel etykietaUwag = Add(new DLabel
 			{
 				Zawijaj = true,
 				AutoSize = false
-			}, "LabelUwagi", 24, 40, 472, 64, "Miejsce wstawienia napisu musi odpowiadać współrzędnym jego punktu – aby uniknąć błędów najlepiej skorzystać z funkcji importu. Funkcji można używać wielokrotnie: przy ponownym użyciu zapamiętuje pierwotne ułożenie napisów i rozpoczyna pracę od poczatku.");
-			dLabel.ForeColor = Theme.Text;
-			DCard dCard2 = Frame("FrameZakres", 12, 122, 496, 106, "Zakres pracy");
-			dCard2.Znak = "\uE707";
-			dCard2.Linia = true;
+			}, "LabelUwagi", 24, 40, 472, 64, Uwagi);
+			etykietaUwag.ForeColor = Theme.Text;
+			DCard kartaZakresu = Frame("FrameZakres", 12, 122, 496, 106, "Zakres pracy");
+			kartaZakresu.Znak = "\uE707";
+			kartaZakresu.Linia = true;
 			DInput wskazane = Add(new DInput
 			{
 				ReadOnly = true
 			}, "TextBox1", 24, 152, 330, 28, "wskaż punkty i napisy..");
-			Button button = Btn("TextButton1", 358, 152, 138, 28, "Wskaż z mapy", "Zaznacz na rysunku punkty i napisy do uczytelnienia");
-			((DButton)button).Znak = "\uE707";
-			Wiersz(wskazane, button);
+			Button wskaz = Btn("TextButton1", 358, 152, 138, 28, "Wskaż z mapy", "Zaznacz na rysunku punkty i napisy do uczytelnienia");
+			((DButton)wskaz).Znak = "\uE707";
+			Wiersz(wskazane, wskaz);
 			Add(new DLabel
 			{
 				Zawijaj = true,
 				AutoSize = false
-			}, "LabelPodpowiedz", 24, 186, 472, 32, "Okno może pozostać otwarte. Aby zaznaczyć wiele obiektów naraz, użyj opcji AutoCAD „Wybierz podobne”, a potem użyj przycisku „Wskaż z mapy”.").ForeColor = Theme.TextDim;
-			DCard dCard3 = Frame("FrameNapisy", 12, 236, 496, 92, "Ustawienia uczytelniania");
-			dCard3.Znak = "\uE8D2";
-			dCard3.Linia = true;
-			// Column edges of the three radios: radio i spans array[i] to array[i + 1], e.g. the
+			}, "LabelPodpowiedz", 24, 186, 472, 32, PodpowiedzWyboru).ForeColor = Theme.TextDim;
+			DCard kartaNapisow = Frame("FrameNapisy", 12, 236, 496, 92, "Ustawienia uczytelniania");
+			kartaNapisow.Znak = "\uE8D2";
+			kartaNapisow.Linia = true;
+			// Column edges of the three radios: radio i spans krawedzie[i] to krawedzie[i + 1], e.g. the
 			// first is 160 - 24 = 136 wide.
-			int[] array = new int[4] { 24, 160, 334, 496 };
-			RadioButton[] array2 = (stan.opcje = new RadioButton[Tryby.Length]);
+			int[] krawedzie = { 24, 160, 334, 496 };
+			stan.opcje = new RadioButton[Tryby.Length];
 			for (int i = 0; i < Tryby.Length; i++)
 			{
-				array2[i] = Add(new DRadio
+				stan.opcje[i] = Add(new DRadio
 				{
 					First = (i == 0),
 					Last = (i == Tryby.Length - 1),
 					Checked = (i == 1)
-				}, "OptionButton" + (i + 1), array[i], 266, array[i + 1] - array[i], 28, Tryby[i].Item1);
+				}, "OptionButton" + (i + 1), krawedzie[i], 266, krawedzie[i + 1] - krawedzie[i], 28, Tryby[i].Item1);
 			}
 			stan.opis = Add(new DLabel
 			{
@@ -119,37 +119,36 @@ namespace NORREMEX.UI
 				AutoSize = false
 			}, "LabelOpisTrybu", 24, 300, 472, 20, "");
 			stan.opis.ForeColor = Theme.TextDim;
-			DCard dCard4 = Frame("FrameOgolne", 12, 336, 496, 98, "Ustawienia ogólne");
-			dCard4.Znak = "\uE713";
-			dCard4.Linia = true;
-			stan.cb15 = Add(new DCheck(), "CheckBox15", 24, 366, 220, 26, "Dodaj odstęp między napisami");
-			stan.tx2 = Add(new DInput
+			DCard kartaOgolna = Frame("FrameOgolne", 12, 336, 496, 98, "Ustawienia ogólne");
+			kartaOgolna.Znak = "\uE713";
+			kartaOgolna.Linia = true;
+			stan.zOdstepem = Add(new DCheck(), "CheckBox15", 24, 366, 220, 26, "Dodaj odstęp między napisami");
+			stan.odstep = Add(new DInput
 			{
 				Jednostka = "m",
 				Liczby = DInput.TrybLiczb.Dodatnie
-			}, "TextBox2", 248, 366, 100, 26, "0.1");
-			Tips.SetToolTip(stan.tx2, "Odstęp między obrysami napisów [jednostki rysunku]");
-			DCheck dCheck = Add(new DCheck(), "CheckBox16", 24, 398, 472, 26, "Uwzględniaj wszystkie elementy na rysunku jako kolizję");
-			Tips.SetToolTip(dCheck, "Przeszkodami są wszystkie obiekty rysunku, nie tylko wybrane punkty i napisy");
-			Button button2 = Btn("TextButton3", 300, 446, 100, 32, "Anuluj");
-			Button button3 = Btn("TextButton2", 408, 446, 100, 32, "Wykonaj", "Uczytelnij wybrane napisy z ustawieniami powyżej", primary: true);
-			base.Anuluj = button2;
+			}, "TextBox2", 248, 366, 100, 26, OdstepDomyslny);
+			Tips.SetToolTip(stan.odstep, "Odstęp między obrysami napisów [jednostki rysunku]");
+			DCheck wszystkieKolizje = Add(new DCheck(), "CheckBox16", 24, 398, 472, 26, "Uwzględniaj wszystkie elementy na rysunku jako kolizję");
+			Tips.SetToolTip(wszystkieKolizje, "Przeszkodami są wszystkie obiekty rysunku, nie tylko wybrane punkty i napisy");
+			Button anuluj = Btn("TextButton3", 300, 446, 100, 32, "Anuluj");
+			Button wykonaj = Btn("TextButton2", 408, 446, 100, 32, "Wykonaj", "Uczytelnij wybrane napisy z ustawieniami powyżej", primary: true);
+			Anuluj = anuluj;
 			// The remembered controls include all three radios, so a restored choice can overwrite
 			// the default set above.
-			Zapamietuj(stan.opcje[0], stan.opcje[1], stan.opcje[2], stan.cb15, stan.tx2, dCheck);
+			Zapamietuj(stan.opcje[0], stan.opcje[1], stan.opcje[2], stan.zOdstepem, stan.odstep, wszystkieKolizje);
 			foreach (RadioButton radioButton in stan.opcje)
 			{
 				radioButton.CheckedChanged += stan.PrzyZmianieOpcji;
 			}
-			stan.cb15.CheckedChanged += stan.PrzyZmianieOdstepu;
+			stan.zOdstepem.CheckedChanged += stan.PrzyZmianieOdstepu;
 			// Called once by hand so the description and the enabled state match the initial
 			// checks before any event has fired.
 			stan.Odswiez();
 			Stretch();
-			Control[] array4 = new Control[3] { button, button3, button2 };
-			foreach (Control control in array4)
+			foreach (Control c in new Control[] { wskaz, wykonaj, anuluj })
 			{
-				Click(control);
+				Click(c);
 			}
 		}
 
