@@ -44,13 +44,13 @@ namespace NORREMEX.UI
 		private string adres = "";
 
 		public AktualizacjaForm()
-			: base("Form24", "NORREMEX – Aktualizacja", 600, 560, stale: true)
+			: base("Form24", Title, W, H, stale: true)
 		{
 			DCard karta = Frame("FrameAktualizacja", 12, 10, 576, 492, "Nowa wersja NORREMEX");
 			karta.Znak = IkonaPobierz;
 			karta.Linia = true;
 			wersja = Lbl("LabelWersja", 24, 40, 552, 22, "");
-			wersja.Font = new Font(FontName, 9f, FontStyle.Bold);
+			wersja.Font = new Font(FontName, FontSize, FontStyle.Bold);
 			opis = Lbl("LabelOpis", 24, 64, 552, 20, "", true);
 			lista = Add(new DNowosci(), "Lista", 24, 88, 552, 354);
 			lista.Wczytano += t => opis.Text = t;
@@ -83,7 +83,7 @@ namespace NORREMEX.UI
 					Aktualizacja.Przerwij();
 				}
 			};
-			Stretch(new Control[2] { karta, lista }, new Control[5] { pasek, stan, pozniej, poZamknieciu, teraz });
+			Stretch(new Control[] { karta, lista }, new Control[] { pasek, stan, pozniej, poZamknieciu, teraz });
 		}
 
 		internal void Ustaw(string nowaWersja, string biezacaWersja, string adresSerwera)
@@ -103,7 +103,7 @@ namespace NORREMEX.UI
 			pasek.Wartosc = -1.0;
 			Przyciski(gotowe: false);
 			// Reading Handle forces the handle to exist so BeginInvoke in Ui can post callbacks.
-			IntPtr handle = Root.Handle;
+			_ = Root.Handle;
 			// When the installer is already scheduled nothing is downloaded; "install now" alone
 			// is enabled.
 			if (Aktualizacja.InstalatorCzeka)
@@ -115,22 +115,22 @@ namespace NORREMEX.UI
 			stan.Text = "Pobieranie aktualizacji…";
 			// The number is captured here so this download's callbacks can be told apart from
 			// later ones.
-			int wol = ++numer;
+			int nrPobrania = ++numer;
 			Aktualizacja.Pobierz(adres, nowa, delegate(string pn)
 			{
-				Ui(wol, delegate
+				Ui(nrPobrania, delegate
 				{
 					PokazNowosci(pn);
 				});
 			}, delegate(long ile, long calosc)
 			{
-				Ui(wol, delegate
+				Ui(nrPobrania, delegate
 				{
 					Postep(ile, calosc);
 				});
 			}, delegate(string blad)
 			{
-				Ui(wol, delegate
+				Ui(nrPobrania, delegate
 				{
 					Koniec(blad);
 				});
@@ -188,7 +188,7 @@ namespace NORREMEX.UI
 		{
 			// With an unknown total (0 or less) the bar stays indeterminate and the text shows
 			// only the amount received.
-			pasek.Wartosc = ((calosc > 0) ? ((double)ile / (double)calosc) : (-1.0));
+			pasek.Wartosc = calosc > 0 ? (double)ile / calosc : -1.0;
 			stan.Text = "Pobieranie aktualizacji… " + Mb(ile) + ((calosc > 0) ? (" z " + Mb(calosc)) : "") + " MB";
 		}
 
