@@ -37,11 +37,11 @@ namespace NORREMEX.UI
 		private readonly DListView lv;
 		private readonly DStrefaPliku strefa;
 		private readonly Label lZaznaczone;
-		private readonly DChip ch1;
-		private readonly DChip ch2;
-		private readonly DChip ch3;
-		private readonly DInput tx1;
-		private readonly DCombo cb1;
+		private readonly DChip chNazwa;
+		private readonly DChip chH;
+		private readonly DChip chKod;
+		private readonly DInput wysokosc;
+		private readonly DCombo dokladnosc;
 		private readonly ColorCombo kolor;
 		private Action? odswiezPodglad;
 		/// <summary>
@@ -56,8 +56,8 @@ namespace NORREMEX.UI
 
 			// --- Punkty do importu (lista wybieralna + przyciski akcji) --------------------------
 			var fPunkty = Frame("FramePunkty", 12, 10, 736, 300, "Punkty do importu");
-			var brFile = Btn("GraphicButton1", 24, 40, 30, 28, "\uED25", "Wczytaj punkty z pliku", false);
-			var brImport = Btn("GraphicButton5", 58, 40, 30, 28, "\uE753", "Wczytaj punkty z serwera", false);
+			var brPlik = Btn("GraphicButton1", 24, 40, 30, 28, "\uED25", "Wczytaj punkty z pliku", false);
+			var brSerwer = Btn("GraphicButton5", 58, 40, 30, 28, "\uE753", "Wczytaj punkty z serwera", false);
 			var brZaznacz = Btn("GraphicButton2", 100, 40, 30, 28, "", "Zaznacz / odznacz wszystkie punkty", false);
 			var brUsun = Btn("GraphicButton3", 134, 40, 30, 28, "", "Usuń zaznaczone punkty z listy", false);
 			var brCzysc = Btn("GraphicButton4", 168, 40, 30, 28, "", "Wyczyść listę", false);
@@ -84,33 +84,33 @@ namespace NORREMEX.UI
 			// --- Ustawienia opisu ----------------------------------------------------------------
 			var fUst = Frame("FrameUstawienia", 12, 318, 440, 230, "Ustawienia opisu");
 			Lbl("LabelWstaw", 24, 348, 416, 16, "Co wstawić przy punkcie:");
-			ch1 = Add<DChip>(new DChip { Checked = true }, "CheckBox1", 24, 366, 100, 30, PrzykladNazwa);
-			ch2 = Add<DChip>(new DChip(), "CheckBox2", 132, 366, 200, 30, "Współrzędna Z (rzędna)");
-			ch3 = Add<DChip>(new DChip(), "CheckBox3", 340, 366, 100, 30, PrzykladKod);
+			chNazwa = Add<DChip>(new DChip { Checked = true }, "CheckBox1", 24, 366, 100, 30, PrzykladNazwa);
+			chH = Add<DChip>(new DChip(), "CheckBox2", 132, 366, 200, 30, "Współrzędna Z (rzędna)");
+			chKod = Add<DChip>(new DChip(), "CheckBox3", 340, 366, 100, 30, PrzykladKod);
 			Add<DSeparator>(new DSeparator(), "SeparatorUstawienia", 24, 400, 416, 12);
 			Lbl("LabelWarstwa", 24, 414, 172, 16, "Importuj na warstwę");
 			Lbl("LabelKolor", 200, 414, 120, 16, "Kolor");
-			var tx2 = Add<DInput>(new DInput(), "TextBox2", 24, 432, 172, 26, "!import");
+			var warstwa = Add<DInput>(new DInput(), "TextBox2", 24, 432, 172, 26, "!import");
 			kolor = Add<ColorCombo>(new ColorCombo(), "ImageCombo1", 200, 432, 120, 26);
 			Lbl("LabelWysTekstu", 24, 464, 172, 16, "Wysokość tekstu");
 			Lbl("LabelDokladnosc", 200, 464, 120, 16, "Dokładność");
-			tx1 = Add<DInput>(new DInput
+			wysokosc = Add<DInput>(new DInput
 			{
 				Znak = ((char)ZnWysTekstu).ToString(),
 				KolorZnaku = Theme.KolorUstawien,
 				Liczby = DInput.TrybLiczb.Dodatnie
 			}, "TextBox1", 24, 482, 172, 26, "0.3");
-			cb1 = Add<DCombo>(new DCombo
+			dokladnosc = Add<DCombo>(new DCombo
 			{
 				Znak = ZnDokladnosc,
 				ZnakTekst = true,
 				KolorZnaku = Theme.KolorUstawien
 			}, "ComboBox1", 200, 482, 120, 26);
-			Tips.SetToolTip(tx1, "Wysokość tekstu opisu punktu na rysunku");
-			Tips.SetToolTip(cb1, "Dokładność – liczba miejsc po przecinku");
-			cb1.Items.AddRange(Dokladnosci);
-			cb1.SelectedIndex = DokladnoscDomyslna;
-			var ch4 = Add<DCheck>(new DCheck { Checked = true }, "CheckBox4", 24, 516, 296, 22,
+			Tips.SetToolTip(wysokosc, "Wysokość tekstu opisu punktu na rysunku");
+			Tips.SetToolTip(dokladnosc, "Dokładność – liczba miejsc po przecinku");
+			dokladnosc.Items.AddRange(Dokladnosci);
+			dokladnosc.SelectedIndex = DokladnoscDomyslna;
+			var ch3D = Add<DCheck>(new DCheck { Checked = true }, "CheckBox4", 24, 516, 296, 22,
 				"Importuj obiekty 3D (punkt z rzędną Z)");
 			// --- Symbol (przycisk‑podgląd + nazwa) ------------------------------------------------
 			Lbl("LabelSymbolTytul", 328, 414, 112, 16, "Symbol");
@@ -127,7 +127,7 @@ namespace NORREMEX.UI
 			Tips.SetToolTip(podglad, "Pikieta po imporcie (przykładowe dane): punkt, symbol i opisy w prawdziwej skali");
 
 			// --- Przycisk główny i stopka --------------------------------------------------------
-			var brImp = Btn("TextButton2", 12, 558, 736, 36, "Importuj punkty", null, true);
+			var brImportuj = Btn("TextButton2", 12, 558, 736, 36, "Importuj punkty", null, true);
 
 			var mala = new Font(FontName, 8f);
 			var lVer = Lbl("Label15", 12, 604, 200, 16, "ver.");
@@ -139,27 +139,27 @@ namespace NORREMEX.UI
 			lVer.Font = lLata.Font = lZrobione.Font = mala;
 			Tips.SetToolTip(lVer, "Okna NORREMEX – wersja z " + Nui.Kompilacja);
 
-			foreach (var b in new[] { brFile, brImport, brZaznacz, brUsun, brCzysc })
+			foreach (var b in new[] { brPlik, brSerwer, brZaznacz, brUsun, brCzysc })
 			{
 				b.Font = wiekszy;
 			}
 
-			PrzyLewej(brFile, brImport, brZaznacz, brUsun, brCzysc);
+			PrzyLewej(brPlik, brSerwer, brZaznacz, brUsun, brCzysc);
 			// These are the controls whose values are remembered between sessions; the drop zone
 			// and the list are not among them.
-			Zapamietuj(tx2, kolor, tx1, cb1, ch1, ch2, ch3, ch4);
+			Zapamietuj(warstwa, kolor, wysokosc, dokladnosc, chNazwa, chH, chKod, ch3D);
 			var pasek = PasekAktualizacji(lVer, lLata, lZrobione);
 			// The first group grows with the window and the second group moves with it, so the
 			// point list takes up any extra height.
 			Stretch(new Control[] { fPunkty, lv, strefa },
-				new Control[] { lZaznaczone, fUst, fPodglad, brImp, lVer, lLata, lZrobione, pasek });
+				new Control[] { lZaznaczone, fUst, fPodglad, brImportuj, lVer, lLata, lZrobione, pasek });
 
 			// Podgląd pikiety na żywo – z przykładowymi danymi.
-			ch1.CheckedChanged += (_, _) => UstawPodglad();
-			ch2.CheckedChanged += (_, _) => UstawPodglad();
-			ch3.CheckedChanged += (_, _) => UstawPodglad();
-			tx1.TextChanged += (_, _) => UstawPodglad();
-			cb1.SelectedIndexChanged += (_, _) => UstawPodglad();
+			chNazwa.CheckedChanged += (_, _) => UstawPodglad();
+			chH.CheckedChanged += (_, _) => UstawPodglad();
+			chKod.CheckedChanged += (_, _) => UstawPodglad();
+			wysokosc.TextChanged += (_, _) => UstawPodglad();
+			dokladnosc.SelectedIndexChanged += (_, _) => UstawPodglad();
 			kolor.AciZmieniony += (_, _) => UstawPodglad();
 			kolor.SelectedIndexChanged += (_, _) => UstawPodglad();
 			// Stored so that PoZmianieObrazka can refresh the preview; it stays null until this
@@ -191,18 +191,18 @@ namespace NORREMEX.UI
 			// Kliknięcie w pustą strefę działa jak przycisk "Wczytaj punkty".
 			strefa.Click += (_, _) => Nui.Fire(Name, "GraphicButton1", "OnClicked");
 
-			Click(brFile);
+			Click(brPlik);
 			Click(brZaznacz);
 			Click(brUsun);
 			Click(brCzysc);
-			Click(brImport);
+			Click(brSerwer);
 			Click(brSym);
-			Click(brImp);
+			Click(brImportuj);
 			Click(lVer);
 			// The final false sets the flag that is passed to every other event from this form as
 			// true.
-			tx2.PoleFokus += (_, _) => Nui.Fire(Name, "TextBox2", "OnSetFocus", false);
-			tx2.PoleBezFokusu += (_, _) => Nui.Fire(Name, "TextBox2", "OnKillFocus", false);
+			warstwa.PoleFokus += (_, _) => Nui.Fire(Name, "TextBox2", "OnSetFocus", false);
+			warstwa.PoleBezFokusu += (_, _) => Nui.Fire(Name, "TextBox2", "OnKillFocus", false);
 			// Kliknięcie nagłówka kolumny listy.
 			lv.ColumnClick += (_, e) => Nui.Fire(Name, "ListView1", "OnColumnClick", true, e.Column);
 		}
@@ -218,7 +218,7 @@ namespace NORREMEX.UI
 			// preview depend on that code.
 			var kod = Obrazy.Kod(numer);
 			kodSymbolu = kod;
-			((DButton)c).Invalidate();
+			c.Invalidate();
 			// Nazwa symbolu pod przyciskiem; kod symbolu w podglądzie pikiety.
 			lSymbol.Text = Obrazy.Nazwa(kod);
 			podglad.Symbol = kod;
@@ -231,16 +231,16 @@ namespace NORREMEX.UI
 			podglad.Nazwa = PrzykladNazwa;
 			podglad.H = PrzykladH;
 			podglad.Kod = PrzykladKod;
-			podglad.PokazNazwe = ch1.Checked;
-			podglad.PokazH = ch2.Checked;
-			podglad.PokazKod = ch3.Checked;
+			podglad.PokazNazwe = chNazwa.Checked;
+			podglad.PokazH = chH.Checked;
+			podglad.PokazKod = chKod.Checked;
 			// If the text does not parse, wys becomes 0 and the preview receives 0. A comma is
 			// accepted as the decimal separator, so "0,3" gives 0.3.
-			double.TryParse(tx1.Text.Replace(',', '.'),
+			double.TryParse(wysokosc.Text.Replace(',', '.'),
 				NumberStyles.Float, CultureInfo.InvariantCulture, out var wys);
 			podglad.WysTekstu = wys;
 			// When nothing is selected, SelectedIndex is -1; it is clamped to 0 decimal places.
-			podglad.Dokladnosc = Math.Max(0, cb1.SelectedIndex);
+			podglad.Dokladnosc = Math.Max(0, dokladnosc.SelectedIndex);
 			podglad.Kolor = ColorCombo.Rgb(kolor.Aci);
 			podglad.Invalidate();
 		}
