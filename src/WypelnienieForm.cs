@@ -51,19 +51,19 @@ namespace NORREMEX.UI
 
 		private const int YKoniec = 486;
 
-		private readonly DRadio ob4;
+		private readonly DRadio obWzdluz;
 
-		private readonly DRadio ob5;
+		private readonly DRadio obLinia;
 
-		private readonly Control tb2;
+		private readonly Control brPoprzedni;
 
-		private readonly Control tb3;
+		private readonly Control brNastepny;
 
-		private readonly Control tb4;
+		private readonly Control brObroc;
 
 		private readonly Control lSkarpaPodp;
 
-		private readonly Control ch1;
+		private readonly Control grupuj;
 
 		private readonly Control lPodp;
 
@@ -81,7 +81,7 @@ namespace NORREMEX.UI
 
 		private readonly Pas pasRodzaj;
 
-		private readonly DPodgladWypelnienia pg;
+		private readonly DPodgladWypelnienia podglad;
 
 		private readonly DInput szukaj;
 
@@ -99,9 +99,9 @@ namespace NORREMEX.UI
 
 		private void Filtruj()
 		{
-			string text = (szukaj?.Text ?? "").Trim().ToLowerInvariant();
+			string fraza = (szukaj?.Text ?? "").Trim().ToLowerInvariant();
 			// An empty search shows everything; otherwise case-insensitive match on name or code.
-			widoczne = wszystkie.FindAll((ZnakUmowny z) => text.Length == 0 || z.Nazwa.ToLowerInvariant().Contains(text) || z.Kod.ToLowerInvariant().Contains(text));
+			widoczne = wszystkie.FindAll((ZnakUmowny z) => fraza.Length == 0 || z.Nazwa.ToLowerInvariant().Contains(fraza) || z.Kod.ToLowerInvariant().Contains(fraza));
 			zmianaZKodu = true;
 			lista.BeginUpdate();
 			lista.Items.Clear();
@@ -131,16 +131,16 @@ namespace NORREMEX.UI
 		private List<ZnakUmowny> widoczne = new List<ZnakUmowny>();
 
 		public WypelnienieForm()
-			: base("Form25", "NORREMEX – Wypełnij obiekt", 680, 542)
+			: base("Form25", Title, W, H)
 		{
-			DCard dCard = Frame("FrameObszar", 12, 10, 380, 72, "Obszar");
-			DInput dInput = Add(new DInput
+			Frame("FrameObszar", 12, 10, 380, 72, "Obszar");
+			DInput obszar = Add(new DInput
 			{
 				ReadOnly = true
-			}, "TextBox1", 24, 40, 228, 28, "wskaż obszar..");
-			Button button = Btn("TextButton1", 256, 40, 124, 28, "Wskaż z mapy", "Wskaż na rysunku zamkniętą polilinię – obrys wypełnienia");
-			((DButton)button).Znak = "\uE707";
-			Wiersz(dInput, button);
+			}, "TextBox1", 24, 40, 228, 28, BrakObszaru);
+			Button wskaz = Btn("TextButton1", 256, 40, 124, 28, "Wskaż z mapy", "Wskaż na rysunku zamkniętą polilinię – obrys wypełnienia");
+			((DButton)wskaz).Znak = "\uE707";
+			Wiersz(obszar, wskaz);
 			kRodzaj = Frame("FrameRodzaj", 12, 90, 380, 228, "Rodzaj wypełnienia");
 			szukaj = Add(new DInput
 			{
@@ -184,77 +184,75 @@ namespace NORREMEX.UI
 			}, "TextBox2", 24, 152, 40, 26);
 			Widocznosc(wybrany, on: false);
 			// Hidden label whose text carries the palette; changing it reloads the kinds.
-			DLabel lr = Add(new DLabel(), "LabelRodzaje", 24, 152, 40, 20);
-			Widocznosc(lr, on: false);
+			DLabel lRodzaje = Add(new DLabel(), "LabelRodzaje", 24, 152, 40, 20);
+			Widocznosc(lRodzaje, on: false);
 			kOpcje = Frame("FrameOpcje", 12, 326, 380, 160, "Kierunek stopni");
-			ob4 = Add(new DRadio
+			obWzdluz = Add(new DRadio
 			{
 				Checked = true,
 				First = true,
 				Grupa = "kierunek"
-			}, "OptionButton4", 24, 356, 178, 28, "Wzdłuż boku");
-			ob5 = Add(new DRadio
+			}, "OptionButton4", 24, YA, 178, 28, "Wzdłuż boku");
+			obLinia = Add(new DRadio
 			{
 				Last = true,
 				Grupa = "kierunek"
-			}, "OptionButton5", 202, 356, 178, 28, "Linia kierunku");
+			}, "OptionButton5", 202, YA, 178, 28, "Linia kierunku");
 			lOpis = Add(new DLabel
 			{
 				AutoSize = false
-			}, "LabelOpis", 24, 356, 356, 22, "Kreskowanie dopasowuje się do zmian obrysu.");
+			}, "LabelOpis", 24, YA, 356, 22, OpisKreskowania);
 			lOpis.ForeColor = Theme.TextDim;
 			lSkarpaPodp = Add(new DLabel
 			{
 				AutoSize = false
-			}, "LabelSkarpaPodp", 24, 356, 356, 22, "Kliknij na podglądzie boki górnej krawędzi (grzbietu).");
+			}, "LabelSkarpaPodp", 24, YA, 356, 22, PodpSkarpa);
 			lSkarpaPodp.ForeColor = Theme.TextDim;
-			tb2 = Btn("TextButton2", 24, 390, 114, 28, "Poprzedni bok", "Kreski wzdłuż poprzedniego boku obrysu");
-			tb3 = Btn("TextButton3", 142, 390, 114, 28, "Następny bok", "Kreski wzdłuż następnego boku obrysu");
-			tb4 = Btn("TextButton4", 260, 390, 120, 28, "Obróć o 90°", "Kreski prostopadle do obecnego kierunku");
-			((DButton)tb2).Znak = ((char)ZnPoprzedni).ToString();
-			((DButton)tb3).Znak = ((char)ZnNastepny).ToString();
-			((DButton)tb4).Znak = ((char)ZnObrot).ToString();
+			brPoprzedni = Btn("TextButton2", 24, YB, 114, 28, "Poprzedni bok", "Kreski wzdłuż poprzedniego boku obrysu");
+			brNastepny = Btn("TextButton3", 142, YB, 114, 28, "Następny bok", "Kreski wzdłuż następnego boku obrysu");
+			brObroc = Btn("TextButton4", 260, YB, 120, 28, "Obróć o 90°", "Kreski prostopadle do obecnego kierunku");
+			((DButton)brPoprzedni).Znak = ((char)ZnPoprzedni).ToString();
+			((DButton)brNastepny).Znak = ((char)ZnNastepny).ToString();
+			((DButton)brObroc).Znak = ((char)ZnObrot).ToString();
 			lPodp = Add(new DLabel
 			{
 				AutoSize = false
-			}, "LabelPodp", 24, 424, 356, 22, "Bok wybierzesz przyciskami albo kliknięciem na podglądzie.");
+			}, "LabelPodp", 24, YC, 356, 22, PodpBok);
 			lPodp.ForeColor = Theme.TextDim;
-			ch1 = Add(new DCheck
+			grupuj = Add(new DCheck
 			{
 				Checked = true
-			}, "CheckBox1", 24, 452, 356, 22, "Grupuj kreski");
-			Tips.SetToolTip(ch1, "Włączone – całe wypełnienie zaznacza jedno kliknięcie; wyłączone – kreski jako osobne linie");
+			}, "CheckBox1", 24, YD, 356, 22, "Grupuj kreski");
+			Tips.SetToolTip(grupuj, "Włączone – całe wypełnienie zaznacza jedno kliknięcie; wyłączone – kreski jako osobne linie");
 			// Bands that collapse inside the options card when their rows are hidden.
-			pasB = UkrywanyPas(390, 424, kOpcje);
-			pasC = UkrywanyPas(424, 452, kOpcje);
-			pasD = UkrywanyPas(452, 482, kOpcje);
+			pasB = UkrywanyPas(YB, YC, kOpcje);
+			pasC = UkrywanyPas(YC, YD, kOpcje);
+			pasD = UkrywanyPas(YD, 482, kOpcje);
 			Frame("FramePodglad", 400, 10, 268, 476, "Podgląd");
-			pg = Add(new DPodgladWypelnienia(), "Podglad", 412, 40, 244, 434, "T Wskaż obszar na rysunku");
-			pg.KlikBoku += i => Nui.Fire(Name, "Podglad", "OnClicked", true, i);
-			pg.NarysowanaLinia += s => Nui.Fire(Name, "Podglad", "OnDraw", true, s);
-			Button button2 = Btn("TextButton6", 460, 498, 100, 32, "Anuluj");
-			Button button3 = Btn("TextButton7", 568, 498, 100, 32, "Wypełnij", "Wypełnij wskazany obszar", primary: true);
-			Zatwierdz = button3;
-			Anuluj = button2;
-			DCheck dCheck = Add(new DCheck(), "CheckBox2", 24, 120, 20, 20, "rodzaj z palety");
-			Widocznosc(dCheck, on: false);
+			podglad = Add(new DPodgladWypelnienia(), "Podglad", 412, 40, 244, 434, "T Wskaż obszar na rysunku");
+			podglad.KlikBoku += i => Nui.Fire(Name, "Podglad", "OnClicked", true, i);
+			podglad.NarysowanaLinia += s => Nui.Fire(Name, "Podglad", "OnDraw", true, s);
+			Button anuluj = Btn("TextButton6", 460, 498, 100, 32, "Anuluj");
+			Button wypelnij = Btn("TextButton7", 568, 498, 100, 32, "Wypełnij", "Wypełnij wskazany obszar", primary: true);
+			Zatwierdz = wypelnij;
+			Anuluj = anuluj;
+			DCheck zPalety = Add(new DCheck(), "CheckBox2", 24, 120, 20, 20, "rodzaj z palety");
+			Widocznosc(zPalety, on: false);
 			// When the hidden "kind from palette" box is ticked, the whole kind card and its band
 			// are hidden.
-			pasRodzaj = UkrywanyPas(90, 318, kRodzaj);
-			dCheck.CheckedChanged += delegate
+			pasRodzaj = UkrywanyPas(90, YRodzaj, kRodzaj);
+			zPalety.CheckedChanged += delegate
 			{
-				Widocznosc(kRodzaj, !dCheck.Checked);
-				PokazPas(pasRodzaj, !dCheck.Checked);
+				Widocznosc(kRodzaj, !zPalety.Checked);
+				PokazPas(pasRodzaj, !zPalety.Checked);
 			};
 			// Remembering the code field lets the last kind come back; its change event runs once
 			// the palette loads.
-			Zapamietuj(wybrany, ob4, ob5, ch1);
+			Zapamietuj(wybrany, obWzdluz, obLinia, grupuj);
 			UkladOpcji();
 			Stretch();
-			RadioButton[] array = new RadioButton[2] { ob4, ob5 };
-			foreach (RadioButton rb in array)
+			foreach (RadioButton c in new RadioButton[] { obWzdluz, obLinia })
 			{
-				RadioButton c = rb;
 				c.CheckedChanged += delegate
 				{
 					// Only the radio that becomes checked relays the layout, so a switch does it
@@ -270,9 +268,9 @@ namespace NORREMEX.UI
 				};
 			}
 			// Nowa paleta rodzajów: wczytanie, pierwszy kod, gdy wskazanego brak, lista i układ opcji.
-			lr.TextChanged += delegate
+			lRodzaje.TextChanged += delegate
 			{
-				WczytajRodzaje(lr.Text);
+				WczytajRodzaje(lRodzaje.Text);
 				// An unknown or empty remembered code falls back to the palette's first kind.
 				if (Wybrany == null && wszystkie.Count > 0)
 				{
@@ -291,14 +289,14 @@ namespace NORREMEX.UI
 			{
 				if (!zmianaZKodu)
 				{
-					int num = (lista.SelectedIndices.Count > 0) ? lista.SelectedIndices[0] : (-1);
+					int nr = lista.SelectedIndices.Count > 0 ? lista.SelectedIndices[0] : -1;
 					// Reselecting the already chosen kind raises no event.
-					if (num >= 0 && num < widoczne.Count && widoczne[num].Kod != wybrany.Text)
+					if (nr >= 0 && nr < widoczne.Count && widoczne[nr].Kod != wybrany.Text)
 					{
 						// Raised around the write so the code field's own handler does not
 						// refilter the list being clicked.
 						zmianaZKodu = true;
-						wybrany.Text = widoczne[num].Kod;
+						wybrany.Text = widoczne[nr].Kod;
 						zmianaZKodu = false;
 						UkladOpcji();
 						Nui.Fire(Name, "ListViewRodzaje", "OnSelChanged", true);
@@ -327,33 +325,31 @@ namespace NORREMEX.UI
 		// w tym samym miejscu; inne rodzaje – sam opis.
 		private void UkladOpcji()
 		{
-			ZnakUmowny znakUmowny = Wybrany;
+			ZnakUmowny znak = Wybrany;
 			// Only kinds of category "schody" use the direction options; "skarpa" gets its hint
 			// and grouping only.
-			bool dwa = znakUmowny?.Kategoria == "schody";
-			bool skarpa = znakUmowny?.Kategoria == "skarpa";
-			bool wzdluzBoku = !ob5.Checked;
-			kOpcje.Text = (dwa ? "Kierunek stopni" : (skarpa ? "Górna krawędź skarpy" : "Opis"));
+			bool schody = znak?.Kategoria == "schody";
+			bool skarpa = znak?.Kategoria == "skarpa";
+			bool wzdluzBoku = !obLinia.Checked;
+			kOpcje.Text = schody ? "Kierunek stopni" : (skarpa ? "Górna krawędź skarpy" : "Opis");
 			kOpcje.Invalidate();
-			Widocznosc(lOpis, !dwa && !skarpa);
+			Widocznosc(lOpis, !schody && !skarpa);
 			Widocznosc(lSkarpaPodp, skarpa);
-			Control[] array = new Control[3] { ob4, ob5, lPodp };
-			foreach (Control c in array)
+			foreach (Control c in new Control[] { obWzdluz, obLinia, lPodp })
 			{
-				Widocznosc(c, dwa);
+				Widocznosc(c, schody);
 			}
-			Control[] array2 = new Control[3] { tb2, tb3, tb4 };
-			foreach (Control c2 in array2)
+			foreach (Control c in new Control[] { brPoprzedni, brNastepny, brObroc })
 			{
-				Widocznosc(c2, dwa && wzdluzBoku);
+				Widocznosc(c, schody && wzdluzBoku);
 			}
-			Widocznosc(ch1, dwa || skarpa);
-			lPodp.Text = (wzdluzBoku ? "Bok wybierzesz przyciskami albo kliknięciem na podglądzie." : "Klikaj punkty linii na podglądzie, prawy przycisk – koniec.");
-			PokazPas(pasB, dwa && wzdluzBoku);
-			PokazPas(pasC, dwa);
-			PokazPas(pasD, dwa || skarpa);
+			Widocznosc(grupuj, schody || skarpa);
+			lPodp.Text = wzdluzBoku ? PodpBok : PodpLinia;
+			PokazPas(pasB, schody && wzdluzBoku);
+			PokazPas(pasC, schody);
+			PokazPas(pasD, schody || skarpa);
 			// Any layout change stops a line being drawn on the preview.
-			pg?.PrzerwijRysowanie();
+			podglad?.PrzerwijRysowanie();
 		}
 	}
 }
