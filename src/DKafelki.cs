@@ -12,7 +12,7 @@ namespace NORREMEX.UI
 		public bool Rozciagaj = false;
 		/// <summary>Podpis mniejszą czcionką, w jednej linii.</summary>
 		public bool MalyPodpis;
-		public System.Action<Graphics, Rectangle, int, Color> Miniatura;
+		public Action<Graphics, Rectangle, int, Color> Miniatura;
 		public event Action<int> PrawyKlik, Dwuklik;
 
 		private ListView lista;
@@ -82,13 +82,13 @@ namespace NORREMEX.UI
 
 		public void Odswiez()
 		{
-			int cala = WysTresci, k = Height;
+			int cala = WysTresci, widok = Height;
 			// Keeps the offset within [0, content - view]. It falls back to 0 whenever the content
 			// fits.
-			przew = Math.Max(0, Math.Min(przew, Math.Max(0, cala - k)));
+			przew = Math.Max(0, Math.Min(przew, Math.Max(0, cala - widok)));
 			pasek.Bounds = new Rectangle(Width - P(10), 0, P(10), Height);
-			pasek.Visible = cala > k;
-			pasek.Ustaw(cala, k, przew);
+			pasek.Visible = cala > widok;
+			pasek.Ustaw(cala, widok, przew);
 			Invalidate();
 		}
 
@@ -110,13 +110,13 @@ namespace NORREMEX.UI
 
 		protected override void OnMouseMove(MouseEventArgs e)
 		{
-			int najn = Trafiony(e.Location);
-			if (najn != najechany)
+			int nowy = Trafiony(e.Location);
+			if (nowy != najechany)
 			{
-				najechany = najn;
-				Cursor = najn >= 0 ? Cursors.Hand : Cursors.Default;
+				najechany = nowy;
+				Cursor = nowy >= 0 ? Cursors.Hand : Cursors.Default;
 				// The tooltip text changes only when the hovered tile changes.
-				dymek.SetToolTip(this, najn >= 0 ? lista.Items[najn].Text : null);
+				dymek.SetToolTip(this, nowy >= 0 ? lista.Items[nowy].Text : null);
 				Invalidate();
 			}
 			base.OnMouseMove(e);
@@ -209,9 +209,9 @@ namespace NORREMEX.UI
 				Rectangle k = Kafelek(i);
 				// Skips tiles lying wholly outside the view.
 				if (k.Bottom < 0 || k.Top > Height) continue;
-				bool zaznaczony = i == poz, najn = i == najechany;
+				bool zaznaczony = i == poz, podMysza = i == najechany;
 				var tlo = zaznaczony ? Theme.Mieszaj(Theme.Input, Theme.Accent, Theme.JestCiemny ? 0.35f : 0.18f)
-					: najn ? Theme.ButtonHover : Theme.ListAlt;
+					: podMysza ? Theme.ButtonHover : Theme.ListAlt;
 				Theme.Box(g, new Rectangle(k.X, k.Y, k.Width - 1, k.Height - 1), P(4), tlo,
 					zaznaczony ? Theme.Accent : Color.Empty);
 				// miniatura u góry kafelka, podpis pod nią w pozostałej przestrzeni (przycięty)
