@@ -50,7 +50,7 @@ namespace NORREMEX.UI
 			// skipped so the selection stays the same.
 			if (m.Msg == 0x20A /*WM_MOUSEWHEEL*/ && !DroppedDown && Parent != null)
 			{
-				SendMessage(Parent.Handle, m.Msg, (IntPtr)m.WParam.ToInt64(), (IntPtr)m.LParam.ToInt64());
+				SendMessage(Parent.Handle, m.Msg, m.WParam, m.LParam);
 				return;
 			}
 			base.WndProc(ref m);
