@@ -8,12 +8,12 @@ namespace NORREMEX.UI
         public bool Zawijaj;
         protected override void OnPaint(PaintEventArgs e)
         {
-            TextFormatFlags flags = Theme.Flags(base.TextAlign);
+            TextFormatFlags flags = Theme.Flags(TextAlign);
             // Without WordBreak, TextRenderer draws the caption on a single line.
             if (Zawijaj) flags |= TextFormatFlags.WordBreak;
             // When disabled, the theme's dimmed colour replaces ForeColor; the base Label painting
             // is never called.
-            TextRenderer.DrawText(e.Graphics, base.Text, base.Font, base.ClientRectangle, base.Enabled ? base.ForeColor : Theme.Disabled, flags);
+            TextRenderer.DrawText(e.Graphics, Text, Font, ClientRectangle, Enabled ? ForeColor : Theme.Disabled, flags);
         }
     }
 }
