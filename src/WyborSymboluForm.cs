@@ -15,7 +15,7 @@ namespace NORREMEX.UI
 		private const int KafelekH = 122;
 		private const int MiniaturaH = 72;
 		private const string Podpowiedz = "Kliknij prawym przyciskiem myszy na symbol BDOT lub GESUT, aby wyświetlić jego opis.";
-		private static readonly string[] Zakladki_ = { "Ogólne", "Baza BDOT", "Baza GESUT" };
+		private static readonly string[] NazwyZakladek = { "Ogólne", "Baza BDOT", "Baza GESUT" };
 		/// <summary>
 		/// First symbol code of each tab, so the tile in row w of tab z draws code Kody0[z] + w;
 		/// for example, row 5 on the BDOT tab is 2005.
@@ -27,9 +27,9 @@ namespace NORREMEX.UI
 
 		public WyborSymboluForm() : base("Form5", Title, W, H, true, 12)
 		{
-			var ts = Zakladki("TabStrip1", 12, 10, 456, 30, Zakladki_);
-			ts.Kolumny = 3;
-			ts.Zmiana += nr => Nui.Fire(Name, "TabStrip1", "OnChanged", true, nr);
+			var pasekZakladek = Zakladki("TabStrip1", 12, 10, 456, 30, NazwyZakladek);
+			pasekZakladek.Kolumny = 3;
+			pasekZakladek.Zmiana += nr => Nui.Fire(Name, "TabStrip1", "OnChanged", true, nr);
 
 			for (var z = 0; z < 3; z++)
 			{
@@ -38,7 +38,7 @@ namespace NORREMEX.UI
 				Zakladka(z);
 				var kod0 = Kody0[z];
 				// Ramka, lista i kafelki zakładki – nazwy z numerem zakładki (FrameLista1–3, ListView1–3, Kafelki1–3).
-				var fLista = Frame("FrameLista" + (z + 1), 12, 48, 456, 480, Zakladki_[z], false);
+				var fLista = Frame("FrameLista" + (z + 1), 12, 48, 456, 480, NazwyZakladek[z], false);
 				fLista.Linia = true;
 				var lv = Add<DListView>(new DListView { MultiSelect = false, HideSelection = false },
 					"ListView" + (z + 1), 24, 78, 432, 438);
@@ -73,24 +73,24 @@ namespace NORREMEX.UI
 			var lPodp = Add<DLabel>(new DLabel { Zawijaj = true, AutoSize = false },
 				"LabelPodpowiedz", 12, 536, 456, 32, Podpowiedz);
 			lPodp.ForeColor = Theme.TextDim;
-			var brJu = Btn("TextButton2", 12, 576, 200, 32, "Otwórz dziennik ustaw", "Otwórz Dziennik Ustaw (PDF) z opisem symboli");
-			((DButton)brJu).Znak = "\uE8A5";
+			var brDziennik = (DButton)Btn("TextButton2", 12, 576, 200, 32, "Otwórz dziennik ustaw", "Otwórz Dziennik Ustaw (PDF) z opisem symboli");
+			brDziennik.Znak = "\uE8A5";
 			var brOk = Btn("TextButton1", 220, 576, 248, 32, "OK", "Wybierz zaznaczony symbol", true);
 			// Makes the OK button the confirm button for this window.
 			Zatwierdz = brOk;
-			foreach (var c in new Control[] { brOk, brJu })
+			foreach (var c in new Control[] { brOk, brDziennik })
 			{
-				Click(c);
+				ZglosKlik(c);
 			}
 
 			// Zmiana rozmiaru okna.
 			Stretch(new Control[] { Find("FrameLista1"), Find("FrameLista2"), Find("FrameLista3"), kafelki[0], kafelki[1], kafelki[2] },
-				new Control[] { lPodp, brOk, brJu });
+				new Control[] { lPodp, brOk, brDziennik });
 		}
 
 		private void PerformOk()
 		{
-			var b = (System.Windows.Forms.Button)Find("TextButton1");
+			var b = (Button)Find("TextButton1");
 			if (b.Enabled) b.PerformClick();
 		}
 
@@ -106,7 +106,7 @@ namespace NORREMEX.UI
 			}
 		}
 
-		private void Click(Control c)
+		private void ZglosKlik(Control c)
 		{
 			c.Click += (_, _) =>
 			{
