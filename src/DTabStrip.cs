@@ -83,17 +83,17 @@ namespace NORREMEX.UI
 			// Niewybrane zakładki mają szerokość ikony, wybrana dostaje
 			// całą pozostałą szerokość.
 			int od = Theme.Px(this, 3);
-			int iks = Theme.Px(this, SzerIkony);
+			int waska = Theme.Px(this, SzerIkony);
 			int n = nazwy.Length;
 			// The selected tab gets whatever width the narrow tabs leave. For example, a width of
 			// 400 with 5 tabs, icons of 38 and gaps of 3 gives 400 - 4 * 41 = 236. It is never
 			// narrower than one icon, even if that overflows the control.
-			int sz = Math.Max(iks, Width - (n - 1) * (iks + od));
+			int sz = Math.Max(waska, Width - (n - 1) * (waska + od));
 			int x = 0;
 			// The x position depends on which tab is selected, so hit-testing and drawing must use
 			// the current value of wybrana.
-			for (int k = 0; k < i; k++) x += (k == wybrana ? sz : iks) + od;
-			return new Rectangle(x, 0, Math.Max(1, (i == wybrana ? sz : iks) - 1),
+			for (int k = 0; k < i; k++) x += (k == wybrana ? sz : waska) + od;
+			return new Rectangle(x, 0, Math.Max(1, (i == wybrana ? sz : waska) - 1),
 				Math.Max(1, Height - 1));
 		}
 
