@@ -184,12 +184,12 @@ namespace NORREMEX.UI
                 {
                     // A comma is turned into a dot so "1,5" and "1.5" both parse as 1.5 under the
                     // invariant culture.
-                    bool naz = double.TryParse(x.Replace(',', '.'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double xn);
-                    bool nbz = double.TryParse(y.Replace(',', '.'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double yn);
-                    if (naz && nbz) { return xn.CompareTo(yn); }
+                    bool xLiczba = double.TryParse(x.Replace(',', '.'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double xn);
+                    bool yLiczba = double.TryParse(y.Replace(',', '.'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double yn);
+                    if (xLiczba && yLiczba) { return xn.CompareTo(yn); }
                     // When only one side is numeric, numbers come first; flipping for descending
                     // order moves them to the end.
-                    if (naz != nbz) { return naz ? -1 : 1; }   // liczby przed tekstem
+                    if (xLiczba != yLiczba) { return xLiczba ? -1 : 1; }   // liczby przed tekstem
                 }
                 return string.Compare(x, y, StringComparison.CurrentCultureIgnoreCase);
             }
@@ -686,7 +686,7 @@ namespace NORREMEX.UI
                     // the columns do not reach the right edge.
                     if (koniec >= r.Right) { return; }
                     using var g = Graphics.FromHwnd(Handle);
-                    using (var naglowek = new SolidBrush(Theme.Header)) { g.FillRectangle(naglowek, koniec, 0, r.Right - koniec, r.Bottom); }
+                    using (var tlo = new SolidBrush(Theme.Header)) { g.FillRectangle(tlo, koniec, 0, r.Right - koniec, r.Bottom); }
                 }
                 catch { }
             }
@@ -711,7 +711,7 @@ namespace NORREMEX.UI
 
         protected override void OnDrawColumnHeader(DrawListViewColumnHeaderEventArgs e)
         {
-            using (var naglowek = new SolidBrush(Theme.Header)) { e.Graphics.FillRectangle(naglowek, e.Bounds); }
+            using (var tlo = new SolidBrush(Theme.Header)) { e.Graphics.FillRectangle(tlo, e.Bounds); }
             using (var pen = new Pen(Theme.SiatkaNaglowek))
                 e.Graphics.DrawLine(pen, e.Bounds.Right - 2, e.Bounds.Top + 4, e.Bounds.Right - 2, e.Bounds.Bottom - 5);
             var flagi = e.Header.TextAlign == HorizontalAlignment.Center ? TextFormatFlags.HorizontalCenter
@@ -727,8 +727,8 @@ namespace NORREMEX.UI
                 opis = new Rectangle(opis.X + SzerAkcji, opis.Y, Math.Max(0, opis.Width - SzerAkcji), opis.Height);
             }
             opis.Inflate(-6, 0);
-            bool tej = e.ColumnIndex == sortKol;
-            if (tej)
+            bool sortowana = e.ColumnIndex == sortKol;
+            if (sortowana)
             {
                 // The sort triangle is 8x4 px before scaling, right-aligned, and points up when
                 // the sort is ascending. The space it takes is removed from the text area.
@@ -745,8 +745,8 @@ namespace NORREMEX.UI
                 e.Graphics.SmoothingMode = wygladzanie;
                 opis = new Rectangle(opis.X, opis.Y, Math.Max(0, opis.Width - s - Theme.Px(this, 4)), opis.Height);
             }
-            using (var tekst = new Font("Segoe UI", 7.5f, FontStyle.Bold))
-                TextRenderer.DrawText(e.Graphics, e.Header.Text.ToUpperInvariant(), tekst, opis, tej ? Theme.Text : Theme.TextDim, flagi | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPrefix | TextFormatFlags.EndEllipsis);
+            using (var czcionka = new Font("Segoe UI", 7.5f, FontStyle.Bold))
+                TextRenderer.DrawText(e.Graphics, e.Header.Text.ToUpperInvariant(), czcionka, opis, sortowana ? Theme.Text : Theme.TextDim, flagi | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPrefix | TextFormatFlags.EndEllipsis);
         }
 
         /// <summary>
@@ -774,7 +774,7 @@ namespace NORREMEX.UI
             if (e.ColumnIndex == 0 && akcje.Count > 0)
             {
                 int ak = Theme.Px(this, AkcjaSzer);
-                using (var ikany = new Font("Segoe MDL2 Assets", 9))
+                using (var ikony = new Font("Segoe MDL2 Assets", 9))
                 {
                     for (int i = 0; i < akcje.Count; i++)
                     {
@@ -783,7 +783,7 @@ namespace NORREMEX.UI
                         Color kolor = !Aktywna(i) ? Theme.Disabled
                             : e.ItemIndex == najWiersz && i == najAkcja ? akcje[i].Najechanie
                             : sel ? Color.White : Theme.TextDim;
-                        TextRenderer.DrawText(e.Graphics, akcje[i].Ikona, ikany, obl, kolor, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
+                        TextRenderer.DrawText(e.Graphics, akcje[i].Ikona, ikony, obl, kolor, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
                     }
                 }
                 Linia(e.Graphics, r.X + SzerAkcji, r.Top, r.Bottom - 1, sel);
@@ -818,9 +818,9 @@ namespace NORREMEX.UI
             string napis = e.SubItem.Text;
             if (e.ColumnIndex == 0 && Miniatura != null)
             {
-                int pole = Theme.Px(this, 4);
+                int margines = Theme.Px(this, 4);
                 int szer = Theme.Px(this, SzerMiniatury);
-                try { Miniatura(e.Graphics, new Rectangle(r.X + pole, r.Y + pole, szer - 2 * pole, r.Height - 2 * pole), e.ItemIndex, sel ? Color.White : Theme.Text); }
+                try { Miniatura(e.Graphics, new Rectangle(r.X + margines, r.Y + margines, szer - 2 * margines, r.Height - 2 * margines), e.ItemIndex, sel ? Color.White : Theme.Text); }
                 catch { }
                 r = new Rectangle(r.X + szer, r.Y, Math.Max(0, r.Width - szer), r.Height);
                 // The text is trimmed next to a thumbnail so leading padding does not push it away
