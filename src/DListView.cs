@@ -622,7 +622,7 @@ namespace NORREMEX.UI
             base.OnHandleCreated(e);
             // The image width is always 1. The image list is there only to set the row height,
             // scaled for DPI.
-            SmallImageList = new ImageList { ImageSize = new Size(WysokoscWiersza > 0 ? 1 : 1, Theme.Px(this, WysokoscWiersza > 0 ? WysokoscWiersza : 24)) };
+            SmallImageList = new ImageList { ImageSize = new Size(1, Theme.Px(this, WysokoscWiersza > 0 ? WysokoscWiersza : 24)) };
             if (Theme.JestCiemny) { try { SetWindowTheme(Handle, "DarkMode_Explorer", null); } catch { } }
             // A re-created list window comes with a new header window, so the old subclass is
             // released before the new one attaches.
