@@ -74,8 +74,8 @@ namespace NORREMEX.UI
 			if (e.Index < 0) return;
 			// The ComboBoxEdit state is the closed field, which is never highlighted.
 			bool sel = (e.State & DrawItemState.Selected) != 0 && (e.State & DrawItemState.ComboBoxEdit) == 0;
-			using (var t = new SolidBrush(sel ? Theme.Accent : Theme.Input))
-				e.Graphics.FillRectangle(t, e.Bounds);
+			using (var tlo = new SolidBrush(sel ? Theme.Accent : Theme.Input))
+				e.Graphics.FillRectangle(tlo, e.Bounds);
 			// Icons are drawn only in the open list. The field's mark comes from OnPaint.
 			if (Znaki != null && (e.State & DrawItemState.ComboBoxEdit) == 0) RysujZIkona(e, sel);
 			else DrawContent(e, sel ? Color.White : Theme.Text);
