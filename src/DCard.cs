@@ -107,9 +107,9 @@ namespace NORREMEX.UI
 			bool znakWidoczny = !string.IsNullOrEmpty(Znak) || RysunekZnaku != null;
 			if (znakWidoczny)
 			{
-				int r = Theme.Px(this, 16);
+				int bok = Theme.Px(this, 16);
 				int wysN = Theme.Px(this, HeaderH);
-				var zr = new Rectangle(lewo - Theme.Px(this, 2), (wysN - r) / 2 + Theme.Px(this, 1), r, r);
+				var zr = new Rectangle(lewo - Theme.Px(this, 2), (wysN - bok) / 2 + Theme.Px(this, 1), bok, bok);
 				// The drawing delegate takes precedence over the Znak text.
 				if (RysunekZnaku != null) RysunekZnaku(g, zr, Theme.AkcentIkony);
 				else Theme.RysujZnak(g, zr, Znak, false, Theme.AkcentIkony, 10.5f);
