@@ -793,14 +793,14 @@ namespace NORREMEX.UI
             // whole column, so the thumbnail and text are never drawn there.
             if (e.ColumnIndex == 0 && KolumnaWyboru)
             {
-                bool tak = Obraz(e.Item) == 1;
+                bool zaznaczone = Obraz(e.Item) == 1;
                 int d = Theme.Px(this, 14);
                 var pole = new Rectangle(wiersz.X + (wiersz.Width - d) / 2, wiersz.Y + (wiersz.Height - d) / 2, d, d);
                 // zaznaczone pole wyroznione wypelnieniem
                 Theme.Box(e.Graphics, pole, Theme.Px(this, 3),
-                    tak ? (sel ? Color.White : Theme.Accent) : Theme.Input,
-                    tak ? (sel ? Color.White : Theme.Accent) : (sel ? Color.White : Theme.Border));
-                if (tak)
+                    zaznaczone ? (sel ? Color.White : Theme.Accent) : Theme.Input,
+                    zaznaczone ? (sel ? Color.White : Theme.Accent) : (sel ? Color.White : Theme.Border));
+                if (zaznaczone)
                 {
                     e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
                     using (var fajka = new Pen(sel ? Theme.Accent : Color.White, Math.Max(1.6f, d / 7f)))
