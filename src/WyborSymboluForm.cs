@@ -80,7 +80,7 @@ namespace NORREMEX.UI
 			Zatwierdz = brOk;
 			foreach (var c in new Control[] { brOk, brDziennik })
 			{
-				ZglosKlik(c);
+				Click(c);
 			}
 
 			// Zmiana rozmiaru okna.
@@ -106,7 +106,7 @@ namespace NORREMEX.UI
 			}
 		}
 
-		private void ZglosKlik(Control c)
+		private void Click(Control c)
 		{
 			c.Click += (_, _) =>
 			{
