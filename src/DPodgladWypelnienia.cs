@@ -206,10 +206,10 @@ namespace NORREMEX.UI
                 var czas = File.GetLastWriteTimeUtc(sciezka);
                 // The cache entry is reused only while the file's write time is unchanged; a
                 // rewritten file is parsed again and replaces the entry.
-                if (wzory.TryGetValue(sciezka, out var was) && was.Item1 == czas) return was.Item2;
+                if (wzory.TryGetValue(sciezka, out var wpis) && wpis.Item1 == czas) return wpis.Item2;
 
                 var r = new List<Rodzina>();
-                bool zwykly = false;
+                bool wDefinicji = false;
                 foreach (var s in File.ReadAllLines(sciezka))
                 {
                     var w = s.Trim();
@@ -221,8 +221,8 @@ namespace NORREMEX.UI
                     if (w[0] == '*')
                     {
                         // Czytana jest tylko pierwsza definicja w pliku.
-                        if (zwykly) break;
-                        zwykly = true;
+                        if (wDefinicji) break;
+                        wDefinicji = true;
                         continue;
                     }
                     var p = w.Split(',');
@@ -335,11 +335,11 @@ namespace NORREMEX.UI
                 {
                     // The previous clip is saved and restored so the outline and arrow drawn
                     // afterwards are not cut to the area.
-                    using (var wyjscie = g.Clip)
+                    using (var poprzedni = g.Clip)
                     {
                         g.SetClip(gp);
                         RysujWzor(g, w);
-                        g.Clip = wyjscie;
+                        g.Clip = poprzedni;
                     }
                 }
 
@@ -351,31 +351,31 @@ namespace NORREMEX.UI
             // Kierunek ukladania wzoru.
             if (kierunek != null && nowa.Count == 0)
             {
-                using (var pen = new Pen(Theme.Accent, MinOdstepWzoru) { DashStyle = DashStyle.Dash })
+                using (var pen = new Pen(Theme.Accent, 1.5f) { DashStyle = DashStyle.Dash })
                 {
                     var kp = Array.ConvertAll(kierunek, E);
                     g.DrawLines(pen, kp);
                     // grot strzalki na ostatnim punkcie
                     var a = kp[kp.Length - 2]; var b = kp[kp.Length - 1];
-                    double dl = Math.Atan2(b.Y - a.Y, b.X - a.X);
-                    using (var gp = new Pen(Theme.Accent, 1.5f))
+                    double kat = Math.Atan2(b.Y - a.Y, b.X - a.X);
+                    using (var grot = new Pen(Theme.Accent, 1.5f))
                         for (int s = -1; s <= 1; s += 2)
-                            g.DrawLine(gp, b, new PointF(
-                                (float)(b.X - 9 * Math.Cos(dl + s * 0.45)),
-                                (float)(b.Y - 9 * Math.Sin(dl + s * 0.45))));
+                            g.DrawLine(grot, b, new PointF(
+                                (float)(b.X - 9 * Math.Cos(kat + s * 0.45)),
+                                (float)(b.Y - 9 * Math.Sin(kat + s * 0.45))));
                 }
             }
 
             using (var pen = new Pen(Theme.Text, 1.4f))
             using (var zaznaczony = new Pen(Theme.Accent, 3.2f) { StartCap = LineCap.Round, EndCap = LineCap.Round })
-            using (var podSrodkiem = new Pen(Color.FromArgb(150, Theme.Accent), 3.2f) { StartCap = LineCap.Round, EndCap = LineCap.Round })
+            using (var najechany = new Pen(Color.FromArgb(150, Theme.Accent), 3.2f) { StartCap = LineCap.Round, EndCap = LineCap.Round })
             {
                 for (int i = 0; i < boki.Count; i++)
                     g.DrawLines(pen, Array.ConvertAll(boki[i], E));
                 // The hovered side is drawn before the selected ones, so a selected side under the
                 // cursor keeps the stronger selection colour.
                 if (klikalne && podBokiem >= 0 && podBokiem < boki.Count)
-                    g.DrawLines(podSrodkiem, Array.ConvertAll(boki[podBokiem], E));
+                    g.DrawLines(najechany, Array.ConvertAll(boki[podBokiem], E));
                 foreach (int k in wybrane)
                     if (k >= 0 && k < boki.Count)
                         g.DrawLines(zaznaczony, Array.ConvertAll(boki[k], E));
@@ -450,7 +450,7 @@ namespace NORREMEX.UI
                 double ca = Math.Cos(da), sa = Math.Sin(da);
                 double rnx = -sa, rny = ca;
                 // Poczatek rodziny: punkt bazowy plus jej przesuniecie w skali.
-                double bx = poczX + r.X * skalaWzoru, by_ = poczY + r.Y * skalaWzoru;
+                double bx = poczX + r.X * skalaWzoru, by = poczY + r.Y * skalaWzoru;
                 // Przesuniecie miedzy kolejnymi liniami rodziny (Dx wzdluz, Dy w poprzek).
                 double osX = (r.Dx * ca + r.Dy * rnx) * skalaWzoru;
                 double osY = (r.Dx * sa + r.Dy * rny) * skalaWzoru;
@@ -477,7 +477,7 @@ namespace NORREMEX.UI
                     // the scaled signed Dy, giving which line indices can reach the box; negative
                     // Dy flips the sign, but taking both min and max of the four corners covers
                     // either order.
-                    double o = ((s.Item1 - bx) * rnx + (s.Item2 - by_) * rny) / (r.Dy * skalaWzoru);
+                    double o = ((s.Item1 - bx) * rnx + (s.Item2 - by) * rny) / (r.Dy * skalaWzoru);
                     mn = Math.Min(mn, o); mx = Math.Max(mx, o);
                 }
                 // One extra line on each side of the computed index range guards against rounding
@@ -485,7 +485,7 @@ namespace NORREMEX.UI
                 // overflow the index.
                 for (long i = (long)Math.Floor(mn) - 1; i <= (long)Math.Ceiling(mx) + 1; i++)
                 {
-                    double wb = bx + i * osX, wy = by_ + i * osY;
+                    double wx = bx + i * osX, wy = by + i * osY;
                     // With no dash lengths, or with dash lengths summing to zero, the line is
                     // drawn as one continuous segment between the extreme projections of the four
                     // box corners onto its direction.
@@ -494,10 +494,10 @@ namespace NORREMEX.UI
                         double t1 = double.MaxValue, t2 = double.MinValue;
                         foreach (var s in new[] { (minX, minY), (maxX, minY), (minX, maxY), (maxX, maxY) })
                         {
-                            double t = (s.Item1 - wb) * ca + (s.Item2 - wy) * sa;
+                            double t = (s.Item1 - wx) * ca + (s.Item2 - wy) * sa;
                             t1 = Math.Min(t1, t); t2 = Math.Max(t2, t);
                         }
-                        kr.Add((Ekran(wb + t1 * ca, wy + t1 * sa), Ekran(wb + t2 * ca, wy + t2 * sa)));
+                        kr.Add((Ekran(wx + t1 * ca, wy + t1 * sa), Ekran(wx + t2 * ca, wy + t2 * sa)));
                         if (++n > MaxKresek) break;
                         continue;
                     }
@@ -505,22 +505,22 @@ namespace NORREMEX.UI
                     double mt1 = double.MaxValue, mt2 = double.MinValue;
                     foreach (var s in new[] { (minX, minY), (maxX, minY), (minX, maxY), (maxX, maxY) })
                     {
-                        double t = (s.Item1 - wb) * ca + (s.Item2 - wy) * sa;
+                        double t = (s.Item1 - wx) * ca + (s.Item2 - wy) * sa;
                         mt1 = Math.Min(mt1, t); mt2 = Math.Max(mt2, t);
                     }
-                    // Powtorzenia wzoru kreskowego liczone od poczatku linii 'wb'.
+                    // Powtorzenia wzoru kreskowego liczone od poczatku linii 'wx'.
                     for (long s = (long)Math.Floor(mt1 / dlKreski) - 1; s <= (long)Math.Ceiling(mt2 / dlKreski); s++)
                     {
                         double ss = s * dlKreski;
                         foreach (double rozpietosc in r.Kreski)
                         {
-                            double any = Math.Abs(rozpietosc) * skalaWzoru;
+                            double dlugosc = Math.Abs(rozpietosc) * skalaWzoru;
                             // A zero-length entry is a dot, drawn one pixel long.
-                            double kreska = rozpietosc == 0 ? 1 / skala : any;
+                            double kreska = rozpietosc == 0 ? 1 / skala : dlugosc;
                             if (rozpietosc >= 0)
-                                kr.Add((Ekran(wb + ss * ca, wy + ss * sa),
-                                        Ekran(wb + (ss + kreska) * ca, wy + (ss + kreska) * sa)));
-                            ss += any;
+                                kr.Add((Ekran(wx + ss * ca, wy + ss * sa),
+                                        Ekran(wx + (ss + kreska) * ca, wy + (ss + kreska) * sa)));
+                            ss += dlugosc;
                         }
                         // The count grows by the number of dash entries per repetition, positive
                         // or not, so the MaxKresek limit is reached slightly early rather than
