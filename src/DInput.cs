@@ -63,7 +63,7 @@ namespace NORREMEX.UI
             };
             // The clear button shows or hides with the text length, so each change repaints.
             box.TextChanged += (s, e) => { OnTextChanged(e); if (Kasowanie) Invalidate(); };
-            box.KeyPress += (s, e) => Znak_(e);
+            box.KeyPress += (s, e) => FiltrujZnak(e);
             box.GotFocus += (s, e) => { Invalidate(); PoleFokus?.Invoke(this, EventArgs.Empty); };
             box.LostFocus += (s, e) => { Invalidate(); PoleBezFokusu?.Invoke(this, EventArgs.Empty); };
             Controls.Add(box);
@@ -108,7 +108,7 @@ namespace NORREMEX.UI
             return box.Text.Remove(box.SelectionStart, box.SelectionLength).Insert(box.SelectionStart, wstaw);
         }
 
-        void Znak_(KeyPressEventArgs e)
+        void FiltrujZnak(KeyPressEventArgs e)
         {
             // Control characters such as Backspace pass unchecked, so deleting always works.
             if (Liczby == TrybLiczb.Brak || char.IsControl(e.KeyChar)) return;
@@ -135,7 +135,7 @@ namespace NORREMEX.UI
 
         public HorizontalAlignment Wyrownanie { get { return box.TextAlign; } set { box.TextAlign = value; } }
 
-        public Font CzcionkaPola { set { box.Font = value; Layout2(); } }
+        public Font CzcionkaPola { set { box.Font = value; UlozPole(); } }
 
         public bool Haslo { get { return box.UseSystemPasswordChar; } set { box.UseSystemPasswordChar = value; } }
 
@@ -153,8 +153,8 @@ namespace NORREMEX.UI
             }
         }
 
-        protected override void OnFontChanged(EventArgs e) { box.Font = Font; base.OnFontChanged(e); Layout2(); }
-        protected override void OnResize(EventArgs e) { base.OnResize(e); Layout2(); }
+        protected override void OnFontChanged(EventArgs e) { box.Font = Font; base.OnFontChanged(e); UlozPole(); }
+        protected override void OnResize(EventArgs e) { base.OnResize(e); UlozPole(); }
         protected override void OnEnabledChanged(EventArgs e)
         {
             box.ForeColor = !Enabled ? Theme.Disabled : box.ReadOnly ? Theme.TextDim : Theme.Text;
@@ -163,14 +163,14 @@ namespace NORREMEX.UI
         }
         protected override void OnClick(EventArgs e) { box.Focus(); base.OnClick(e); }
 
-        public string Znak { get { return znak; } set { znak = value; Layout2(); Invalidate(); } }
+        public string Znak { get { return znak; } set { znak = value; UlozPole(); Invalidate(); } }
 
         public bool ZnakTekst { get; set; }
 
-        public string Jednostka { get { return jednostka; } set { jednostka = value; Layout2(); Invalidate(); } }
+        public string Jednostka { get { return jednostka; } set { jednostka = value; UlozPole(); Invalidate(); } }
 
         /// <summary>Przycisk wymazania tekstu po prawej.</summary>
-        public bool Kasowanie { get { return kasowanie; } set { kasowanie = value; Layout2(); Invalidate(); } }
+        public bool Kasowanie { get { return kasowanie; } set { kasowanie = value; UlozPole(); Invalidate(); } }
 
         /// <summary>
         /// The strip is reserved whenever Kasowanie is on, even while the button is hidden, so the
@@ -183,11 +183,11 @@ namespace NORREMEX.UI
         /// <summary>
         /// The hit area starts 3 px left of the strip and runs the full height.
         /// </summary>
-        bool WX(Point p) { return PokazX && p.X >= Width - SzerX - Theme.Px(this, 3); }
+        bool TrafiaX(Point p) { return PokazX && p.X >= Width - SzerX - Theme.Px(this, 3); }
 
         protected override void OnMouseMove(MouseEventArgs e)
         {
-            bool na = WX(e.Location);
+            bool na = TrafiaX(e.Location);
             if (na != nadX) { nadX = na; Cursor = na ? Cursors.Hand : Cursors.IBeam; Invalidate(); }
             base.OnMouseMove(e);
         }
@@ -200,7 +200,7 @@ namespace NORREMEX.UI
 
         protected override void OnMouseClick(MouseEventArgs e)
         {
-            if (e.Button == MouseButtons.Left && WX(e.Location)) { box.Text = ""; box.Focus(); }
+            if (e.Button == MouseButtons.Left && TrafiaX(e.Location)) { box.Text = ""; box.Focus(); }
             base.OnMouseClick(e);
         }
 
@@ -208,18 +208,18 @@ namespace NORREMEX.UI
         int SzerJednostki => string.IsNullOrEmpty(jednostka) ? 0
             : TextRenderer.MeasureText(jednostka, Font, Size.Empty, TextFormatFlags.NoPadding).Width + Theme.Px(this, 6);
 
-        void Layout2()
+        void UlozPole()
         {
             // Example, with Theme.Px giving 7 and 22: Width 200 with no sign or unit and Kasowanie
             // on gives a box width of 200 - 7 - 7 - 22 = 164.
-            int p = Theme.Px(this, 7), ztekstem = SzerZnaku > 0 ? SzerZnaku + Theme.Px(this, 2) : p;
-            box.Width = Math.Max(1, Width - ztekstem - p - SzerJednostki - SzerX);
+            int p = Theme.Px(this, 7), lewy = SzerZnaku > 0 ? SzerZnaku + Theme.Px(this, 2) : p;
+            box.Width = Math.Max(1, Width - lewy - p - SzerJednostki - SzerX);
             // The sample string with accents and descenders sets a height that does not clip
             // glyphs. It is capped at Height - 2 and then centred.
             int wys = TextRenderer.MeasureText("ĄjgyÓ|", box.Font, Size.Empty, TextFormatFlags.NoPadding).Height
                       + Theme.Px(this, 2);
             box.Height = Math.Max(1, Math.Min(wys, Height - 2));
-            box.Location = new Point(ztekstem, Math.Max(1, (Height - box.Height) / 2));
+            box.Location = new Point(lewy, Math.Max(1, (Height - box.Height) / 2));
         }
 
         protected override void OnPaint(PaintEventArgs e)
@@ -227,8 +227,8 @@ namespace NORREMEX.UI
             Graphics g = e.Graphics;
             g.Clear(Parent != null ? Parent.BackColor : Theme.Back);
             int pr = Theme.Px(this, 4);
-            Color bramka = box.Focused && !box.ReadOnly ? Theme.Accent : Theme.Border;
-            Theme.Box(g, new Rectangle(0, 0, Width - 1, Height - 1), pr, Theme.Input, bramka);
+            Color ramka = box.Focused && !box.ReadOnly ? Theme.Accent : Theme.Border;
+            Theme.Box(g, new Rectangle(0, 0, Width - 1, Height - 1), pr, Theme.Input, ramka);
             if (SzerZnaku > 0)
                 Theme.RysujZnak(g, new Rectangle(Theme.Px(this, 3), 0, SzerZnaku, Height),
                     znak, ZnakTekst, !Enabled ? Theme.Disabled : (KolorZnaku ?? Theme.AkcentIkony), 11f);
