@@ -70,15 +70,15 @@ namespace NORREMEX.UI
             g.Clear(tlo);
             var r = new Rectangle(0, 0, Width - 1, Height - 1);
             // Example: Height 25 gives radius 12, so both ends are full half-circles.
-            int licznik = (Height - 1) / 2;        // promien zaokraglenia = polowa wysokosci
-            Color tlo_, tekst;
+            int promien = (Height - 1) / 2;
+            Color wypelnienie, tekst;
             // Only the not-selected state sets a border color. The selected states pass
             // Color.Empty and rely on the tinted fill.
             Color ramka = Color.Empty;
             string znak, opis;
             if (!wskazany)
             {
-                tlo_ = tlo;
+                wypelnienie = tlo;
                 tekst = Theme.TextDim;
                 ramka = Theme.Border;
                 znak = null;
@@ -86,21 +86,21 @@ namespace NORREMEX.UI
             }
             else if (hover && Enabled)
             {
-                tlo_ = Theme.Mieszaj(tlo, Theme.Usun, 0.2f);
+                wypelnienie = Theme.Mieszaj(tlo, Theme.Usun, 0.2f);
                 tekst = Theme.Usun;
                 znak = ZnakUsun;
                 opis = TekstUsun;
             }
             else
             {
-                tlo_ = Theme.Mieszaj(tlo, Zielony, 0.2f);
+                wypelnienie = Theme.Mieszaj(tlo, Zielony, 0.2f);
                 tekst = Zielony;
                 znak = ZnakJest;
                 opis = TekstJest;
             }
             // Disabled changes only the text and glyph color. The state background tint stays.
             if (!Enabled) tekst = Theme.Disabled;
-            Theme.Box(g, r, licznik, tlo_, ramka);
+            Theme.Box(g, r, promien, wypelnienie, ramka);
             // Ikona i tekst wyosrodkowane jako para w poziomie kontrolki
             int zn = znak != null ? Theme.Px(this, 12) : 0;
             int odstep = znak != null ? Theme.Px(this, 5) : 0;
