@@ -36,8 +36,7 @@ namespace NORREMEX.UI
                     string n = Autodesk.AutoCAD.Colors.Color.FromColorIndex(ColorMethod.ByAci, (short)a).ColorNameForDisplay;
                     if (!string.IsNullOrWhiteSpace(n) && !char.IsDigit(n[0]))
                     {
-                        string pierwsza = char.ToUpper(n[0]) + n.Substring(1);
-                        return pierwsza;
+                        return char.ToUpper(n[0]) + n.Substring(1);
                     }
                 }
                 catch { }
