@@ -96,8 +96,7 @@ namespace NORREMEX.UI
             // kolejne pole stanu; przesuwa x za pole
             Rectangle Pole()
             {
-                int xBiezacy = x;
-                Rectangle rect = new Rectangle(xBiezacy, cy - szerPola / 2, szerPola, szerPola);
+                Rectangle rect = new Rectangle(x, cy - szerPola / 2, szerPola, szerPola);
                 x += szerPola + Theme.Px(this, 2);
                 return rect;
             }
@@ -112,8 +111,8 @@ namespace NORREMEX.UI
                 // Stan zablokowana/odblokowana = glyph (kłódka) w stałej kolumnie.
                 RysujStan(g, Pole(), w.Zablokowana ? ZnZablokowana : ZnOdblokowana, fIkona, w.Zablokowana ? fg : Theme.TextDim);
             }
-            int szerPrzec = Theme.Px(this, 11);
-            Rectangle plKoloru = new Rectangle(x + Theme.Px(this, 2), cy - szerPrzec / 2, szerPrzec, szerPrzec);
+            int bokProbki = Theme.Px(this, 11);
+            Rectangle plKoloru = new Rectangle(x + Theme.Px(this, 2), cy - bokProbki / 2, bokProbki, bokProbki);
             using (SolidBrush b = new SolidBrush(w.Kolor)) g.FillRectangle(b, plKoloru);
             using (Pen p = new Pen(Theme.Border)) g.DrawRectangle(p, plKoloru);
             x = plKoloru.Right + Theme.Px(this, 7);
