@@ -29,13 +29,13 @@ namespace NORREMEX.UI
             Color tlo = Parent?.BackColor ?? Theme.Back;
             g.Clear(tlo);
             const TextFormatFlags fl = TextFormatFlags.NoPrefix | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding;
-            int znak = Theme.Px(this, 14), odstep = Theme.Px(this, 5), pad = Theme.Px(this, 8);
+            int bokZnaku = Theme.Px(this, 14), odstep = Theme.Px(this, 5), pad = Theme.Px(this, 8);
             // The pill hugs the icon and caption, and is capped at the control's width.
-            int w = Math.Min(Width - 1, pad + znak + odstep + TextRenderer.MeasureText(g, Podpis, Font, Size.Empty, fl).Width + pad);
+            int w = Math.Min(Width - 1, pad + bokZnaku + odstep + TextRenderer.MeasureText(g, Podpis, Font, Size.Empty, fl).Width + pad);
             var r = new Rectangle(0, 0, w, Height - 1);
             Theme.Box(g, r, r.Height / 2, Theme.Mieszaj(tlo, Theme.Accent, hover ? 0.30f : 0.16f), Theme.Accent);
-            Theme.RysujZnak(g, new Rectangle(pad, 0, znak, Height), ZnakPobierz, false, Theme.AkcentIkony, 9f);
-            int x = pad + znak + odstep;
+            Theme.RysujZnak(g, new Rectangle(pad, 0, bokZnaku, Height), ZnakPobierz, false, Theme.AkcentIkony, 9f);
+            int x = pad + bokZnaku + odstep;
             TextRenderer.DrawText(g, Podpis, Font, new Rectangle(x, 0, Math.Max(1, w - x), Height), Theme.Text,
                 fl | TextFormatFlags.EndEllipsis);
         }
