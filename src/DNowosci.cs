@@ -76,9 +76,9 @@ namespace NORREMEX.UI
             try
             {
                 Wersja w = null; Wpis ost = null;
-                foreach (string radek in File.ReadAllLines(plik, Encoding.UTF8))
+                foreach (string wiersz in File.ReadAllLines(plik, Encoding.UTF8))
                 {
-                    string r = radek.TrimEnd();
+                    string r = wiersz.TrimEnd();
                     if (r.Trim().Length == 0) continue;
                     if (r.StartsWith("##"))
                     {
@@ -142,11 +142,11 @@ namespace NORREMEX.UI
             foreach (Wersja w in wersje)
             {
                 w.Y = y; y += P(NaglowekH) + P(OdstepWpisu);
-                foreach (Wpis e in w.Wpisy)
+                foreach (Wpis wpis in w.Wpisy)
                 {
-                    Size s = TextRenderer.MeasureText(e.Tekst, Font, new Size(SzerTekstu, int.MaxValue), fl);
-                    e.Y = y; e.H = Math.Max(P(18), s.Height);
-                    y += e.H + P(OdstepWpisu);
+                    Size s = TextRenderer.MeasureText(wpis.Tekst, Font, new Size(SzerTekstu, int.MaxValue), fl);
+                    wpis.Y = y; wpis.H = Math.Max(P(18), s.Height);
+                    y += wpis.H + P(OdstepWpisu);
                 }
                 y += P(OdstepWersji) - P(OdstepWpisu);
             }
@@ -227,18 +227,18 @@ namespace NORREMEX.UI
                 using (Pen p = new Pen(Theme.Border))
                     g.DrawLine(p, x, v + P(NaglowekH) - P(2), x2, v + P(NaglowekH) - P(2));
                 // wpisy
-                foreach (Wpis e2 in w.Wpisy)
+                foreach (Wpis wpis in w.Wpisy)
                 {
-                    int b = e2.Y - przew;
-                    if (b + e2.H < 0) continue;
+                    int b = wpis.Y - przew;
+                    if (b + wpis.H < 0) continue;
                     if (b > Height) break;
-                    Color kol = KolorRodzaju(e2.Rodzaj);
-                    Rectangle pl = new Rectangle(x, b + Math.Max(0, (Math.Min(e2.H, P(20)) - P(PlakietkaH)) / 2), P(PlakietkaW), P(PlakietkaH));
+                    Color kol = KolorRodzaju(wpis.Rodzaj);
+                    Rectangle pl = new Rectangle(x, b + Math.Max(0, (Math.Min(wpis.H, P(20)) - P(PlakietkaH)) / 2), P(PlakietkaW), P(PlakietkaH));
                     Theme.Box(g, pl, pl.Height / 2, Theme.Mieszaj(Theme.Input, kol, 0.22f), kol);
-                    TextRenderer.DrawText(g, NazwaRodzaju(e2.Rodzaj), FPlakietka, pl, kol,
+                    TextRenderer.DrawText(g, NazwaRodzaju(wpis.Rodzaj), FPlakietka, pl, kol,
                         TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPrefix);
-                    Rectangle ramka = new Rectangle(x + P(PlakietkaW) + P(PoPlakietce), b + P(1), SzerTekstu, e2.H);
-                    TextRenderer.DrawText(g, e2.Tekst, Font, ramka, Theme.Text, fl);
+                    Rectangle ramka = new Rectangle(x + P(PlakietkaW) + P(PoPlakietce), b + P(1), SzerTekstu, wpis.H);
+                    TextRenderer.DrawText(g, wpis.Tekst, Font, ramka, Theme.Text, fl);
                 }
             }
             g.ResetClip();
