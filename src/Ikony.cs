@@ -158,27 +158,27 @@ static class Ikony
     internal static void Ortogonalna(Graphics g, Rectangle r, Color c)
     {
         float k = r.Width / 24f;
-        PointF P(float bx, float by) => new PointF(r.X + bx * k, r.Y + by * k);
+        PointF P(float x, float y) => new PointF(r.X + x * k, r.Y + y * k);
         var old = g.SmoothingMode; g.SmoothingMode = SmoothingMode.AntiAlias;
         // odcinek ukośny — do niego prostopadła
-        float ax = 1.5f, ay = 13.5f, bx2 = 22.5f, by2 = 4.5f;
-        float dlug = (float)Math.Sqrt((bx2 - ax) * (bx2 - ax) + (by2 - ay) * (by2 - ay));
-        float jx = (bx2 - ax) / dlug, jy = (by2 - ay) / dlug; // wektor odcinka
+        float ax = 1.5f, ay = 13.5f, bx = 22.5f, by = 4.5f;
+        float dlug = (float)Math.Sqrt((bx - ax) * (bx - ax) + (by - ay) * (by - ay));
+        float jx = (bx - ax) / dlug, jy = (by - ay) / dlug; // wektor odcinka
         float nx = -jy, ny = jx;                              // kierunek prostopadły
         // The perpendicular meets the segment at its midpoint.
         float dl = 0.5f * dlug;                               // punkt podstawy prostopadłej
         float fx = ax + jx * dl, fy = ay + jy * dl;
         float sk = 9.5f;                                      // długość prostopadłej
-        float dx = fx + nx * sk, dy = fy + ny * sk;
+        float kx = fx + nx * sk, ky = fy + ny * sk;
         float rp = 2.6f;
         using (var p = new Pen(c, Math.Max(1.6f, 1.9f * k)))
-        { p.StartCap = p.EndCap = LineCap.Round; g.DrawLine(p, P(ax, ay), P(bx2, by2)); }
+        { p.StartCap = p.EndCap = LineCap.Round; g.DrawLine(p, P(ax, ay), P(bx, by)); }
         using (var p = new Pen(c, Math.Max(1.2f, 1.4f * k)))
         {
             p.StartCap = p.EndCap = LineCap.Round; p.LineJoin = LineJoin.Round;
             // The perpendicular stops rp short of its free end so it meets the edge of the
             // control-point circle rather than its centre.
-            g.DrawLine(p, P(fx, fy), P(dx - nx * rp, dy - ny * rp)); // prostopadła
+            g.DrawLine(p, P(fx, fy), P(kx - nx * rp, ky - ny * rp)); // prostopadła
             // znak kąta prostego w punkcie styku
             float kr = 3.6f;
             // The right-angle mark is a square of side kr with one corner at the foot. It is built
@@ -189,7 +189,7 @@ static class Ikony
                 P(fx - jx * kr + nx * kr, fy - jy * kr + ny * kr),
                 P(fx + nx * kr, fy + ny * kr),
             });
-            var ps = P(dx, dy);
+            var ps = P(kx, ky);
             g.DrawEllipse(p, ps.X - rp * k, ps.Y - rp * k, 2 * rp * k, 2 * rp * k); // punkt sterujący na swobodnym końcu
         }
         g.SmoothingMode = old;
@@ -384,8 +384,8 @@ static class Ikony
         float gr = Math.Max(1.6f, 2f * k);
         // As in MapaTekst, a wider stroke in the background colour under the cross separates it
         // from the box or sheet behind it.
-        foreach (var (kol, dodatek) in new[] { (tlo, gr + 2.4f * k), (c, gr) })
-            using (var p = new Pen(kol, dodatek) { StartCap = LineCap.Round, EndCap = LineCap.Round })
+        foreach (var (kol, grub) in new[] { (tlo, gr + 2.4f * k), (c, gr) })
+            using (var p = new Pen(kol, grub) { StartCap = LineCap.Round, EndCap = LineCap.Round })
             { g.DrawLine(p, P(x - h, y - h), P(x + h, y + h)); g.DrawLine(p, P(x - h, y + h), P(x + h, y - h)); }
     }
 
@@ -420,13 +420,13 @@ static class Ikony
         var old = g.SmoothingMode; g.SmoothingMode = SmoothingMode.AntiAlias;
         using (var p = new Pen(c, Math.Max(1f, k))) // kartka
         { var a = P(1.5f, 0.5f); g.DrawRectangle(p, a.X, a.Y, 10 * k, 15 * k); }
-        using (var ring = new SolidBrush(c))
+        using (var kropka = new SolidBrush(c))
         using (var linia = new Pen(c, Math.Max(1f, k)))
         {
             foreach (float yy in new[] { 3.5f, 6.5f, 9.5f, 12.5f })
             {
                 var ko = P(3.5f, yy - 0.75f);
-                g.FillRectangle(ring, ko.X, ko.Y, 1.5f * k, 1.5f * k); // kropki numeracji
+                g.FillRectangle(kropka, ko.X, ko.Y, 1.5f * k, 1.5f * k); // kropki numeracji
                 g.DrawLine(linia, P(6, yy), P(9.5f, yy));
             }
         }
@@ -602,10 +602,10 @@ static class Ikony
                 // The centre lies R below a point at 32% of the height, so the top of the arc sits
                 // at that 32% line.
                 float yc = r.Y + r.Height * 0.32f + R;
-                // polht is the half-angle the chord subtends, about 53.8° here. The arc is drawn
+                // polKata is the half-angle the chord subtends, about 53.8° here. The arc is drawn
                 // symmetrically about 270°, which points straight up in GDI+'s clockwise angles.
-                float polht = (float)(Math.Asin(szer / 2 / R) * 180 / Math.PI);
-                g.DrawArc(p, cx - R, yc - R, 2 * R, 2 * R, 270 - polht, 2 * polht);
+                float polKata = (float)(Math.Asin(szer / 2 / R) * 180 / Math.PI);
+                g.DrawArc(p, cx - R, yc - R, 2 * R, 2 * R, 270 - polKata, 2 * polKata);
                 // yEnd is the height of the chord ends, found by Pythagoras from the same R and
                 // half-chord, so the dots land exactly on the arc ends.
                 float yEnd = yc - (float)Math.Sqrt(R * R - szer * szer / 4);
