@@ -76,7 +76,7 @@ namespace NORREMEX.UI
                 { "Form-StartTimer", Fun(2, a => { var f = F(a[0]); if (f != null) f.StartTimer(Int(a[1])); return null; }) },
                 { "Form-StopTimer",  Fun(1, a => { var f = F(a[0]); if (f != null) f.StopTimer(); return null; }) },
 
-                { "Control-GetText",    Fun(1, a => { var c = C(a[0]); return c == null ? (object)null : c.Text; }) },
+                { "Control-GetText",    Fun(1, a => { var c = C(a[0]); return c == null ? null : c.Text; }) },
                 { "Control-SetText",    Fun(2, a => {
                     // Setting Text to the value it already has raises no TextChanged in Windows
                     // Forms. The branch below therefore fires OnUpdate by hand, so the script
@@ -89,21 +89,21 @@ namespace NORREMEX.UI
                     else
                         c.Text = s;
                     return null; }) },
-                { "Control-GetCaption",  Fun(1, a => { var c = C(a[0]); return c == null ? (object)null : c.Text; }) },
+                { "Control-GetCaption",  Fun(1, a => { var c = C(a[0]); return c == null ? null : c.Text; }) },
                 { "Control-SetCaption", Fun(2, a => { var c = C(a[0]); if (c != null) c.Text = Str(a[1]); return null; }) },
                 { "Control-GetValue",   Fun(1, a => {
                     var c = C(a[0]);
                     // Check boxes and radio buttons report 1 or 0 as integers rather than T/nil.
-                    if (c is CheckBox) return ((CheckBox)c).Checked ? 1 : 0;
-                    if (c is RadioButton) return ((RadioButton)c).Checked ? 1 : 0;
-                    if (c is DSpin) return ((DSpin)c).Value;
-                    if (c is DTabStrip) return ((DTabStrip)c).Wybrana;
-                    return c == null ? (object)null : c.Text; }) },
+                    if (c is CheckBox chk) return chk.Checked ? 1 : 0;
+                    if (c is RadioButton rbt) return rbt.Checked ? 1 : 0;
+                    if (c is DSpin sp) return sp.Value;
+                    if (c is DTabStrip ts) return ts.Wybrana;
+                    return c == null ? null : c.Text; }) },
                 { "Control-SetValue",   Fun(2, a => {
                     var c = C(a[0]);
-                    if (c is CheckBox) ((CheckBox)c).Checked = Bool(a[1]);
-                    else if (c is RadioButton) ((RadioButton)c).Checked = Bool(a[1]);
-                    else if (c is DSpin) ((DSpin)c).Value = Int(a[1]);
+                    if (c is CheckBox chk) chk.Checked = Bool(a[1]);
+                    else if (c is RadioButton rbt) rbt.Checked = Bool(a[1]);
+                    else if (c is DSpin sp) sp.Value = Int(a[1]);
                     else if (c != null) c.Text = Str(a[1]); return null; }) },
                 { "Control-SetEnabled", Fun(2, a => { var c = C(a[0]); if (c != null) c.Enabled = Bool(a[1]); return null; }) },
                 { "Control-SetVisible", Fun(2, a => {
@@ -174,7 +174,7 @@ namespace NORREMEX.UI
                         }
                     return null; }) },
 
-                { "ImageComboBox-GetCurSel", Fun(1, a => { var ci = C(a[0]) as ColorCombo; if (ci != null) return (int?)ci.Aci - 1;
+                { "ImageComboBox-GetCurSel", Fun(1, a => { var ci = C(a[0]) as ColorCombo; if (ci != null) return ci.Aci - 1;
                                                            var c = C(a[0]) as ComboBox; return c == null ? (object)null : c.SelectedIndex; }) },
                 { "ImageComboBox-SetCurSel", Fun(2, a => { var ci = C(a[0]) as ColorCombo;
                                                            if (ci != null) { ci.Aci = Int(a[1]) + 1; return null; }
@@ -189,8 +189,8 @@ namespace NORREMEX.UI
                     if (lv != null) lv.Items.Clear();
                     if (dl != null) dl.ZglosZmiane();
                     return null; }) },
-                { "ListView-GetCount", Fun(1, a => { var lv = C(a[0]) as ListView; return lv == null ? (object)0 : lv.Items.Count; }) },
-                { "ListView-GetSelCount", Fun(1, a => { var lv = C(a[0]) as ListView; return lv == null ? (object)0 : lv.SelectedIndices.Count; }) },
+                { "ListView-GetCount", Fun(1, a => { var lv = C(a[0]) as ListView; return lv == null ? 0 : lv.Items.Count; }) },
+                { "ListView-GetSelCount", Fun(1, a => { var lv = C(a[0]) as ListView; return lv == null ? 0 : lv.SelectedIndices.Count; }) },
                 { "ListView-GetSelectedNths", Fun(1, a => {
                     var lv = C(a[0]) as ListView;
                     if (lv == null || lv.SelectedIndices.Count == 0) return null;
@@ -222,7 +222,7 @@ namespace NORREMEX.UI
                     var lv = C(a[0]) as ListView; if (lv == null) return null;
                     int i = Int(a[1]);
                     // Out-of-range rows report image 0.
-                    return (object)(i >= 0 && i < lv.Items.Count ? DListView.Obraz(lv.Items[i]) : 0); }) },
+                    return i >= 0 && i < lv.Items.Count ? DListView.Obraz(lv.Items[i]) : 0; }) },
                 { "ListView-SetItemImage", Fun(4, a => { var lv = C(a[0]) as ListView;
                     if (lv != null) { var dl = lv as DListView; if (dl != null) dl.UstawObraz(Int(a[1]), Int(a[3]));
                                       else if (Int(a[1]) >= 0 && Int(a[1]) < lv.Items.Count) lv.Items[Int(a[1])].Tag = Int(a[3]); }
@@ -280,22 +280,22 @@ namespace NORREMEX.UI
 
                 { "Tree-Clear", Fun(1, a => { var t = C(a[0]) as ListView; if (t != null) { var dl = t as DListView; if (dl != null) dl.Paczka(); t.Items.Clear(); if (dl != null) dl.ZglosZmiane(); } return null; }) },
                 { "Tree-AddParent", Fun(2, a => { var t = C(a[0]) as ListView; if (t == null) return null; var dl = t as DListView; if (dl != null) dl.Paczka();
-                    int gl = 0; bool buf = false;
+                    int gl = 0; bool pierwszyAtom = false;
                     // A single text argument is added as one item.
                     if (a.Length == 2 && a[1].TypeCode == (short)LispDataType.Text) t.Items.Add(new ListViewItem(Str(a[1])) { Tag = 0 });
                     for (int n = 1; n < a.Length; n++)
                     {
                         var c = (LispDataType)a[n].TypeCode;
                         // From lists, only the first atom of each depth-2 list becomes an item;
-                        // buf is cleared after that atom.
-                        if (c == LispDataType.ListBegin) { gl++; buf = gl == 2; }
+                        // pierwszyAtom is cleared after that atom.
+                        if (c == LispDataType.ListBegin) { gl++; pierwszyAtom = gl == 2; }
                         else if (c == LispDataType.ListEnd) gl--;
-                        else if (buf) { t.Items.Add(new ListViewItem(Str(a[n])) { Tag = 0 }); buf = false; }
+                        else if (pierwszyAtom) { t.Items.Add(new ListViewItem(Str(a[n])) { Tag = 0 }); pierwszyAtom = false; }
                     }
                     if (dl != null) dl.ZglosZmiane();
                     return null; }) },
-                { "Tree-GetSelectedItem", Fun(1, a => { var t = C(a[0]) as ListView; return t == null || t.SelectedItems.Count <= 0 ? (object)null : t.SelectedItems[0].Text; }) },
-                { "Tree-GetItemLabel", Fun(2, a => a[1].TypeCode != (short)LispDataType.Text ? (object)null : Str(a[1])) },
+                { "Tree-GetSelectedItem", Fun(1, a => { var t = C(a[0]) as ListView; return t == null || t.SelectedItems.Count <= 0 ? null : t.SelectedItems[0].Text; }) },
+                { "Tree-GetItemLabel", Fun(2, a => a[1].TypeCode != (short)LispDataType.Text ? null : Str(a[1])) },
 
                 { "ListView-SortTextItems", Fun(3, a => { var dl = C(a[0]) as DListView; if (dl != null) dl.Sortuj(Int(a[1]), Bool(a[2]), false); return null; }) },
                 { "ListView-SortNumericItems", Fun(3, a => { var dl = C(a[0]) as DListView; if (dl != null) dl.Sortuj(Int(a[1]), Bool(a[2]), true); return null; }) },
@@ -320,7 +320,7 @@ namespace NORREMEX.UI
                     // The returned value is the index of the last item, which is where the new
                     // item sits after Add.
                     return lv.Items.Count - 1; }) },
-                { "ListView-GetCurSel", Fun(1, a => { var lv = C(a[0]) as ListView; return (object)(lv != null && lv.SelectedIndices.Count > 0 ? lv.SelectedIndices[0] : -1); }) },
+                { "ListView-GetCurSel", Fun(1, a => { var lv = C(a[0]) as ListView; return lv != null && lv.SelectedIndices.Count > 0 ? lv.SelectedIndices[0] : -1; }) },
                 { "ListView-GetRowItems", Fun(2, a => {
                     // teksty kolumn wiersza; numer spoza zakresu daje puste teksty, po jednym na kolumnę
                     var lv = C(a[0]) as ListView; if (lv == null) return null;
@@ -335,7 +335,7 @@ namespace NORREMEX.UI
                         for (int n = 0; n < lv.Columns.Count; n++)
                             l.Add("");
                     return List(l); }) },
-                { "ListView-GetColumnCount", Fun(1, a => { var lv = C(a[0]) as ListView; return lv == null ? (object)0 : lv.Columns.Count; }) },
+                { "ListView-GetColumnCount", Fun(1, a => { var lv = C(a[0]) as ListView; return lv == null ? 0 : lv.Columns.Count; }) },
                 { "ListView-AddColumns", Fun(1, a => {
                     var lv = C(a[0]) as ListView; if (lv == null) return null;
                     // szerokości podane dla 96 dpi przeliczane na DPI kontrolki
