@@ -185,8 +185,7 @@ namespace NORREMEX.UI
             }
             catch (Exception ex)
             {
-                var blad = Opis(ex);
-                return blad;
+                return Opis(ex);
             }
         }
 
@@ -245,7 +244,7 @@ namespace NORREMEX.UI
             }))
             using (var odp = (HttpWebResponse)req.GetResponse())
             using (var strumien = odp.GetResponseStream())
-            using (var out_ = File.Create(cel))
+            using (var zapis = File.Create(cel))
             {
                 long suma = odp.ContentLength; // -1 gdy serwer nie podał rozmiaru
                 long pobrano = 0;
@@ -255,7 +254,7 @@ namespace NORREMEX.UI
                 while ((n = strumien.Read(bufor, 0, bufor.Length)) > 0)
                 {
                     tok.ThrowIfCancellationRequested();
-                    out_.Write(bufor, 0, n);
+                    zapis.Write(bufor, 0, n);
                     pobrano += n;
                     // postęp co ~0,1 s (i na końcu), a nie po każdym kawałku
                     if (postep != null && Environment.TickCount - ostatnio > 100)
