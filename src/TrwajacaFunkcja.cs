@@ -79,7 +79,7 @@ namespace NORREMEX.UI
             try
             {
                 Document doc = Application.DocumentManager.MdiActiveDocument;
-                if (doc == (Document)null || aktywny == null || aktywny.IsDisposed)
+                if (doc == null || aktywny == null || aktywny.IsDisposed)
                 {
                     Zakoncz();
                     return;
@@ -133,8 +133,8 @@ namespace NORREMEX.UI
             try
             {
                 DocumentCollection dm = Application.DocumentManager;
-                foreach (object o in dm)
-                    PodepnijRysunek((Document)o);
+                foreach (Document d in dm)
+                    PodepnijRysunek(d);
                 dm.DocumentCreated += (s, e) => PodepnijRysunek(e.Document);
             }
             catch { }
@@ -144,7 +144,7 @@ namespace NORREMEX.UI
         {
             try
             {
-                if (d != (Document)null)
+                if (d != null)
                     d.LispWillStart += PrzyStarcieLisp;
             }
             catch { }
@@ -189,10 +189,10 @@ namespace NORREMEX.UI
 
             // Search starts after "(C:", i.e. index 3; for "(C:B_01 x)" it finds the space at 7
             // and returns "B_01".
-            int q = linia.IndexOfAny(new[] { ')', ' ', '\t' }, 3);
-            string n = q < 0 ? linia.Substring(3) : linia.Substring(3, q - 3);
+            int koniec = linia.IndexOfAny(new[] { ')', ' ', '\t' }, 3);
+            string nazwa = koniec < 0 ? linia.Substring(3) : linia.Substring(3, koniec - 3);
             // A bare "(C:)" gives an empty name, which counts as no command.
-            return n.Length == 0 ? null : n;
+            return nazwa.Length == 0 ? null : nazwa;
         }
     }
 }
