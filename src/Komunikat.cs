@@ -109,32 +109,32 @@ namespace NORREMEX.UI
                 .Trim('\n', ' ');
 
             // Wysokość tekstu z dokładnym pomiarem (wszystkie nowe wiersze, dokładnie zawijanie).
-            int prawaKolA = P(Margines) + P(Ikona) + P(12);
-            int szerTekstu = P(Szer) - prawaKolA - P(Margines);
+            int kolumnaTekstu = P(Margines) + P(Ikona) + P(12);
+            int szerTekstu = P(Szer) - kolumnaTekstu - P(Margines);
             var rozmiarTekstu = TextRenderer.MeasureText(tekst, Font,
                 new Size(szerTekstu, int.MaxValue),
                 TextFormatFlags.NoPrefix | TextFormatFlags.WordBreak);
             // The panel is at least as tall as the icon even for one-line or empty text.
             int wys = Math.Max(P(Ikona), rozmiarTekstu.Height);
 
-            int stopka = P(Margines) * 2 + wys;
+            int wysPanelu = P(Margines) * 2 + wys;
             var panel = new Panel { BackColor = Theme.Card, Location = Point.Empty,
-                Size = new Size(P(Szer), stopka) };
+                Size = new Size(P(Szer), wysPanelu) };
             var ikona = new Label { AutoSize = false, Location = new Point(P(Margines), P(Margines)),
                 Size = new Size(P(Ikona), P(Ikona)), BackColor = Theme.Card };
             ikona.Paint += (s, e) => Theme.RysujZnak(e.Graphics, ikona.ClientRectangle,
                 znak, false, kolor, 20F);
 
-            var text = new DLabel
+            var tresc = new DLabel
             {
                 Zawijaj = true, AutoSize = false, Text = tekst,
                 ForeColor = Theme.Text, BackColor = Theme.Card,
-                Location = new Point(prawaKolA, P(Margines) + Math.Max(0, (P(Ikona) - rozmiarTekstu.Height) / 2)),
+                Location = new Point(kolumnaTekstu, P(Margines) + Math.Max(0, (P(Ikona) - rozmiarTekstu.Height) / 2)),
                 Size = new Size(szerTekstu, rozmiarTekstu.Height + P(4)),
             };
 
             panel.Controls.Add(ikona);
-            panel.Controls.Add(text);
+            panel.Controls.Add(tresc);
             Controls.Add(panel);
 
             // Przyciski w stopce, prawym dolnym rogu (pogrubiony wyróżniony = domyślny, Enter).
@@ -229,16 +229,16 @@ namespace NORREMEX.UI
             // The dialog's own fonts (the form's and the bold default button's) go with it.
             using (f.Font) using (((Control)f.AcceptButton).Font) using (f)
             {
-                IntPtr s = IntPtr.Zero;
-                // When the main window cannot be read, s stays zero, the position is left
+                IntPtr glowne = IntPtr.Zero;
+                // When the main window cannot be read, glowne stays zero, the position is left
                 // unchanged and the dialog gets no owner.
-                try { s = Autodesk.AutoCAD.ApplicationServices.Core.Application.MainWindow.Handle; } catch { }
-                if (s != IntPtr.Zero && GetWindowRect(s, out var rs))
+                try { glowne = Autodesk.AutoCAD.ApplicationServices.Core.Application.MainWindow.Handle; } catch { }
+                if (glowne != IntPtr.Zero && GetWindowRect(glowne, out var ramka))
                 {
-                    var work = Screen.FromHandle(s).WorkingArea;
+                    var work = Screen.FromHandle(glowne).WorkingArea;
                     var rozm = f.SizeFromClientSize(f.ClientSize);
-                    int x = (rs.Left + rs.Right - rozm.Width) / 2;
-                    int y = (rs.Top + rs.Bottom - rozm.Height) / 2;
+                    int x = (ramka.Left + ramka.Right - rozm.Width) / 2;
+                    int y = (ramka.Top + ramka.Bottom - rozm.Height) / 2;
                     // The box is centred on the main window and then clamped to the working area
                     // of that screen, so it is never placed off screen.
                     f.Location = new Point(
@@ -246,7 +246,7 @@ namespace NORREMEX.UI
                         Math.Max(work.Top, Math.Min(y, work.Bottom - rozm.Height)));
                 }
                 try { Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(
-                    s != IntPtr.Zero ? new Wlasciciel(s) : null, f, false); }
+                    glowne != IntPtr.Zero ? new Wlasciciel(glowne) : null, f, false); }
                 catch { f.ShowDialog(); }
                 return f.wynik;
             }
