@@ -27,7 +27,7 @@ namespace NORREMEX.UI
 
             // Początkowy folder i plik: podana ścieżka, a bez niej folder bieżącego rysunku.
             string poczatek = null;
-            string wstepuj = null;
+            string plikPoczatkowy = null;
             try
             {
                 string reczna = (domyslna ?? "").Trim().Trim('"');
@@ -46,7 +46,7 @@ namespace NORREMEX.UI
                         if (!string.IsNullOrEmpty(nadfolder) && System.IO.Directory.Exists(nadfolder))
                         {
                             poczatek = nadfolder;
-                            wstepuj = System.IO.Path.GetFileName(reczna);
+                            plikPoczatkowy = System.IO.Path.GetFileName(reczna);
                         }
                     }
                 }
@@ -88,7 +88,7 @@ namespace NORREMEX.UI
                 dlg.RestoreDirectory = true;
 
                 if (!string.IsNullOrEmpty(poczatek)) dlg.InitialDirectory = poczatek;
-                if (!string.IsNullOrEmpty(wstepuj)) dlg.FileName = wstepuj;
+                if (!string.IsNullOrEmpty(plikPoczatkowy)) dlg.FileName = plikPoczatkowy;
 
                 // Okno nadrzędne: AutoCAD – dialog nie chowa się za główne okno.
                 IntPtr hwnd = IntPtr.Zero;
