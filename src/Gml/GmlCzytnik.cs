@@ -26,14 +26,14 @@ namespace NORREMEX.UI.Gml
         internal static GmlPlik Czytaj(string sciezka, bool zamienOsie)
         {
             var plik = new GmlPlik();
-            var set = new XmlReaderSettings
+            var ustawienia = new XmlReaderSettings
             {
                 DtdProcessing = DtdProcessing.Prohibit,
                 XmlResolver = null,
                 IgnoreComments = true,
                 IgnoreWhitespace = true
             };
-            using (var r = XmlReader.Create(sciezka, set))
+            using (var r = XmlReader.Create(sciezka, ustawienia))
             {
                 r.MoveToContent();
                 // Only the root is built by hand, and members are streamed one by one with
@@ -120,11 +120,11 @@ namespace NORREMEX.UI.Gml
             // Temporal GML elements are attribute values, not shapes. Without this
             // check they would hit the unsupported-geometry exception.
             if (lok == "TimeInstant" || lok == "TimePeriod") return;
-            int before = o.Czesci.Count;
+            int przed = o.Czesci.Count;
             Geometria(geo, o.Czesci, zamienOsie);
             // Only the parts added by this property are tagged with its name, which is
             // why the count is captured before the call.
-            for (int i = before; i < o.Czesci.Count; i++)
+            for (int i = przed; i < o.Czesci.Count; i++)
                 o.Czesci[i].Wlasciwosc = atr.Name.LocalName;
         }
 
@@ -250,7 +250,7 @@ namespace NORREMEX.UI.Gml
                 case "LinearRing":
                 case "LineStringSegment":
                 case "GeodesicString":
-                    Dolacz(w, Wspolrzedne(g, zamienOsie), null);
+                    Dolacz(w, Wspolrzedne(g, zamienOsie));
                     break;
                 case "Curve":
                     foreach (var s in g.Elements().Where(e => e.Name.LocalName == "segments"))
@@ -266,10 +266,10 @@ namespace NORREMEX.UI.Gml
                         ?.Elements().FirstOrDefault(JestGml);
                     if (baza != null)
                     {
-                        var tmp = new List<GmlWierzcholek>();
-                        Krzywa(baza, tmp, zamienOsie);
-                        if ((string)g.Attribute("orientation") == "-") tmp = Odwroc(tmp);
-                        Dolacz(w, tmp, null);
+                        var bazowe = new List<GmlWierzcholek>();
+                        Krzywa(baza, bazowe, zamienOsie);
+                        if ((string)g.Attribute("orientation") == "-") bazowe = Odwroc(bazowe);
+                        Dolacz(w, bazowe);
                     }
                     break;
                 case "Arc":
@@ -280,17 +280,17 @@ namespace NORREMEX.UI.Gml
                     // arc that follows it.
                     if (pkt.Count < 3 || pkt.Count % 2 == 0)
                         throw new FormatException("łuk musi mieć nieparzystą liczbę punktów (min. 3)");
-                    var seg2 = new List<GmlWierzcholek>();
+                    var luki = new List<GmlWierzcholek>();
                     // The mid points (odd indices) are used only to compute bulges and are not
                     // emitted. Example: 5 points give vertices 0, 2 and 4.
                     for (int i = 0; i + 2 < pkt.Count; i += 2)
                     {
                         var b = pkt[i];
                         b.Wypuklosc = Wypuklosc(pkt[i], pkt[i + 1], pkt[i + 2]);
-                        seg2.Add(b);
+                        luki.Add(b);
                     }
-                    seg2.Add(pkt[pkt.Count - 1]);
-                    Dolacz(w, seg2, null);
+                    luki.Add(pkt[pkt.Count - 1]);
+                    Dolacz(w, luki);
                     break;
                 case "Circle":
                     var trz = Wspolrzedne(g, zamienOsie);
@@ -306,7 +306,7 @@ namespace NORREMEX.UI.Gml
                     // circle. Example: centre (0,0), start (1,0) gives (-1,0).
                     var p2 = new GmlWierzcholek(2 * cx - trz[0].X, 2 * cy - trz[0].Y, trz[0].Z, znak);
                     // domknięcie pełnym półłukiem z powrotem do punktu startu
-                    Dolacz(w, new List<GmlWierzcholek> { p1, p2, new GmlWierzcholek(trz[0].X, trz[0].Y, trz[0].Z, 0) }, null);
+                    Dolacz(w, new List<GmlWierzcholek> { p1, p2, new GmlWierzcholek(trz[0].X, trz[0].Y, trz[0].Z, 0) });
                     break;
                 default:
                     throw new NotSupportedException("nieobsługiwany segment gml:" + g.Name.LocalName);
@@ -328,7 +328,7 @@ namespace NORREMEX.UI.Gml
             return wynik;
         }
 
-        private static void Dolacz(List<GmlWierzcholek> w, List<GmlWierzcholek> nowe, object _)
+        private static void Dolacz(List<GmlWierzcholek> w, List<GmlWierzcholek> nowe)
         {
             int start = 0;
             if (w.Count > 0 && nowe.Count > 0 &&
