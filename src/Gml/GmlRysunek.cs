@@ -76,7 +76,7 @@ namespace NORREMEX.UI.Gml
                 var warstwy = new Dictionary<string, ObjectId>(StringComparer.OrdinalIgnoreCase);
                 var nod = (DBDictionary)tr.GetObject(db.NamedObjectsDictionaryId, OpenMode.ForWrite);
                 var ngml = Slownik(tr, nod, Klucz);
-                var obslugi = Slownik(tr, ngml, "Obiekty");
+                var obiekty = Slownik(tr, ngml, "Obiekty");
                 // The file record is written before objects are processed, so even a load where
                 // every object is skipped replaces it.
                 ZapiszPlik(tr, ngml, plik, sciezka);
@@ -99,7 +99,7 @@ namespace NORREMEX.UI.Gml
                     if (o.JestPrezentacja)
                         klasa = ((o.ObiektPrzedstawiany != null && poId.TryGetValue(o.ObiektPrzedstawiany, out GmlObiekt przed)
                                     ? przed.Klasa : "PrezentacjaGraficzna") + SufiksOpisu);
-                    ObjectId warstwa = WarstwaObiektu(klasa, tr, ref lt, ref warstwy);
+                    ObjectId warstwa = WarstwaObiektu(klasa, tr, lt, warstwy);
 
                     // geometria obiektu
                     for (int i = 0; i < o.Czesci.Count; i++)
@@ -111,7 +111,7 @@ namespace NORREMEX.UI.Gml
                         // holding the full XML and counting as the object's carrier. Later parts
                         // get role 1, labels role 2 and leader lines role 3.
                         RysujElement(e, (short)(graficzny ? 0 : 1),
-                                     (short)cz.Rodzaj, i, ref elementow, ref warstwa, tr, ref ms, o, ref xml);
+                                     (short)cz.Rodzaj, i, ref elementow, warstwa, tr, ms, o, xml);
                         graficzny = false;
                     }
                     // etykiety, każda jako osobny element rysunku
@@ -121,7 +121,7 @@ namespace NORREMEX.UI.Gml
                         DBText txt = Tekst(et, TrescEtykiety(et, o, poId), op.WysTekstu, stopnie, db);
                         if (txt == null) continue;
                         RysujElement(txt, (short)(graficzny ? 0 : 2),
-                                     -1, i, ref elementow, ref warstwa, tr, ref ms, o, ref xml);
+                                     -1, i, ref elementow, warstwa, tr, ms, o, xml);
                         graficzny = false;
                         etykiet++;
                         if (et.Odnosnik != null)
@@ -129,7 +129,7 @@ namespace NORREMEX.UI.Gml
                             GmlWierzcholek wo = et.Odnosnik.Value;
                             var lin = new Line(new Point3d(et.Punkt.X, et.Punkt.Y, 0), new Point3d(wo.X, wo.Y, 0));
                             RysujElement(lin, 3, -1, i, ref elementow,
-                                         ref warstwa, tr, ref ms, o, ref xml);
+                                         warstwa, tr, ms, o, xml);
                         }
                     }
                     // Still true means no part or label produced an element. The object is then
@@ -140,7 +140,7 @@ namespace NORREMEX.UI.Gml
                         // nic graficznego: obiekt (lub etykieta bez tekstu) zostaje w słowniku
                         string klucz = KluczSlownika(o.GmlId ?? o.Klasa + "_" + Guid.NewGuid().ToString("N"));
                         var xr = new Xrecord { Data = Naglowek(o, Stan.ZBazy, 0, -1, 0, "", xml) };
-                        obslugi.SetAt(klucz, xr); tr.AddNewlyCreatedDBObject(xr, true);
+                        obiekty.SetAt(klucz, xr); tr.AddNewlyCreatedDBObject(xr, true);
                         zDanymi++;
                     }
                     else zNarysowanych++;
@@ -182,8 +182,8 @@ namespace NORREMEX.UI.Gml
             // presented object, or the object is not in this file, and then the label is not
             // drawn.
             if (string.IsNullOrEmpty(et.NazwaAtrybutu) || prez.ObiektPrzedstawiany == null ||
-                !poId.TryGetValue(prez.ObiektPrzedstawiany, out GmlObiekt dan)) return null;
-            var el = dan.Xml.Descendants().FirstOrDefault(e => e.Name.LocalName == et.NazwaAtrybutu && !e.HasElements);
+                !poId.TryGetValue(prez.ObiektPrzedstawiany, out GmlObiekt przedstawiany)) return null;
+            var el = przedstawiany.Xml.Descendants().FirstOrDefault(e => e.Name.LocalName == et.NazwaAtrybutu && !e.HasElements);
             if (el == null) return null;
             string w = el.Value.Trim();
             // identyfikator: tylko część po ostatniej kropce
@@ -193,7 +193,7 @@ namespace NORREMEX.UI.Gml
         }
 
         /// <summary>Element geometryczny rysunku: punkt albo polilinia; null, gdy linia ma mniej niż dwa wierzchołki.</summary>
-        private static Autodesk.AutoCAD.DatabaseServices.Entity Element(GmlCzesc cz)
+        private static Entity Element(GmlCzesc cz)
         {
             if (cz.Rodzaj == GmlRodzajCzesci.Punkt)
             {
@@ -277,7 +277,7 @@ namespace NORREMEX.UI.Gml
         }
 
         /// <summary>Zapis danych obiektu do słownika rozszerzeń elementu rysunku.</summary>
-        private static void ZapiszDane(Transaction tr, Autodesk.AutoCAD.DatabaseServices.Entity e, GmlObiekt o,
+        private static void ZapiszDane(Transaction tr, Entity e, GmlObiekt o,
                                        Stan stan, short rola, short rodzaj, int nr, string sygnatura, string xml)
         {
             if (e.ExtensionDictionary.IsNull) e.CreateExtensionDictionary();
@@ -330,7 +330,7 @@ namespace NORREMEX.UI.Gml
             var ms = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead);
             foreach (ObjectId oid in ms)
             {
-                if (!(tr.GetObject(oid, OpenMode.ForRead) is Autodesk.AutoCAD.DatabaseServices.Entity e)) continue;
+                if (!(tr.GetObject(oid, OpenMode.ForRead) is Entity e)) continue;
                 DaneObiektu d = Dane(tr, e);
                 // Only role 0 elements count, because every object has exactly one; labels and
                 // leaders share the gml:id and would add nothing.
@@ -355,7 +355,7 @@ namespace NORREMEX.UI.Gml
         }
 
         /// <summary>Dane GML elementu z jego słownika rozszerzeń; null, gdy element nie pochodzi z GML.</summary>
-        internal static DaneObiektu Dane(Transaction tr, Autodesk.AutoCAD.DatabaseServices.Entity e)
+        internal static DaneObiektu Dane(Transaction tr, Entity e)
         {
             if (e.ExtensionDictionary.IsNull) return null;
             if (!(tr.GetObject(e.ExtensionDictionary, OpenMode.ForRead) is DBDictionary slownik) || !slownik.Contains(Klucz)) return null;
@@ -393,7 +393,7 @@ namespace NORREMEX.UI.Gml
         }
 
         /// <summary>Znormalizowana sygnatura geometrii elementu: wierzchołki, punkt, tekst z pozycją albo odcinek.</summary>
-        internal static string Sygnatura(Autodesk.AutoCAD.DatabaseServices.Entity e)
+        internal static string Sygnatura(Entity e)
         {
             var sb = new StringBuilder();
             if (e is Polyline pl)
@@ -423,8 +423,8 @@ namespace NORREMEX.UI.Gml
 
         /// <summary>Dodanie elementu do przestrzeni modelu na warstwie obiektu i zapis jego danych GML; zwiększa licznik elementów.</summary>
         private static void RysujElement(Entity e, short rola, short rodzaj, int nr,
-                                         ref int elementy, ref ObjectId warstwa, Transaction tr,
-                                         ref BlockTableRecord ms, GmlObiekt o, ref string xml)
+                                         ref int elementy, ObjectId warstwa, Transaction tr,
+                                         BlockTableRecord ms, GmlObiekt o, string xml)
         {
             e.LayerId = warstwa;
             ms.AppendEntity(e);
@@ -440,7 +440,7 @@ namespace NORREMEX.UI.Gml
         };
 
         /// <summary>Warstwa o podanej nazwie; tworzona, gdy jej brak.</summary>
-        private static ObjectId WarstwaObiektu(string n, Transaction tr, ref LayerTable lt, ref Dictionary<string, ObjectId> warstwy)
+        private static ObjectId WarstwaObiektu(string n, Transaction tr, LayerTable lt, Dictionary<string, ObjectId> warstwy)
         {
             // The cache ignores case, matching layer name lookup. The layer table is upgraded to
             // write only when a layer has to be created.
