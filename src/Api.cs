@@ -151,11 +151,10 @@ namespace NORREMEX.UI
                 { "Control-SetList",        Fun(2, a => {
                     var cb = C(a[0]) as ComboBox;
                     if (cb == null) return null;
-                    string ost;
                     DCombo dc = cb as DCombo;
                     // The previous choice is taken before the items are cleared, because clearing
                     // resets Text and the selection.
-                    ost = dc != null ? dc.OstatniWybor : cb.Text;
+                    string ost = dc != null ? dc.OstatniWybor : cb.Text;
                     cb.BeginUpdate();
                     cb.Items.Clear();
                     // Argument 0 is the control. Only text arguments become items; numbers and
