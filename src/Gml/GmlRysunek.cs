@@ -326,7 +326,7 @@ namespace NORREMEX.UI.Gml
         /// <summary>Identyfikatory gml:id obiektów już zapisanych w rysunku.</summary>
         private static HashSet<string> IstniejaceId(Transaction tr, Database db)
         {
-            var id = new HashSet<string>(StringComparer.Ordinal);
+            var istniejace = new HashSet<string>(StringComparer.Ordinal);
             var ms = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForRead);
             foreach (ObjectId oid in ms)
             {
@@ -334,7 +334,7 @@ namespace NORREMEX.UI.Gml
                 DaneObiektu d = Dane(tr, e);
                 // Only role 0 elements count, because every object has exactly one; labels and
                 // leaders share the gml:id and would add nothing.
-                if (d != null && d.Rola == 0 && d.GmlId.Length > 0) id.Add(d.GmlId);
+                if (d != null && d.Rola == 0 && d.GmlId.Length > 0) istniejace.Add(d.GmlId);
             }
             // obiekty tylko-z-bazy stoją w słowniku, nie w przestrzeni modelu
             var nod = (DBDictionary)tr.GetObject(db.NamedObjectsDictionaryId, OpenMode.ForRead);
@@ -348,10 +348,10 @@ namespace NORREMEX.UI.Gml
                             TypedValue[] t = xr.Data.AsArray();
                             // Index 3 is the gml:id slot of the header written by Naglowek, so an
                             // empty string can also be added for objects that had no id.
-                            if (t.Length > 3) id.Add((string)t[3].Value);
+                            if (t.Length > 3) istniejace.Add((string)t[3].Value);
                         }
             }
-            return id;
+            return istniejace;
         }
 
         /// <summary>Dane GML elementu z jego słownika rozszerzeń; null, gdy element nie pochodzi z GML.</summary>
