@@ -36,7 +36,7 @@ namespace NORREMEX.UI
 
             var anuluj = Btn("TextButton2", 492, 436, 100, 32, "Anuluj");
             var import = Btn("TextButton1", 600, 436, 108, 32, "Importuj",
-                "Wczytaj zaznaczony plik do importu", ziel: true);
+                "Wczytaj zaznaczony plik do importu", primary: true);
             Anuluj = anuluj;
             // The first list resizes with the window. The second holds the buttons that follow the
             // lower edge.
@@ -88,7 +88,7 @@ namespace NORREMEX.UI
             Add<DInput>(new DInput { Haslo = true }, "TextBox2", 24, 112, 292, 28);
             var cz = Add<DCheck>(new DCheck(), "CheckBox1", 24, 150, 292, 22, "Zapamiętaj mnie");
             Tips.SetToolTip(cz, "Kolejne logowania bez podawania danych (logowanie automatyczne)");
-            var zaloguj = Btn("TextButton1", 208, 218, 120, 32, "Zaloguj", ziel: true);
+            var zaloguj = Btn("TextButton1", 208, 218, 120, 32, "Zaloguj", primary: true);
             Zatwierdz = zaloguj;
             // Only the sign-in button reports clicks. The text fields and checkbox are read
             // through their names, not through events.
@@ -142,7 +142,7 @@ namespace NORREMEX.UI
 
             var anuluj = Btn("TextButton2", 300, 360, 100, 32, "Anuluj");
             var wykonaj = Btn("TextButton1", 408, 360, 100, 32, "Wykonaj",
-                "Przytnij obiekty do wskazanej granicy", ziel: true);
+                "Przytnij obiekty do wskazanej granicy", primary: true);
             Zatwierdz = wykonaj;
             Anuluj = anuluj;
             Stretch();
@@ -243,7 +243,7 @@ namespace NORREMEX.UI
             }
 
             var anuluj = Btn("TextButton3", 300, 558, 100, 32, "Anuluj");
-            var wykonaj = Btn("TextButton2", 408, 558, 100, 32, "Wykonaj", ziel: true);
+            var wykonaj = Btn("TextButton2", 408, 558, 100, 32, "Wykonaj", primary: true);
             Zatwierdz = wykonaj;
             Anuluj = anuluj;
             Zapamietuj(doZapamietania.ToArray());

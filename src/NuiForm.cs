@@ -494,9 +494,8 @@ namespace NORREMEX.UI
             };
         }
 
-        protected Button Btn(string name, int x, int y, int w, int h, string text, string tip = null, bool primary = false, bool ziel = false, bool prim = false)
+        protected Button Btn(string name, int x, int y, int w, int h, string text, string tip = null, bool primary = false)
         {
-            primary |= ziel || prim;
             DButton b = Add(new DButton { Primary = primary }, name, x, y, w, h, text);
             if (primary) b.Font = new Font(FontName, FontSize, FontStyle.Bold);
             if (tip != null) Tips.SetToolTip(b, tip);
@@ -666,11 +665,11 @@ namespace NORREMEX.UI
         internal bool JakoOkno => jakoOkno;
 
         protected NuiForm(string name, string title, int width, int height, bool zmiennyRozmiar = false, int margin = 12,
-            bool stale = false, bool modalne = false, int? headerH = null)
-            : this(name, title, Guid.Empty, width, height, headerH ?? margin)
+            bool stale = false)
+            : this(name, title, Guid.Empty, width, height, margin)
         {
             jakoOkno = true;
-            this.zmiennyRozmiar = zmiennyRozmiar || stale || modalne;
+            this.zmiennyRozmiar = zmiennyRozmiar || stale;
         }
 
         private void UtworzOkno()

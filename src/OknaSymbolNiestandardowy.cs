@@ -261,7 +261,7 @@ namespace NORREMEX.UI
         private const string Title = "NORREMEX – Opis symbolu";
         private const int W = 620, H = 208;
 
-        public OpisSymboluForm() : base("Form10", Title, W, H, modalne: false, headerH: 12)
+        public OpisSymboluForm() : base("Form10", Title, W, H)
         {
             Frame("FrameOpis", 12, 10, 596, 188, "", false);
 
@@ -296,7 +296,7 @@ namespace NORREMEX.UI
         private readonly DStanWskazania[] stany = new DStanWskazania[18];
         private readonly Label licznik;
 
-        public EksportOsiForm() : base("Form12", Title, W, H, modalne: false, headerH: 12)
+        public EksportOsiForm() : base("Form12", Title, W, H)
         {
             var przyciski = new List<Control>();
 
@@ -395,7 +395,7 @@ namespace NORREMEX.UI
         private static readonly System.Text.RegularExpressions.Regex Ulamek =
             new System.Text.RegularExpressions.Regex(@"(\d+)\s*/\s*(\d+)");
 
-        public PostepForm() : base("Form13", Title, W, H, modalne: false, headerH: 12)
+        public PostepForm() : base("Form13", Title, W, H)
         {
             Frame("FramePostep", 12, 10, 416, 100, "", false);
 
@@ -453,7 +453,7 @@ namespace NORREMEX.UI
         /// the labels.
         /// </summary>
         public WynikiForm(string okno) :
-            base(okno, Odmiana(okno).tytul, W, H, modalne: true, headerH: 12)
+            base(okno, Odmiana(okno).tytul, W, H, zmiennyRozmiar: true)
         {
             var o = Odmiana(okno);
 

@@ -202,10 +202,10 @@ namespace NORREMEX.UI
             lbLmax.TextAlign = ContentAlignment.MiddleRight;
             lbLmax.ForeColor = Theme.Accent;
             lbLmax.Font = new Font(FontName, 22, FontStyle.Bold);
-            var tb1W = Btn("TextButton1", 12, 874, 320, 34, "Wskaż punkty", null, prim: true);
+            var tb1W = Btn("TextButton1", 12, 874, 320, 34, "Wskaż punkty", primary: true);
             // Sits on top of the right end of "Wskaż punkty" and starts hidden, so the two do not
             // clash until it is shown.
-            var tb4 = Btn("TextButton4", 224, 874, 108, 34, "Usuń punkt", null, prim: false);
+            var tb4 = Btn("TextButton4", 224, 874, 108, 34, "Usuń punkt");
 
             Widocznosc(tb4, false);
             // The delete action's enabled state is read from tb4.Enabled, so the list must redraw
@@ -330,7 +330,7 @@ namespace NORREMEX.UI
             Add(new DMemo(), "TextBox2", 232, 40, 304, 282);
 
             var zatwierdz = Btn("TextButton4", 340, 344, 100, 32, "Anuluj");
-            var anuluj = Btn("TextButton3", 448, 344, 100, 32, "OK", null, prim: true);
+            var anuluj = Btn("TextButton3", 448, 344, 100, 32, "OK", primary: true);
             // Assigned by caption: Zatwierdz gets the "OK" button and Anuluj gets the "Anuluj"
             // button, despite the local variable names.
             Zatwierdz = anuluj; Anuluj = zatwierdz;
