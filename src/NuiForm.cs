@@ -76,14 +76,14 @@ namespace NORREMEX.UI
         [System.Runtime.InteropServices.DllImport("user32.dll")]
         private static extern bool RedrawWindow(IntPtr h, IntPtr rect, IntPtr rgn, uint flags);
         [System.Runtime.InteropServices.DllImport("user32.dll")]
-        private static extern bool GetWindowRect(IntPtr h, out RECTO r);
+        private static extern bool GetWindowRect(IntPtr h, out RECT r);
         [System.Runtime.InteropServices.DllImport("user32.dll")]
         private static extern IntPtr WindowFromPoint(POINT p);
         [System.Runtime.InteropServices.DllImport("user32.dll")]
         private static extern bool IsChild(IntPtr parent, IntPtr child);
 
         private struct POINT { public int X, Y; }
-        private struct RECTO { public int Left, Top, Right, Bottom; }
+        private struct RECT { public int Left, Top, Right, Bottom; }
 
         // ---- dok (AutoCAD) ----
         private const int DokZapas = 2;
@@ -268,16 +268,16 @@ namespace NORREMEX.UI
         /// <summary>Wysokość treści – dolny brzeg elementów we współrzędnych wystawy.</summary>
         private int WysokoscTresci()
         {
-            int gora = 0, dol = 0;
+            int dolProjekt = 0, dol = 0;
             foreach (var i in items)
                 if (i.Card == null && NaZakladce(i) && !i.Stopka && !i.Naglowek)
                 {
-                    gora = Math.Max(gora, i.R.Bottom);
+                    dolProjekt = Math.Max(dolProjekt, i.R.Bottom);
                     dol = Math.Max(dol, GoraProjekt(i) + NowaWys(i));
                 }
             // With a footer, the content ends at the lowest item plus spacing. Without one, the
             // design height shrinks by the space freed through collapsing.
-            return stopka != null ? dol + StopkaOdstep : designH - (gora - dol);
+            return stopka != null ? dol + StopkaOdstep : designH - (dolProjekt - dol);
         }
 
         private int StopkaH => stopka == null ? 0 : S(designH - stopkaY0);
@@ -565,13 +565,13 @@ namespace NORREMEX.UI
             int width = pr.Right - pr.Left;
             if (width >= min) return;
             bool lewo = (ps.Dock & DockSides.Left) != 0;
-            int dokLsc = lewo ? pr.Right : pr.Left;
-            int przekaz = lewo ? -1 : 1;
+            int krawedz = lewo ? pr.Right : pr.Left;
+            int kierunek = lewo ? -1 : 1;
             int yPal = (pr.Top + pr.Bottom) / 2;
             // These are probe columns close to the dock edge, tried in this order on both sides.
-            // Here przekaz points into the palette for a right dock and outward for a left dock.
-            int[] xs = { dokLsc + 2 * przekaz, dokLsc + 4 * przekaz, dokLsc + przekaz,
-                          dokLsc - przekaz, dokLsc - 3 * przekaz, dokLsc + 6 * przekaz, dokLsc - 5 * przekaz };
+            // Here kierunek points into the palette for a right dock and outward for a left dock.
+            int[] xs = { krawedz + 2 * kierunek, krawedz + 4 * kierunek, krawedz + kierunek,
+                          krawedz - kierunek, krawedz - 3 * kierunek, krawedz + 6 * kierunek, krawedz - 5 * kierunek };
             // This is the width to add plus a small reserve, negated for a right dock because that
             // edge is dragged left. For example, Min 300, width 260 at 96 DPI gives 42, or -42 on
             // the right.
@@ -774,7 +774,7 @@ namespace NORREMEX.UI
                 // is centred on the AutoCAD window.
                 bool sens = zap != null && Screen.FromRectangle(bounds).DeviceName == mon.DeviceName
                             && bounds.Top >= work.Top && bounds.Top <= work.Bottom - krok && bounds.Right >= work.Left + krok && bounds.Left <= work.Right - krok;
-                if (!sens && GetWindowRect(owner, out RECTO wr))
+                if (!sens && GetWindowRect(owner, out RECT wr))
                 {
                     bounds.X = (wr.Left + wr.Right) / 2 - bounds.Width / 2;
                     bounds.Y = (wr.Top + wr.Bottom) / 2 - bounds.Height / 2;
@@ -869,9 +869,9 @@ namespace NORREMEX.UI
             if (ps == null || ps.Handle == IntPtr.Zero) return;
             // The frame width is the palette window width minus the body client width. Only a
             // value from 0 to 120 is accepted.
-            int okno = MinSzerokosc.Szerokosc(ps.Handle), kontener = body.ClientSize.Width;
-            int r = okno - kontener;
-            if (okno > 0 && kontener > 0 && r >= 0 && r <= KoniecMs)
+            int paleta = MinSzerokosc.Szerokosc(ps.Handle), kontener = body.ClientSize.Width;
+            int r = paleta - kontener;
+            if (paleta > 0 && kontener > 0 && r >= 0 && r <= 120)
                 ramka = r;
             // The native width guard is updated every time the frame is measured.
             if (straz != null && ramka >= 0) straz.Min = SzerTresci + S(10) + ramka + S(MinPaletaZapasTresci);
@@ -940,12 +940,12 @@ namespace NORREMEX.UI
             // Header and footer span the full body width, so their scale ignores the scrollbar.
             float kh = Math.Max(0.5f, (sz - 2f * S(MarginesOkna)) / (S(designW) - 2f * S(margin)));
             // A collapsed card, or an item inside a collapsed card, does not claim spare height.
-            bool za = items.Exists(i => i.Grow
-                && !(i.C is DCard && ((DCard)i.C).Collapsed)
-                && !(i.Card?.C is DCard && ((DCard)i.Card.C).Collapsed));
+            bool rosnace = items.Exists(i => i.Grow
+                && !(i.C is DCard k && k.Collapsed)
+                && !(i.Card?.C is DCard karta && karta.Collapsed));
             // When there is no scrollbar, the spare vertical space is given to Grow items, and
             // items marked Below are moved down by the same amount.
-            int ekspWys = !pokazSuwak && za ? Math.Max(0, wid - ts) : 0;
+            int ekspWys = !pokazSuwak && rosnace ? Math.Max(0, wid - ts) : 0;
             bool maluj = body.IsHandleCreated;
             // Redrawing is switched off around the whole pass so the moved controls do not
             // flicker. Every path below that turns it off must turn it back on.
@@ -959,15 +959,15 @@ namespace NORREMEX.UI
             // just computed.
             foreach (Rzad r in rzedy) UlozRzad(r);
             tresc.ResumeLayout();
-            int gora = Math.Max(ts + ekspWys, wid);
+            int wysokosc = Math.Max(ts + ekspWys, wid);
             // The scroll offset is clamped to the new content height. It is reset to 0 when no
             // scrollbar is shown.
-            przew = pokazSuwak ? Math.Max(0, Math.Min(przew, gora - wid)) : 0;
+            przew = pokazSuwak ? Math.Max(0, Math.Min(przew, wysokosc - wid)) : 0;
             // The content panel moves up by the scroll offset under the fixed header.
-            tresc.Bounds = new Rectangle(0, nag - przew, tsk, gora);
+            tresc.Bounds = new Rectangle(0, nag - przew, tsk, wysokosc);
             pasek.Bounds = new Rectangle(tsk, nag, Math.Max(1, zn), Math.Max(1, wid));
             pasek.Visible = pokazSuwak;
-            pasek.Ustaw(gora, wid, przew);
+            pasek.Ustaw(wysokosc, wid, przew);
             if (naglowek != null) naglowek.Bounds = new Rectangle(0, 0, Math.Max(1, sz), Math.Max(1, nag));
             if (stopka != null) stopka.Bounds = new Rectangle(0, nag + wid, Math.Max(1, sz), Math.Max(1, StopkaH));
             if (!maluj) return;
@@ -1045,15 +1045,15 @@ namespace NORREMEX.UI
         {
             int m = S(margin);
             int zd = S(MarginesOkna);
-            int szer = S(it.R.X);
-            int szerR = S(it.R.Width);
+            int lewo = S(it.R.X);
+            int szer = S(it.R.Width);
             // The right edge scales from the margin. A Fixed item keeps its design width anchored
             // to that scaled right edge.
-            int x2 = (int)Math.Round(zd + (szer + szerR - m) * k);
-            int x = it.Fixed ? x2 - szerR : (int)Math.Round(zd + (szer - m) * k);
+            int x2 = (int)Math.Round(zd + (lewo + szer - m) * k);
+            int x = it.Fixed ? x2 - szer : (int)Math.Round(zd + (lewo - m) * k);
             int w = x2 - x;
             // PrzyLewej items keep their design x offset and width, and do not scale.
-            if (it.Lewa) { x = zd + (szer - m); w = szerR; }
+            if (it.Lewa) { x = zd + (lewo - m); w = szer; }
             int yAbs = it.Stopka ? S(it.R.Y - stopkaY0)
                 : (it.Naglowek ? S(it.R.Y - GoraMniej) : S(GoraProjekt(it) - GoraTresci) + ((it.Below ? extra : 0)));
             int wys;
@@ -1330,16 +1330,16 @@ namespace NORREMEX.UI
 
             private void Wcisniety(POINT p)
             {
-                PaletteSet a = f.ps;
-                if (a == null || !a.Visible || a.Dock == DockSides.None || a.Handle == IntPtr.Zero) return;
+                PaletteSet ps = f.ps;
+                if (ps == null || !ps.Visible || ps.Dock == DockSides.None || ps.Handle == IntPtr.Zero) return;
                 int min = f.MinPaleta;
                 // The press must fall within the palette's vertical span. A zero minimum means the
                 // frame width has not been measured yet, so nothing is clipped.
-                if (min <= 0 || !GetWindowRect(a.Handle, out RECT pr) || p.Y < pr.Top || p.Y > pr.Bottom) return;
+                if (min <= 0 || !GetWindowRect(ps.Handle, out RECT pr) || p.Y < pr.Top || p.Y > pr.Bottom) return;
                 int nadmiar = Math.Max(0, pr.Right - pr.Left - min);
                 Rectangle v = SystemInformation.VirtualScreen;
                 var clip = new RECT { Left = v.Left, Top = v.Top, Right = v.Right, Bottom = v.Bottom };
-                bool prawa = (a.Dock & DockSides.Left) != 0;
+                bool prawa = (ps.Dock & DockSides.Left) != 0;
                 // This is true when docked on the left, where the grip is the right edge. The
                 // cursor cannot go further left than the slack above the minimum. For example,
                 // with width 350 and Min 300 the slack is 50, so a press at x=1000 is clipped at

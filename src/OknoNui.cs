@@ -85,8 +85,8 @@ namespace NORREMEX.UI
         /// <summary>Ukrywa lub pokazuje okno przez DWM (DWMWA_CLOAK).</summary>
         internal void Zaslon(bool zaslon)
         {
-            int veto = zaslon ? 1 : 0;
-            try { DwmSetWindowAttribute(Handle, 13, ref veto, 4); }
+            int wartosc = zaslon ? 1 : 0;
+            try { DwmSetWindowAttribute(Handle, 13, ref wartosc, 4); }
             catch { }
         }
 
