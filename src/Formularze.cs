@@ -15,13 +15,13 @@ namespace NORREMEX.UI
             var drzewo = Frame("FrameFoldery", 12, 10, 236, 414, "Foldery");
             drzewo.Znak = "\uED25";
             drzewo.Linia = true;
-            var t = Add<DListView>(new DListView
+            var listaFolderow = Add<DListView>(new DListView
             {
                 FullRowSelect = true, MultiSelect = false, HideSelection = false,
                 HeaderStyle = ColumnHeaderStyle.None,
             }, "TreeControl1", 24, 40, 212, 372);
-            t.Columns.Add("Folder", 200);
-            t.NoweKolumny();
+            listaFolderow.Columns.Add("Folder", 200);
+            listaFolderow.NoweKolumny();
 
             var pliki = Frame("FramePliki", 256, 10, 452, 414, "Pliki");
             pliki.Znak = "\uE753";
@@ -40,14 +40,14 @@ namespace NORREMEX.UI
             Anuluj = anuluj;
             // The first list resizes with the window. The second holds the buttons that follow the
             // lower edge.
-            Stretch(new Control[] { drzewo, pliki, t, lv }, new Control[] { import, anuluj });
+            Stretch(new Control[] { drzewo, pliki, listaFolderow, lv }, new Control[] { import, anuluj });
 
-            t.SelectedIndexChanged += (s, e) =>
+            listaFolderow.SelectedIndexChanged += (s, e) =>
             {
                 // SelectedIndexChanged also fires when the selection is cleared. With no item
                 // selected there is no path to send.
-                if (t.SelectedItems.Count == 0) return;
-                var sciezka = t.SelectedItems[0].Text;
+                if (listaFolderow.SelectedItems.Count == 0) return;
+                var sciezka = listaFolderow.SelectedItems[0].Text;
                 // The folder text is passed as both event arguments.
                 Nui.Fire(Name, "TreeControl1", "OnSelChanged", true, sciezka, sciezka);
             };
@@ -59,11 +59,8 @@ namespace NORREMEX.UI
                 // Only the row index is sent; the second argument is always 0.
                 Nui.Fire(Name, "ListView1", "OnDblClicked", true, h.Item.Index, 0);
             };
-            foreach (Control b in new Control[] { import, anuluj })
+            foreach (Control c in new Control[] { import, anuluj })
             {
-                // Each handler captures its own control, so the name sent matches the button that
-                // was clicked.
-                Control c = b;
                 // Clicks on a disabled button are not passed on to the script handlers.
                 c.Click += (s, e) => { if (c.Enabled) Nui.Fire(Name, c.Name, "OnClicked", true); };
             }
@@ -106,9 +103,9 @@ namespace NORREMEX.UI
 
         public BoundaryTrimForm() : base("Form17", Title, W, H, false, 12)
         {
-            var graniza = Frame("FrameGranica", 12, 10, 496, 72, "Granica ucięcia");
-            graniza.Znak = "\uE707";
-            graniza.Linia = true;
+            var granica = Frame("FrameGranica", 12, 10, 496, 72, "Granica ucięcia");
+            granica.Znak = "\uE707";
+            granica.Linia = true;
             // The field is read-only. The boundary is filled in only by picking it on the drawing
             // with the button beside it.
             var pole = Add<DInput>(new DInput { ReadOnly = true }, "TextBox1", 24, 40, 330, 28, "wybierz granicę ucięcia");
@@ -206,16 +203,16 @@ namespace NORREMEX.UI
             // Both scale fields accept only positive numbers. The default 1 : 500 means one paper
             // unit per 500 ground units.
             var skPapier = Add<DInput>(new DInput { Liczby = DInput.TrybLiczb.Dodatnie }, "TextBox10", 300, 190, 90, 28, "1");
-            var dwukropek = (DLabel)Lbl("LabelDwukropek", 390, 190, 16, 28, ":", bold: false);
+            var dwukropek = Lbl("LabelDwukropek", 390, 190, 16, 28, ":", bold: false);
             dwukropek.TextAlign = ContentAlignment.MiddleCenter;
             var skTeren = Add<DInput>(new DInput { Liczby = DInput.TrybLiczb.Dodatnie }, "TextBox11", 406, 190, 90, 28, "500");
-            foreach (var pole2 in new[] { skPapier, skTeren })
+            foreach (var skala in new[] { skPapier, skTeren })
             {
-                pole2.Wyrownanie = HorizontalAlignment.Center;
+                skala.Wyrownanie = HorizontalAlignment.Center;
                 // Each scale field gets its own bold 11 pt font instance.
-                pole2.CzcionkaPola = new Font(FontName, 11f, FontStyle.Bold);
+                skala.CzcionkaPola = new Font(FontName, 11f, FontStyle.Bold);
             }
-            var czysc = Add<DCheck>(new DCheck { Checked = true }, "CheckBox1", 24, 226, 472, 22,
+            var ukryjWarstwy = Add<DCheck>(new DCheck { Checked = true }, "CheckBox1", 24, 226, 472, 22,
                 "Ukryj wszystkie warstwy na szkicu przeglądowym");
 
             // Dane do tabelki
@@ -224,7 +221,7 @@ namespace NORREMEX.UI
             // them because it is saved on every change.
             var doZapamietania = new System.Collections.Generic.List<Control>
             {
-                aut, pion, poz, skPapier, skTeren, czysc,
+                aut, pion, poz, skPapier, skTeren, ukryjWarstwy,
             };
             for (int i = 0; i < Dane.Length; i++)
             {
@@ -233,13 +230,13 @@ namespace NORREMEX.UI
                 // ends at 534, inside the frame, which ends at 548.
                 int y = 298 + i * 30;
                 Lbl("Label" + nazwa, 24, y, 200, 26, opis);
-                var pole3 = Add<DInput>(new DInput(), nazwa, 228, y, 268, 26);
+                var poleDanych = Add<DInput>(new DInput(), nazwa, 228, y, 268, 26);
                 // Only the rows marked true (province, city and the two people) are remembered.
                 // Per-job fields such as the KERG number and the date start empty each time.
                 if (zapamietaj)
-                    doZapamietania.Add(pole3);
+                    doZapamietania.Add(poleDanych);
                 if (nazwa == "TextBox4")
-                    Tips.SetToolTip(pole3, "np. 04.11.2026");
+                    Tips.SetToolTip(poleDanych, "np. 04.11.2026");
             }
 
             var anuluj = Btn("TextButton3", 300, 558, 100, 32, "Anuluj");
