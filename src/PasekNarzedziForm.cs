@@ -94,13 +94,13 @@ namespace NORREMEX.UI
             foreach (var z in widoczne)
                 listaZnakow.Items.Add(new ListViewItem(z.Nazwa) { ToolTipText = z.Kod });
             listaZnakow.EndUpdate();
-            int i2 = widoczne.FindIndex(z => z.Kod == byl);
+            int wybrany = widoczne.FindIndex(z => z.Kod == byl);
             // If the previous symbol was filtered out, fall back to the first visible one. An
-            // empty result leaves i2 at -1 and clears the code and the name.
-            if (i2 < 0 && widoczne.Count > 0) i2 = 0;
-            if (i2 >= 0) { listaZnakow.Items[i2].Selected = true; listaZnakow.Items[i2].Focused = true; }
-            if (wybranyZnak != null) wybranyZnak.Text = i2 >= 0 ? widoczne[i2].Kod : "";
-            PokazNazweZnaku(i2);
+            // empty result leaves wybrany at -1 and clears the code and the name.
+            if (wybrany < 0 && widoczne.Count > 0) wybrany = 0;
+            if (wybrany >= 0) { listaZnakow.Items[wybrany].Selected = true; listaZnakow.Items[wybrany].Focused = true; }
+            if (wybranyZnak != null) wybranyZnak.Text = wybrany >= 0 ? widoczne[wybrany].Kod : "";
+            PokazNazweZnaku(wybrany);
             // The tiles draw from the same widoczne list, so they are refreshed only after it and
             // the ListView agree.
             kafelkiZnakow?.Odswiez();
@@ -112,7 +112,7 @@ namespace NORREMEX.UI
                 nazwaZnaku.Text = (i >= 0 && i < widoczne.Count) ? widoczne[i].Nazwa + "  (" + widoczne[i].Kod + ")" : "";
         }
 
-        public PasekNarzedziForm() : base("Form3", Title, PaletteGuid, W, H, 0x0C)
+        public PasekNarzedziForm() : base("Form3", Title, PaletteGuid, W, H, 12)
         {
             DTabStrip tab = Zakladki("TabStrip1", 12, 10, 320, 30, NazwyZakladek);
             tab.Ikony = Array.ConvertAll(IkonyZakladek, z => ((char)z).ToString());
@@ -140,7 +140,7 @@ namespace NORREMEX.UI
                 kategorie[i] = Add(new DRadio { Checked = i == 0, First = i == 0, Last = i == KategorieZnakow.Length - 1, Grupa = "znakiKat" },
                     "OptionButton" + (40 + i), 24 + i * HK, rys + 30, HK, 28, KategorieZnakow[i].opis);
             }
-            szukaj = Add(new DInput { Znak = "\uE721", Kasowanie = true }, "TextBox41", 24, rys + 64, WP, 26);
+            szukaj = Add(new DInput { Znak = ((char)ZnSzukaj).ToString(), Kasowanie = true }, "TextBox41", 24, rys + 64, WP, 26);
             Tips.SetToolTip(szukaj, "Szukaj znaku po nazwie lub kodzie (np. OTZL) – we wszystkich zakładkach");
             szukaj.TextChanged += delegate { FiltrujZnaki(); };
             listaZnakow = Add(new DListView { MultiSelect = false, HideSelection = false }, "ListViewZnaki", 24, rys + 96, WP, 276);
@@ -165,18 +165,18 @@ namespace NORREMEX.UI
             // write to it, and FiltrujZnaki keeps it matching the visible set.
             wybranyZnak = Add(new DInput { ReadOnly = true }, "TextBox40", 24, rys + 126, 40, 26);   // ukryte – kod bieżącego znaku
             Widocznosc(wybranyZnak, false);
-            DLabel lz = Add(new DLabel(), "LabelZnaki", 24, rys + 126, 40, 20);
-            Widocznosc(lz, false);
+            DLabel daneZnakow = Add(new DLabel(), "LabelZnaki", 24, rys + 126, 40, 20);
+            Widocznosc(daneZnakow, false);
             Lbl("LabelWarstwaZnaku", 24, rys + 402, 70, 26, "Warstwa", bold: false);
             DCombo warstwa = Add(new DCombo(), "ComboBox40", 98, rys + 402, 222, 26);
             warstwa.Items.AddRange(WarstwyZnaku);
             warstwa.SelectedIndex = 0;
             Tips.SetToolTip(warstwa, "Warstwa rysowanych znaków: bieżąca (wypełnienie obszaru – warstwa obrysu) albo o nazwie kodu znaku");
             Plaski("TextButton107", 24, rys + 436, W2, "Wypełnij obiekt", ZnPedzel, "Wypełnij obszar znakiem BDOT500: zakrzewienie, trawnik, schody, skarpa");
-            Button tb4 = Plaski("TextButton4", X2, rys + 436, W2, "Rysuj", ZnRysuj, "Rysuj wybrany znak (albo dwuklik na kafelku)", glowny: true);
+            var rysuj = Plaski("TextButton4", X2, rys + 436, W2, "Rysuj", ZnRysuj, "Rysuj wybrany znak (albo dwuklik na kafelku)", glowny: true);
             // The hidden label is the input for symbol data. Each change of its text re-reads the
             // whole symbol set and filters it again.
-            lz.TextChanged += delegate { znaki = ZnakiUmowne.Czytaj(lz.Text); FiltrujZnaki(); };
+            daneZnakow.TextChanged += delegate { znaki = ZnakiUmowne.Czytaj(daneZnakow.Text); FiltrujZnaki(); };
             // CheckedChanged fires on both the radio being unchecked and the one being checked.
             // Filtering only on the checked one keeps it to one pass per switch.
             foreach (DRadio r in kategorie) r.CheckedChanged += (s, e) => { if (((RadioButton)s).Checked) FiltrujZnaki(); };
@@ -185,25 +185,25 @@ namespace NORREMEX.UI
             foreach (DRadio r in kategorie) r.Click += delegate { if (szukaj.Text.Length > 0) szukaj.Text = ""; };
             // A double-click on a tile acts like the Rysuj button, but only while that button is
             // enabled.
-            kafelkiZnakow.Dwuklik += w => { if (tb4.Enabled) { TrwajacaFunkcja.Start(tb4); Nui.Fire(Name, tb4.Name, "OnClicked"); } };
+            kafelkiZnakow.Dwuklik += w => { if (rysuj.Enabled) { TrwajacaFunkcja.Start(rysuj); Nui.Fire(Name, rysuj.Name, "OnClicked"); } };
 
-            int rys2 = Karta("FrameNarzedziaR", ref y, 192, "Narzędzia");
-            Button tb1 = Kafel("TextButton8", 24, rys2 + 30, W3, "Metoda ortogonalna", ZnKatProsty);
-            ((DButton)tb1).RysunekZnaku = (g, r, c) => Ikony.Ortogonalna(g, r, c);
-            ((DButton)Kafel("TextButton39", K2, rys2 + 30, W3, "Rozbij z wymiarami", ZnRozbij, "Rozbij bloki z zachowaniem wymiarów"))
+            int narz = Karta("FrameNarzedziaR", ref y, 192, "Narzędzia");
+            var ortogonalna = Kafel("TextButton8", 24, narz + 30, W3, "Metoda ortogonalna", ZnKatProsty);
+            ortogonalna.RysunekZnaku = (g, r, c) => Ikony.Ortogonalna(g, r, c);
+            Kafel("TextButton39", K2, narz + 30, W3, "Rozbij z wymiarami", ZnRozbij, "Rozbij bloki z zachowaniem wymiarów")
                 .RysunekZnaku = (g, r, c) => Ikony.RozbijZWymiarami(g, r, c);
-            Kafel("TextButton33", K3, rys2 + 30, W3, "Linia tnąca", ZnNozyczki);
-            Button tb2 = Kafel("TextButton24", 24, rys2 + 30 + RK, W3, "Punkty w wierzchołki", ZnKropka);
-            DCheck powielaj = Add(new DCheck(), "CheckBox11", 28, rys2 + 30 + RK + 4, 20, 20, "powielaj punkty");
+            Kafel("TextButton33", K3, narz + 30, W3, "Linia tnąca", ZnNozyczki);
+            var wierzcholki = Kafel("TextButton24", 24, narz + 30 + RK, W3, "Punkty w wierzchołki", ZnKropka);
+            DCheck powielaj = Add(new DCheck(), "CheckBox11", 28, narz + 30 + RK + 4, 20, 20, "powielaj punkty");
             Widocznosc(powielaj, false);
-            ((DButton)tb2).Opcja = powielaj;
-            ((DButton)tb2).OpcjaTekst = "powielaj";
-            ((DButton)tb2).OpcjaSrodek = true;
-            Tips.SetToolTip(tb2, "Wstaw punkty w wierzchołki. „powielaj punkty” – powielaj punkty na wspólnych wierzchołkach");
+            wierzcholki.Opcja = powielaj;
+            wierzcholki.OpcjaTekst = "powielaj";
+            wierzcholki.OpcjaSrodek = true;
+            Tips.SetToolTip(wierzcholki, "Wstaw punkty w wierzchołki. „powielaj punkty” – powielaj punkty na wspólnych wierzchołkach");
 
             int dok = Karta("FrameDokumentacja", ref y, 114, "Dokumentacja");
             Kafel("TextButton2", 24, dok + 30, W3, "Karta studni", ZnDokument, "Stwórz kartę studni");
-            ((DButton)Kafel("TextButton38", K2, dok + 30, W3, "Szkice", ZnMapa, "Stwórz szkice + szkic przeglądowy"))
+            Kafel("TextButton38", K2, dok + 30, W3, "Szkice", ZnMapa, "Stwórz szkice + szkic przeglądowy")
                 .RysunekZnaku = (g, r, c) => Ikony.Szkice(g, r, c);
             Kafel("TextButton3", K3, dok + 30, W3, "Podział sekcyjny", ZnSiatka, "Wstaw podział sekcyjny");
             Zakladka(1);
@@ -219,29 +219,29 @@ namespace NORREMEX.UI
             Add(new DCheck(), "CheckBox10", X2, obl + 62, W2, 20, "dodaj przedrostek");
             Add(new DInput { Liczby = DInput.TrybLiczb.ZeZnakiem }, "TextBox5", 24, obl + 82, W2, 26, "0");
             Add(new DInput(), "TextBox4", X2, obl + 82, W2, 26);
-            Button tb19 = Plaski("TextButton19", 24, obl + 116, W2, "Dla dwóch tekstów", ZnKalkulator, "Wykonaj działanie na wartościach dwóch tekstów");
-            Button tb20 = Plaski("TextButton20", X2, obl + 116, W2, "Tekst i wartość", ZnKalkulator, "Wykonaj działanie na wartości tekstu i wartości z pola");
-            ((DButton)tb19).RysunekZnaku = (g, r, c) => Ikony.DwaTeksty(g, r, c, RadioDzialania());
-            ((DButton)tb20).RysunekZnaku = (g, r, c) => Ikony.TekstIWartosc(g, r, c, RadioDzialania());
+            var dwaTeksty = Plaski("TextButton19", 24, obl + 116, W2, "Dla dwóch tekstów", ZnKalkulator, "Wykonaj działanie na wartościach dwóch tekstów");
+            var tekstIWartosc = Plaski("TextButton20", X2, obl + 116, W2, "Tekst i wartość", ZnKalkulator, "Wykonaj działanie na wartości tekstu i wartości z pola");
+            dwaTeksty.RysunekZnaku = (g, r, c) => Ikony.DwaTeksty(g, r, c, RadioDzialania());
+            tekstIWartosc.RysunekZnaku = (g, r, c) => Ikony.TekstIWartosc(g, r, c, RadioDzialania());
             // The two calculator buttons draw the chosen operator in their icons, so they must be
             // repainted whenever the operation changes.
-            EventHandler wlaczKalkulator = delegate { tb19.Invalidate(); tb20.Invalidate(); };
-            foreach (var d in dzialania) d.CheckedChanged += wlaczKalkulator;
+            EventHandler odswiezKalkulator = delegate { dwaTeksty.Invalidate(); tekstIWartosc.Invalidate(); };
+            foreach (var d in dzialania) d.CheckedChanged += odswiezKalkulator;
 
             int mod = Karta("FrameModyfikacja", ref y, 270, "Teksty i linie");
-            ((DButton)Kafel("TextButton1", 24, mod + 30, W2, "Obróć tekst do linii", ZnObrot, "Obróć tekst względem linii"))
+            Kafel("TextButton1", 24, mod + 30, W2, "Obróć tekst do linii", ZnObrot, "Obróć tekst względem linii")
                 .RysunekZnaku = (g, r, c) => Ikony.ObrotTekstu(g, r, c);
             Kafel("TextButton29", X2, mod + 30, W2, "Grubości C-GEO", ZnLinie, "Zmień grubości C-GEO");
-            ((DButton)Kafel("TextButton35", 24, mod + 30 + RK, W2, "Uczytelnij napisy", ZnMiotla))
+            Kafel("TextButton35", 24, mod + 30 + RK, W2, "Uczytelnij napisy", ZnMiotla)
                 .RysunekZnaku = (g, r, c) => Ikony.Uczytelnij(g, r, c);
-            Button tb3 = Kafel("TextButton34", X2, mod + 30 + RK, W2, "Wstaw odnośnik", ZnLacze);
-            ((DButton)tb3).RysunekZnaku = (g, r, c) => Ikony.Odnosnik(g, r, c);
+            var odnosnik = Kafel("TextButton34", X2, mod + 30 + RK, W2, "Wstaw odnośnik", ZnLacze);
+            odnosnik.RysunekZnaku = (g, r, c) => Ikony.Odnosnik(g, r, c);
             DCheck zmianaTekstu = Add(new DCheck(), "CheckBox13", X2 + 4, mod + 30 + RK + 4, 20, 20, "zmień rozmiar tekstu odnośnika");
             Widocznosc(zmianaTekstu, false);
-            ((DButton)tb3).Opcja = zmianaTekstu;
-            ((DButton)tb3).OpcjaTekst = "zmień rozmiar tekstu";
-            Tips.SetToolTip(tb3, "Wstaw odnośnik. „zmień rozmiar tekstu” – wysokość tekstu odnośnika z Ustawień ogólnych");
-            Button tbOpis = Kafel("TextButton13", 24, mod + 30 + 2 * RK, W2, "Opis wysokości", ZnTekst, "Wstaw opis wysokości punktów");
+            odnosnik.Opcja = zmianaTekstu;
+            odnosnik.OpcjaTekst = "zmień rozmiar tekstu";
+            Tips.SetToolTip(odnosnik, "Wstaw odnośnik. „zmień rozmiar tekstu” – wysokość tekstu odnośnika z Ustawień ogólnych");
+            var tbOpis = Kafel("TextButton13", 24, mod + 30 + 2 * RK, W2, "Opis wysokości", ZnTekst, "Wstaw opis wysokości punktów");
 
             // --- zakładka 3: Niweleta ---
             Zakladka(2);
@@ -276,10 +276,10 @@ namespace NORREMEX.UI
                 int nr = Math.Max(0, Math.Min(jedn.Length - 1, cbJedn.SelectedIndex));
                 if (!jedn[nr].Checked) jedn[nr].Checked = true;
             };
-            Button tb7 = Plaski("TextButton7", 24, spadek + 80, W2, "Wybierz linię", ZnLinia, "Wstaw spadek – wybierz linię");
-            Button tb5 = Plaski("TextButton27", X2, spadek + 80, W2, "Wybierz punkty", ZnPunkt, "Wstaw spadek – wybierz dwa punkty");
-            ((DButton)tb7).RysunekZnaku = (g, r, c) => Ikony.Linia(g, r, c);
-            ((DButton)tb5).RysunekZnaku = (g, r, c) => Ikony.Punkt(g, r, c);
+            var spadekLinia = Plaski("TextButton7", 24, spadek + 80, W2, "Wybierz linię", ZnLinia, "Wstaw spadek – wybierz linię");
+            var spadekPunkty = Plaski("TextButton27", X2, spadek + 80, W2, "Wybierz punkty", ZnPunkt, "Wstaw spadek – wybierz dwa punkty");
+            spadekLinia.RysunekZnaku = (g, r, c) => Ikony.Linia(g, r, c);
+            spadekPunkty.RysunekZnaku = (g, r, c) => Ikony.Punkt(g, r, c);
 
             int przelicz = Karta("FramePrzelicz", ref y, 170, "Przeliczanie spadku (tylko linie)", Ust.Wys | Ust.Dok, "Przelicz spadek – opisy wysokości");
             Lbl("LabelSpadekProc", 24, przelicz + 30, W3, 16, "Spadek", bold: true);
@@ -294,7 +294,7 @@ namespace NORREMEX.UI
             Plaski("TextButton16", X2, przelicz + 128, W2, "Zamień wierzchołki", ZnZamien, "Zamień wierzchołki");
 
             int kmp = Karta("FramePunkty", ref y, 114, "Kilometraż");
-            Button tb6 = Kafel("TextButton26", 24, kmp + 30, W2, "Kilometraż punktów", ZnFlaga, "Oblicz kilometraż dla punktów względem wybranej linii");
+            var kilometraz = Kafel("TextButton26", 24, kmp + 30, W2, "Kilometraż punktów", ZnFlaga, "Oblicz kilometraż dla punktów względem wybranej linii");
             Kafel("TextButton14", X2, kmp + 30, W2, "Kilometraż dynamiczny", ZnPinezka);
 
             int rzut = Karta("FrameRzutowanie", ref y, 84, "Rzutowanie prostopadłe");
@@ -321,33 +321,33 @@ namespace NORREMEX.UI
             // --- zakładka 4: Pomiary ---
             y = Gora;
             int dl = Karta("FrameDlugosci", ref y, 132, "Sumowanie długości linii", Ust.Wys | Ust.Dok, "Wstawienie sumy na rysunek (klik w wartość)");
-            Label ld = Suma("LabelSumaDl", "Label28", dl + 30, "0 m");
+            Label sumaDlugosci = Suma("LabelSumaDl", "Label28", dl + 30, "0 m");
             Add(new DCheck { Checked = true }, "CheckBox3", 24, dl + 64, WP, 22, "zmień kolor linii na aktualny");
             Plaski("TextButton10", 24, dl + 90, W2, "Dodaj jedną", ZnPlus, "Dodaj długość jednej linii");
             Plaski("TextButton36", X2, dl + 90, W2, "Dodaj wiele", ZnWiele, "Dodaj długości wielu linii");
             Zeruj("TextButton9", dl + 32);
 
             int pow = Karta("FramePowierzchni", ref y, 132, "Sumowanie powierzchni", Ust.Wys | Ust.Dok, "Wstawienie sumy na rysunek (klik w wartość)");
-            Label lp = Suma("LabelSumaPow", "Label32", pow + 30, "0 m²");
+            Label sumaPowierzchni = Suma("LabelSumaPow", "Label32", pow + 30, "0 m²");
             Add(new DCheck { Checked = true }, "CheckBox4", 24, pow + 64, WP, 22, "zmień kolor obrysu na aktualny");
             Plaski("TextButton12", 24, pow + 90, W2, "Dodaj jedną", ZnPlus, "Dodaj powierzchnię jednego obiektu");
             Plaski("TextButton37", X2, pow + 90, W2, "Dodaj wiele", ZnWiele, "Dodaj powierzchnie wielu obiektów");
             Zeruj("TextButton11", pow + 32);
 
             int slup = Karta("FrameSlupy", ref y, 114, "Kontrola słupów w osi");
-            ((DButton)Kafel("TextButton30", 24, slup + 30, W3, "Wskaż słupy i osie", ZnWskaz))
+            Kafel("TextButton30", 24, slup + 30, W3, "Wskaż słupy i osie", ZnWskaz)
                 .RysunekZnaku = (g, r, c) => Ikony.SlupyWOsi(g, r, c);
 
             int odch = Karta("FrameOdchylki", ref y, 138, "Wymiaruj odchyłki");
             Lbl("LabelWarstwaOdchylek", 24, odch + 30, WP, 16, "Warstwa, na której leżą linie do odchyłek", bold: true);
-            var war = Add(new DComboWarstw(), "ComboBox2", 24, odch + 48, 262, 26);
-            var quick = Btn("GraphicButton1", 290, odch + 48, 30, 26, "", "Wskaż obiekt na rysunku – jego warstwa trafi do listy");
-            ((DButton)quick).Ikona = Ikony.WarstwaZObiektu;
-            Wiersz(war, quick);
+            var warstwaOdchylek = Add(new DComboWarstw(), "ComboBox2", 24, odch + 48, 262, 26);
+            var wskazWarstwe = Btn("GraphicButton1", 290, odch + 48, 30, 26, "", "Wskaż obiekt na rysunku – jego warstwa trafi do listy");
+            ((DButton)wskazWarstwe).Ikona = Ikony.WarstwaZObiektu;
+            Wiersz(warstwaOdchylek, wskazWarstwe);
             Lbl("LabelProg", 24, odch + 80, W2, 16, "Próg odchyłki", bold: true);
             Add(new DInput { Jednostka = "m", Liczby = DInput.TrybLiczb.Dodatnie }, "TextBox8", 24, odch + 98, W2, 26, "0.015");
-            Button tb15 = Plaski("TextButton6", X2, odch + 95, W2, "Wskaż punkty", ZnPunkt, "Wymiaruj odchyłki – wskaż punkty");
-            ((DButton)tb15).RysunekZnaku = (g, r, c) => Ikony.Punkt(g, r, c);
+            var odchylkiPunkty = Plaski("TextButton6", X2, odch + 95, W2, "Wskaż punkty", ZnPunkt, "Wymiaruj odchyłki – wskaż punkty");
+            odchylkiPunkty.RysunekZnaku = (g, r, c) => Ikony.Punkt(g, r, c);
             Zakladka(4);
 
             // --- zakładka 5: GML ---
@@ -383,18 +383,18 @@ namespace NORREMEX.UI
 
             // --- stopka: wersja, lata, autor ---
             const int yStop = H - 24;
-            Label stop = Lbl("Label15", 12, yStop, 80, 16, "ver.", true);
-            stop.Cursor = Cursors.Hand;
-            Label latka = Lbl("LabelLata", 92, yStop, W3, 16, "© 2023–2026", true);
-            latka.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
-            Label author = Lbl("Label5", 188, yStop, 144, 16, "made by Jan Nowicki", true);
-            author.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
-            stop.Font = latka.Font = author.Font = new Font(FontName, 8f);
-            Tips.SetToolTip(stop, "Okna NORREMEX – wersja z " + Nui.Kompilacja);
-            Control pasek = PasekAktualizacji(stop, new Control[] { latka, author });
-            Stopka(new Control[] { stop, latka, author, pasek });
+            Label wersja = Lbl("Label15", 12, yStop, 80, 16, "ver.", true);
+            wersja.Cursor = Cursors.Hand;
+            Label lata = Lbl("LabelLata", 92, yStop, W3, 16, "© 2023–2026", true);
+            lata.TextAlign = ContentAlignment.MiddleCenter;
+            Label autor = Lbl("Label5", 188, yStop, 144, 16, "made by Jan Nowicki", true);
+            autor.TextAlign = ContentAlignment.MiddleRight;
+            wersja.Font = lata.Font = autor.Font = new Font(FontName, 8f);
+            Tips.SetToolTip(wersja, "Okna NORREMEX – wersja z " + Nui.Kompilacja);
+            Control pasek = PasekAktualizacji(wersja, lata, autor);
+            Stopka(wersja, lata, autor, pasek);
             Naglowek(tab);
-            Fixed(quick);
+            Fixed(wskazWarstwe);
 
             // --- powiązania ustawień: zapamiętywanie wartości kontrolek ---
             Zapamietuj(Find("CheckBox1"), Find("CheckBox2"), Find("ComboBox1"), Find("CheckBox13"), Find("TextBox8"),
@@ -409,11 +409,11 @@ namespace NORREMEX.UI
             Stretch(new Control[0]);
             // These buttons use the general settings but sit on cards without markers, so they are
             // marked one by one here.
-            Uzywa(tb1, Ust.Wys); Uzywa(tb3, Ust.Wys); Uzywa(tb6, Ust.Wys);
+            Uzywa(ortogonalna, Ust.Wys); Uzywa(odnosnik, Ust.Wys); Uzywa(kilometraz, Ust.Wys);
             Uzywa(tbOpis, Ust.Wys | Ust.Dok);
             // Clicks on the two sums and on the version label are reported onward. The sums insert
             // their value into the drawing.
-            ZglaszajKlikniecia(ld, lp, stop);
+            ZglaszajKlikniecia(sumaDlugosci, sumaPowierzchni, wersja);
         }
 
         /// <summary>
@@ -449,9 +449,9 @@ namespace NORREMEX.UI
         }
 
         /// <summary>oznacza przycisk znacznikami ustawień ogólnych i dopisuje ich opis do podpowiedzi</summary>
-        void Uzywa(Control b, Ust uzywa)
+        void Uzywa(DButton b, Ust uzywa)
         {
-            ((DButton)b).Znaczniki = ZnacznikiUst(uzywa, out string nazwy);
+            b.Znaczniki = ZnacznikiUst(uzywa, out string nazwy);
             string opis = Tips.GetToolTip(b);
             // The note is appended to the tooltip already set, or to the button text if there is
             // none. Calling this twice on one button would repeat the note, so each button is
@@ -460,24 +460,23 @@ namespace NORREMEX.UI
         }
 
         /// <summary>kafelek z ikoną u góry i etykietą pod nią</summary>
-        Button Kafel(string nazwa, int x, int y, int w, string tekst, int znak, string tip = null, bool glowny = false)
+        DButton Kafel(string nazwa, int x, int y, int w, string tekst, int znak, string tip = null, bool glowny = false)
         {
             // Kafel uses its label as the tooltip when no tip is given. Plaski passes tip through
             // unchanged, so a null tip stays null there.
-            Button b = Btn(nazwa, x, y, w, HK, tekst, tip ?? tekst, glowny);
-            DButton d = (DButton)b;
-            d.Znak = ((char)znak).ToString();
-            d.Kafelek = true;
+            var b = (DButton)Btn(nazwa, x, y, w, HK, tekst, tip ?? tekst, glowny);
+            b.Znak = ((char)znak).ToString();
+            b.Kafelek = true;
             if (glowny) b.Font = new Font(FontName, 9f, FontStyle.Bold);
             return b;
         }
 
         /// <summary>płaski przycisk z ikoną Segoe MDL2 Assets</summary>
-        Button Plaski(string nazwa, int x, int y, int w, string tekst, int znak, string tip = null, bool glowny = false)
+        DButton Plaski(string nazwa, int x, int y, int w, string tekst, int znak, string tip = null, bool glowny = false)
         {
             // Flat buttons have a fixed height of 32, unlike tiles, which use HK.
-            Button b = Btn(nazwa, x, y, w, 32, tekst, tip, glowny);
-            ((DButton)b).Znak = ((char)znak).ToString();
+            var b = (DButton)Btn(nazwa, x, y, w, 32, tekst, tip, glowny);
+            b.Znak = ((char)znak).ToString();
             return b;
         }
 
@@ -507,7 +506,7 @@ namespace NORREMEX.UI
         {
             // The glyph 0xE72C is drawn in Segoe MDL2 Assets, which is why this button gets that
             // font explicitly.
-            Button z = Btn(nazwa, 290, y, 30, 26, ((char)0xE72C).ToString(), "Zeruj licznik");
+            Button z = Btn(nazwa, 290, y, 30, 26, ((char)ZnZeruj).ToString(), "Zeruj licznik");
             z.Font = new Font("Segoe MDL2 Assets", 10f);
             Fixed(z);
             return z;
