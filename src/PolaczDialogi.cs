@@ -45,18 +45,18 @@ namespace NORREMEX.UI
             Frame("FrameUstawienia", 12, 10, 320, 86, "Ustawienia ogólne");
             Lbl("LabelWysTekstu", 24, 40, 146, 16, "Wysokość tekstu");
             Lbl("LabelDokladnosc", 174, 40, 146, 16, "Dokładność");
-            var tb1 = Add(new DInput { Znak = '\uE8E9'.ToString(), KolorZnaku = Theme.KolorUstawien, Liczby = DInput.TrybLiczb.Dodatnie },
+            var wysokosc = Add(new DInput { Znak = ((char)ZnWysTekstu).ToString(), KolorZnaku = Theme.KolorUstawien, Liczby = DInput.TrybLiczb.Dodatnie },
                 "TextBox4", 24, 58, 146, 26, "0.3");
             // Only positive numbers are accepted, since a zero or negative label height cannot be
             // drawn.
-            Tips.SetToolTip(tb1, "Wysokość tekstu opisu punktu na rysunku");
-            var cb1 = Add(
+            Tips.SetToolTip(wysokosc, "Wysokość tekstu opisu punktu na rysunku");
+            var dokladnosc = Add(
                 new DCombo { Znak = ZnDokladnosc, ZnakTekst = true, KolorZnaku = Theme.KolorUstawien },
                 "ComboBox1", 174, 58, 146, 26);
-            cb1.Items.AddRange(Dokladnosci);
+            dokladnosc.Items.AddRange(Dokladnosci);
             // Index 3 selects "0.000", so the default precision is three decimal places.
-            cb1.SelectedIndex = DokladnoscDomyslna;
-            Tips.SetToolTip(cb1, "Dokładność – liczba miejsc po przecinku");
+            dokladnosc.SelectedIndex = DokladnoscDomyslna;
+            Tips.SetToolTip(dokladnosc, "Dokładność – liczba miejsc po przecinku");
 
             // Numeracja punktu i informacje
             Frame("FrameNumeracja", 12, 104, 320, 174, "Numerowanie punktu i informacje");
@@ -68,16 +68,16 @@ namespace NORREMEX.UI
             // at 1.
             Add(new DInput { Liczby = DInput.TrybLiczb.Calkowite }, "TextBox2", 125, 152, 94, 26, "1");
             Add(new DInput(), "TextBox3", 227, 152, 93, 26);
-            var lbX = Lbl("LabelWysokosc", 125, 180, 163, 16, "Współrzędna Z (rzędna)");
+            var lbZ = Lbl("LabelWysokosc", 125, 180, 163, 16, "Współrzędna Z (rzędna)");
             Lbl("LabelKod", 24, 180, 93, 16, "Kod");
             // Signed input because a Z value may be negative. Left empty, the picked point's own Z
             // is used.
-            var tbX = Add(new DInput { Liczby = DInput.TrybLiczb.ZeZnakiem }, "TextBox9", 125, 198, 163, 26);
-            var gx = Btn("GraphicButton1", 292, 198, 28, 26, "", "Pobierz wartość z napisu na rysunku do pola Współrzędna Z");
-            ((DButton)gx).Ikona = Ikony.MapaTekst;
+            var tbZ = Add(new DInput { Liczby = DInput.TrybLiczb.ZeZnakiem }, "TextBox9", 125, 198, 163, 26);
+            var gbZ = Btn("GraphicButton1", 292, 198, 28, 26, "", "Pobierz wartość z napisu na rysunku do pola Współrzędna Z");
+            ((DButton)gbZ).Ikona = Ikony.MapaTekst;
             Add(new DInput(), "TextBox8", 24, 198, 93, 26);
-            Tips.SetToolTip(lbX, "Rzędna Z zapisywana do pikiety. Puste pole = rzędna Z wskazanego punktu.");
-            Tips.SetToolTip(tbX, "Rzędna Z zapisywana do pikiety. Puste pole = rzędna Z wskazanego punktu.");
+            Tips.SetToolTip(lbZ, "Rzędna Z zapisywana do pikiety. Puste pole = rzędna Z wskazanego punktu.");
+            Tips.SetToolTip(tbZ, "Rzędna Z zapisywana do pikiety. Puste pole = rzędna Z wskazanego punktu.");
             Lbl("LabelWarstwa", 24, 226, 182, 16, "Warstwa");
             Lbl("LabelKolor", 210, 226, 110, 16, "Kolor");
             Add(new DInput(), "TextBox7", 24, 244, 182, 26, "!norremex");
@@ -93,13 +93,12 @@ namespace NORREMEX.UI
             Add(new DSeparator(), "SeparatorTryb", 24, 344, 296, 8);
             var ob3 = Add(new DRadio { Checked = true, First = true }, "OptionButton3", 24, 352, 90, 28, "Ręcznie");
             var ob4 = Add(new DRadio(), "OptionButton4", 114, 352, 116, 28, "Z obszaru");
-            var ob2 = Add(new DRadio { Last = true }, "OptionButton1", 230, 352, 90, 28, "Eksport osi");
+            var ob1 = Add(new DRadio { Last = true }, "OptionButton1", 230, 352, 90, 28, "Eksport osi");
             Lbl("LabelPobierajZ", 24, 384, 120, 16, "Pobieraj z:");
 
             Lbl("LabelKolejnosc", 24, 472, 76, 26, "Kolejność:");
-            var znp = ZnakPodglad;
             var cbKol = Add(new DCombo { Znaki = KolejnosciZnaki }, "ComboBoxKol", 100, 472, 186, 26);
-            Btn("GraphicButtonKolPodglad", 290, 471, 30, 28, znp,
+            Btn("GraphicButtonKolPodglad", 290, 471, 30, 28, ZnakPodglad,
                 "Podgląd numeracji: zaznacz obszar – na rysunku ścieżka numeracji od punktu nr 1 (nic nie jest zapisywane)");
             cbKol.Items.AddRange(Kolejnosci);
             // Lets the dropdown show all five orderings without a scrollbar. It stays in step with
@@ -155,7 +154,7 @@ namespace NORREMEX.UI
                 UkrywanyPas(566, 598),                    // 3 rzędami: szerokość / góra-dół
                 UkrywanyPas(598, 630)                     // 4 przy punkcie: Startowy / Start
             };
-            void PokazKol2()
+            void PokazPasy()
             {
                 // The selection-source strip only makes sense when points are taken from an area,
                 // so it follows the "Z obszaru" radio alone.
@@ -166,13 +165,13 @@ namespace NORREMEX.UI
                 for (int k = 1; k < pasyKol.Length; k++)
                     PokazPas(pasyKol[k], ob4.Checked && cbKol.SelectedIndex == k);
             }
-            cbKol.SelectedIndexChanged += (s, e) => PokazKol2();
+            cbKol.SelectedIndexChanged += (s, e) => PokazPasy();
             // Any of the three source radios can change ob4.Checked, so all three refresh the
             // strips, not just ob4.
-            foreach (var rb in new[] { ob2, ob3, ob4 }) rb.CheckedChanged += (s, e) => PokazKol2();
+            foreach (var rb in new[] { ob1, ob3, ob4 }) rb.CheckedChanged += (s, e) => PokazPasy();
             // Sets the initial visibility before any event fires. Without it the strips would show
             // regardless of the defaults until the first change.
-            PokazKol2();
+            PokazPasy();
 
             // Plik eksportu
             var fraFile = Frame("FramePlik", 12, 646, 320, 180, "Plik eksportu");
@@ -198,11 +197,11 @@ namespace NORREMEX.UI
             // Pobrane punkty + wielkie „0” + Wskaż punkty (przyspawane do dołu)
             var lbLic = Lbl("LabelLicznik", 12, 842, 160, 22, "Pobrane punkty", false);
             lbLic.Font = new Font(FontName, 10f);
-            var lbLmax = Lbl("Label10", 212, 834, 120, 36, "0", false);
-            lbLmax.TextAlign = ContentAlignment.MiddleRight;
-            lbLmax.ForeColor = Theme.Accent;
-            lbLmax.Font = new Font(FontName, 22, FontStyle.Bold);
-            var tb1W = Btn("TextButton1", 12, 874, 320, 34, "Wskaż punkty", primary: true);
+            var lbIlosc = Lbl("Label10", 212, 834, 120, 36, "0", false);
+            lbIlosc.TextAlign = ContentAlignment.MiddleRight;
+            lbIlosc.ForeColor = Theme.Accent;
+            lbIlosc.Font = new Font(FontName, 22, FontStyle.Bold);
+            var tb1 = Btn("TextButton1", 12, 874, 320, 34, "Wskaż punkty", primary: true);
             // Sits on top of the right end of "Wskaż punkty" and starts hidden, so the two do not
             // clash until it is shown.
             var tb4 = Btn("TextButton4", 224, 874, 108, 34, "Usuń punkt");
@@ -220,7 +219,7 @@ namespace NORREMEX.UI
 
 
             // Stopka
-            var lv2 = new Font(FontName, 8f);
+            var czcionkaStopki = new Font(FontName, 8f);
             var lbVer = Lbl("Label15", 12, 922, 112, 16, "ver.", true);
             lbVer.Cursor = Cursors.Hand;
             Tips.SetToolTip(lbVer, "Okna NORREMEX – wersja z " + Nui.Kompilacja);
@@ -228,21 +227,21 @@ namespace NORREMEX.UI
             lbLata.TextAlign = ContentAlignment.MiddleCenter;
             var lbAut = Lbl("Label5", 208, 922, 124, 16, "made by Jan Kowalski", true);
             lbAut.TextAlign = ContentAlignment.MiddleRight;
-            lbLata.Font = lbAut.Font = lbVer.Font = lv2;
+            lbLata.Font = lbAut.Font = lbVer.Font = czcionkaStopki;
             // The buttons show Segoe MDL2 Assets glyphs (private-use code points). Without this
             // font they would render as empty boxes.
-            gx.Font = gbFormat.Font = tb3.Font = tb2.Font = lb4.Font
+            gbZ.Font = gbFormat.Font = tb3.Font = tb2.Font = lb4.Font
                     = gbOsO.Font = gbOsU.Font = gbStU.Font
                     = Find("GraphicButtonKolPodglad").Font = czcionkaZnakow;
-            Fixed(gx, gbFormat, tb3, tb2, lb4,
+            Fixed(gbZ, gbFormat, tb3, tb2, lb4,
                         Find("GraphicButtonOsWskaz"), gbOsO, gbOsU,
                         Find("GraphicButtonStartWskaz"), gbStU,
                         Find("GraphicButtonKolPodglad"));
             // The values of these controls are remembered between sessions. The read-only file
             // field and the status labels are left out on purpose of their content coming from the
             // open file.
-            Zapamietuj(Find("TextBox1"), Find("TextBox2"), Find("TextBox3"), Find("TextBox8"), tbX, tb1, cb1,
-                       Find("TextBox7"), Find("ImageCombo1"), ob3, ob4, ob2,
+            Zapamietuj(Find("TextBox1"), Find("TextBox2"), Find("TextBox3"), Find("TextBox8"), tbZ, wysokosc, dokladnosc,
+                       Find("TextBox7"), Find("ImageCombo1"), ob3, ob4, ob1,
                        Find("CheckBox5"), Find("CheckBox6"), Find("CheckBox7"), Find("CheckBox8"),
                        Find("CheckBox1"), Find("CheckBox3"), cbKol,
                        Find("OptionButtonRysStare"), Find("OptionButtonRysNowe"),
@@ -250,11 +249,11 @@ namespace NORREMEX.UI
             var tekstAkt = PasekAktualizacji(lbVer, lbLata, lbAut);
             Stopka(lbVer, lbLata, lbAut, tekstAkt);
             // Plik eksportu i pole listy rozciągają się z wysokością okna
-            Stretch(new Control[] { fraFile, lv }, new Control[] { lbLic, lbLmax, tb1W, tb4 });
+            Stretch(new Control[] { fraFile, lv }, new Control[] { lbLic, lbIlosc, tb1, tb4 });
             ZglaszajKlikniecia(lbZm, lbZam, lbVer);
             // Kliknięcie w etykietę otwiera okno formatu
             lbFormat.Click += (s, e) => { if (gbFormat.Enabled) gbFormat.PerformClick(); };
-            foreach (var rb in new[] { ob2, ob3, ob4 })
+            foreach (var rb in new[] { ob1, ob3, ob4 })
                 rb.Click += (s, e) => Nui.Fire(Name, rb.Name, "OnClicked", relay: true, 1);
             // Reports every text change in the file field, including ones set by code, because the
             // field is read-only and only changes that way.
@@ -303,16 +302,16 @@ namespace NORREMEX.UI
             Frame("FrameKolejnosc", 12, 10, 200, 216, "Kolejność danych", false);
             for (int i = 0; i < Wiersze.Length; i++)
             {
-                var (spin, tb, nazwa) = Wiersze[i];
+                var (spin, pole, nazwa) = Wiersze[i];
                 // Rows are 36 px apart, starting at y = 40: 40, 76, 112, 148, 184. The last row
                 // ends at 212, inside the 216 px frame.
                 int y = 40 + i * 36;
                 Lbl("Label" + nazwa, 24, y, 70, 28, nazwa, false);
                 // The read-only field starts with the row's position, 1 to 5, matching the spin
                 // value set just below, so both agree before any change arrives.
-                var p = Add(new DInput { ReadOnly = true }, tb, 100, y, 60, 28, (i + 1).ToString());
-                p.Wyrownanie = HorizontalAlignment.Center;
-                p.CzcionkaPola = new Font(FontName, 11f, FontStyle.Bold);
+                var nr = Add(new DInput { ReadOnly = true }, pole, 100, y, 60, 28, (i + 1).ToString());
+                nr.Wyrownanie = HorizontalAlignment.Center;
+                nr.CzcionkaPola = new Font(FontName, 11f, FontStyle.Bold);
                 var s = Add(new DSpin { Value = i + 1 }, spin, 164, y, 36, 28);
                 // The spin does not change the order itself. It forwards the value and direction,
                 // and the fields are updated from outside.
@@ -320,42 +319,37 @@ namespace NORREMEX.UI
             }
 
             var fraSep = Frame("FrameSeparator", 12, 234, 200, 100, "Separator", false);
-            var tf0 = Add(new DRadio { Checked = true, First = true }, "OptionButton1", 24, 264, 58, 28, "Spacja");
-            var tf9 = Add(new DRadio(), "OptionButton2", 82, 264, 58, 28, "Tab");
-            var tf8 = Add(new DRadio { Last = true }, "OptionButton3", 140, 264, 60, 28, "Inny");
-            var tf6 = Add(new DInput(), "TextBox1", 24, 298, 176, 26);
-            Tips.SetToolTip(tf6, "Separator „Inny” - np. ; lub ,");
+            var obSpacja = Add(new DRadio { Checked = true, First = true }, "OptionButton1", 24, 264, 58, 28, "Spacja");
+            var obTab = Add(new DRadio(), "OptionButton2", 82, 264, 58, 28, "Tab");
+            var obInny = Add(new DRadio { Last = true }, "OptionButton3", 140, 264, 60, 28, "Inny");
+            var sepWlasny = Add(new DInput(), "TextBox1", 24, 298, 176, 26);
+            Tips.SetToolTip(sepWlasny, "Separator „Inny” - np. ; lub ,");
 
             Frame("FramePodglad", 220, 10, 328, 324, "Podgląd pliku", false);
             Add(new DMemo(), "TextBox2", 232, 40, 304, 282);
 
-            var zatwierdz = Btn("TextButton4", 340, 344, 100, 32, "Anuluj");
-            var anuluj = Btn("TextButton3", 448, 344, 100, 32, "OK", primary: true);
-            // Assigned by caption: Zatwierdz gets the "OK" button and Anuluj gets the "Anuluj"
-            // button, despite the local variable names.
-            Zatwierdz = anuluj; Anuluj = zatwierdz;
-            Stretch(new Control[0], new Control[0]);
+            var anuluj = Btn("TextButton4", 340, 344, 100, 32, "Anuluj");
+            var ok = Btn("TextButton3", 448, 344, 100, 32, "OK", primary: true);
+            Zatwierdz = ok; Anuluj = anuluj;
+            Stretch();
             // Both buttons report their click only while enabled. See Click below.
+            Click(ok);
             Click(anuluj);
-            Click(zatwierdz);
 
-            foreach (var rb in new[] { tf0, tf9, tf8 })
-            {
-                var r = rb;          // zmienna pętli – kopia do domknięcia handlera
-                r.Click += (s, e) => Nui.Fire(Name, r.Name, "OnClicked", relay: true, 1);
-            }
+            foreach (var rb in new[] { obSpacja, obTab, obInny })
+                rb.Click += (s, e) => Nui.Fire(Name, rb.Name, "OnClicked", relay: true, 1);
             // The custom-separator text box sits in this strip, so it is only visible when "Inny"
             // is chosen.
             var paInny = UkrywanyPas(296, 326, fraSep);
-            tf8.CheckedChanged += (s, e) => PokazPas(paInny, tf8.Checked);
+            obInny.CheckedChanged += (s, e) => PokazPas(paInny, obInny.Checked);
             // Applies the initial state. CheckedChanged has not fired for the default "Spacja"
             // selection.
-            PokazPas(paInny, tf8.Checked);
-            tf6.TextChanged += (s, e) =>
+            PokazPas(paInny, obInny.Checked);
+            sepWlasny.TextChanged += (s, e) =>
             {
                 // Only edits typed by the user are forwarded. Text set by code while the box lacks
                 // focus raises no event, which avoids echoing values back.
-                if (tf6.ContainsFocus) Nui.Fire(Name, "TextBox1", "OnEditChanged", relay: true, tf6.Text);
+                if (sepWlasny.ContainsFocus) Nui.Fire(Name, "TextBox1", "OnEditChanged", relay: true, sepWlasny.Text);
             };
         }
 
