@@ -159,8 +159,8 @@ namespace NORREMEX.UI
             // Otherwise there is no name column (-1) and the coordinates may start at column 0.
             if (licz[0])
             {
-                bool ZeroWZlewie() => najPola.All(p => p[0].IndexOf('.') < 0);
-                ck = ZeroWZlewie() && Enumerable.Skip(licz, 1).Count(b => b) >= 2
+                bool BezKropki() => najPola.All(p => p[0].IndexOf('.') < 0);
+                ck = BezKropki() && Enumerable.Skip(licz, 1).Count(b => b) >= 2
                      ? 0
                      : Enumerable.Skip(licz, 1).Count(b => b) >= 3 && !WspolrzednaPL2000(najPola, 0)
                          ? 0
@@ -178,12 +178,12 @@ namespace NORREMEX.UI
             if (ZamienXY(najPola, kx, ky)) (kx, ky) = (ky, kx);
             int kz = dane.Count > 2 ? dane[2] : -1;
             // kz is -1 when there is no Z, so Max ignores it.
-            int ostatniaBudowa = Math.Max(Math.Max(kx, ky), kz);
-            int kkod = Enumerable.Range(ostatniaBudowa + 1, najLicz - ostatniaBudowa - 1)
+            int ostatniaWsp = Math.Max(Math.Max(kx, ky), kz);
+            int kkod = Enumerable.Range(ostatniaWsp + 1, najLicz - ostatniaWsp - 1)
                 .Where(c => !licz[c]).DefaultIfEmpty(-1).First();
             // With no non-numeric column after the coordinates, the column right after them
             // becomes the code even if it is numeric.
-            if (kkod < 0 && ostatniaBudowa + 1 < najLicz) kkod = ostatniaBudowa + 1;
+            if (kkod < 0 && ostatniaWsp + 1 < najLicz) kkod = ostatniaWsp + 1;
             // With no name column, the code may be taken from a non-numeric column before the
             // coordinates.
             if (ck < 0 && kkod < 0)
@@ -237,9 +237,9 @@ namespace NORREMEX.UI
         {
             // Zone and offset are split from the integer millions. 6 512 345.6 gives zone 6 and
             // offset 512 345.6, so it fits Y. It is above 6 100 000, so it does not fit X.
-            int bp = (int)(v / 1_000_000);
-            double pozostaly = v - bp * 1_000_000;
-            return bp >= 5 && bp <= 8 && pozostaly >= 300000 && pozostaly <= 700000;
+            int strefa = (int)(v / 1_000_000);
+            double pozostaly = v - strefa * 1_000_000;
+            return strefa >= 5 && strefa <= 8 && pozostaly >= 300000 && pozostaly <= 700000;
         }
 
         private static bool JakX(double v) => v >= 5_400_000 && v <= 6_100_000;

@@ -307,8 +307,7 @@ namespace NORREMEX.UI
                 "LabelPodpowiedz", 12, 380, 488, 18, Podpowiedz);
             pod.ForeColor = Theme.TextDim;
 
-            // ObrazWskazana (200) is reused here as the label width in pixels.
-            licznik = Lbl("LabelLicznik", 12, 408, ObrazWskazana, 32, "", false);
+            licznik = Lbl("LabelLicznik", 12, 408, 200, 32, "", false);
             Button reset = Btn("TextButton2", 252, 408, 112, 32, "Resetuj osie", "Usuń wszystkie wskazane osie", false);
             Button eksport = Btn("TextButton1", 372, 408, 128, 32, "Eksportuj punkty",
                 "Zapisz do pliku punkty przecięć wskazanych osi", true);

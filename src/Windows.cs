@@ -54,9 +54,9 @@ namespace NORREMEX.UI
             Lbl("LabelRok", wlazx[1], 202, 209, 16, "Rok wykonania studni", true);
             Lbl("LabelGodlo", wlazx[2], 202, 209, 16, "Godło mapy", true);
             Lbl("LabelKerg", wlazx[3], 202, 209, 16, "ID zgłoszenia (KERG)", true);
-            var num = Add(new DInput(), "TextBox7", wlazx[0], 220, 179, 26);                  // numer studni
+            var numer = Add(new DInput(), "TextBox7", wlazx[0], 220, 179, 26);                // numer studni
             var btnNum = Pobierz("GraphicButton25", wlazx[0] + 183, 220, "Pobierz numer studni z napisu na rysunku");
-            Wiersz(num, btnNum);
+            Wiersz(numer, btnNum);
             Add(new DInput(), "TextBox5", wlazx[1], 220, 209, 26);                            // rok wykonania
             Add(new DInput(), "TextBox3", wlazx[2], 220, 209, 26);                            // godło mapy
             Add(new DInput(), "TextBox4", wlazx[3], 220, 209, 26);                            // ID zgłoszenia KERG
@@ -118,7 +118,7 @@ namespace NORREMEX.UI
                 int y = 566 + i * 34;
                 // Each row owns five consecutive text boxes; for row 0 that is TextBox18 to
                 // TextBox22, and for row 5 TextBox43 to TextBox47.
-                int dGL = 18 + 5 * i; // TextBox18–47 to piątki pól wiersza: Y, X, głębokość, materiał, średnica
+                int pierwsze = 18 + 5 * i; // TextBox18–47 to piątki pól wiersza: Y, X, głębokość, materiał, średnica
                 Lbl("LabelWiersz" + (i + 1), 24, y, 20, 26, (i + 1) + ".", true);
                 var nazwa = Add(new DInput(), "TextBox" + (12 + i), 46, y, 112, 26);                 // nazwa wlotu/wylotu
                 var btnNazwa = Pobierz("GraphicButton" + (13 + i), 162, y, "Pobierz nazwę z napisu na rysunku");
@@ -130,20 +130,20 @@ namespace NORREMEX.UI
                 // from OptionButton22 give 22–33 for depth/level, so the two ranges never overlap.
                 Add(new DRadio { Checked = true, First = true, Grupa = grK, Subtelny = true }, "OptionButton" + (10 + 2 * i), 200, y, 52, 26, "wlot");
                 Add(new DRadio { Last = true, Grupa = grK, Subtelny = true }, "OptionButton" + (11 + 2 * i), 252, y, 52, 26, "wylot");
-                // X takes dGL + 1 and Y takes dGL, the reverse of the on-screen order.
-                Wspolrzedna("TextBox" + (dGL + 1), 316, y, "X", 82);                                 // X wlotu/wylotu
-                Wspolrzedna("TextBox" + dGL, 402, y, "Y", 82);                                       // Y wlotu/wylotu
+                // X takes pierwsze + 1 and Y takes pierwsze, the reverse of the on-screen order.
+                Wspolrzedna("TextBox" + (pierwsze + 1), 316, y, "X", 82);                            // X wlotu/wylotu
+                Wspolrzedna("TextBox" + pierwsze, 402, y, "Y", 82);                                  // Y wlotu/wylotu
                 // GraphicButton2–7 pick points, 13–18 fetch names and 19–24 fetch values for rows
                 // 1 to 6, without clashing with the fixed GraphicButton1 and 8–12.
                 var wsk = Wskaz("GraphicButton" + (2 + i), 488, y, "Wskaż na rysunku współrzędne wlotu/wylotu nr " + (i + 1));
                 Add(new DRadio { Checked = true, First = true, Grupa = grR, Subtelny = true }, "OptionButton" + (22 + 2 * i), 526, y, 54, 26, "głęb.");
                 Add(new DRadio { Last = true, Grupa = grR, Subtelny = true }, "OptionButton" + (23 + 2 * i), 580, y, 54, 26, "rzędna");
-                Add(new DInput { Jednostka = "m", Liczby = DInput.TrybLiczb.ZeZnakiem }, "TextBox" + (dGL + 2), 638, y, 76, 26);  // głębokość rury
+                Add(new DInput { Jednostka = "m", Liczby = DInput.TrybLiczb.ZeZnakiem }, "TextBox" + (pierwsze + 2), 638, y, 76, 26);  // głębokość rury
                 var rzWlot = Pobierz("GraphicButton" + (19 + i), 718, y, "Pobierz wartość z napisu na rysunku");
                 // Pipe diameter in millimetres, positive only; it sits in the last box of the
                 // row's group of five.
-                Add(new DInput { Jednostka = "mm", Liczby = DInput.TrybLiczb.Dodatnie }, "TextBox" + (dGL + 4), 756, y, 66, 26);
-                Add(new DInput(), "TextBox" + (dGL + 3), 830, y, 66, 26);                            // materiał rury
+                Add(new DInput { Jednostka = "mm", Liczby = DInput.TrybLiczb.Dodatnie }, "TextBox" + (pierwsze + 4), 756, y, 66, 26);
+                Add(new DInput(), "TextBox" + (pierwsze + 3), 830, y, 66, 26);                       // materiał rury
                 statyczne.Add(btnNazwa);
                 statyczne.Add(wsk);
                 statyczne.Add(rzWlot);
@@ -151,12 +151,11 @@ namespace NORREMEX.UI
 
             var anuluj = Btn("TextButton2", 664, 786, 100, 32, "Anuluj");
             var utworz = Btn("TextButton1", 772, 786, 136, 32, "Utwórz kartę", "Sprawdź dane i wskaż punkt początkowy karty na rysunku", primary: true);
-            ((DButton)utworz).Znak = IkonaUtworz;   // Add
+            ((DButton)utworz).Znak = IkonaUtworz;
             Anuluj = anuluj;
             Zapamietuj(polowe, kameralne);
 
-            // Both arrays are empty, so nothing on this form is stretched.
-            Stretch(new System.Windows.Forms.Control[0], Array.Empty<System.Windows.Forms.Control>());
+            Stretch();
             Click(utworz);
             Click(anuluj);
             foreach (var c in statyczne) Click(c);
@@ -258,7 +257,7 @@ namespace NORREMEX.UI
             Anuluj = anuluj;
             statyczne.Add(anuluj);
 
-            Stretch(new System.Windows.Forms.Control[0], Array.Empty<System.Windows.Forms.Control>());
+            Stretch();
             foreach (var c in statyczne) Click(c);
         }
 
