@@ -44,7 +44,7 @@ namespace NORREMEX.UI
 		private string adres = "";
 
 		public AktualizacjaForm()
-			: base("Form24", Title, W, H, stale: true)
+			: base("Form24", Title, W, H, zmiennyRozmiar: true)
 		{
 			DCard karta = Frame("FrameAktualizacja", 12, 10, 576, 492, "Nowa wersja NORREMEX");
 			karta.Znak = IkonaPobierz;

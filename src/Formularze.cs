@@ -111,7 +111,7 @@ namespace NORREMEX.UI
             var pole = Add<DInput>(new DInput { ReadOnly = true }, "TextBox1", 24, 40, 330, 28, "wybierz granicę ucięcia");
             var wskaz = Btn("TextButton3", 358, 40, 138, 28, "Wskaż z mapy",
                 "Wskaż na rysunku zamkniętą polilinię – granicę ucięcia");
-            ((DButton)wskaz).Znak = "\uE707";
+            wskaz.Znak = "\uE707";
             // The field and the pick button are laid out as one row.
             Wiersz(pole, wskaz);
 
@@ -182,7 +182,7 @@ namespace NORREMEX.UI
             var pole = Add<DInput>(new DInput { ReadOnly = true }, "TextBox1", 24, 40, 344, 28, BrakZakresu);
             var wskaz = Btn("TextButton1", 372, 40, 124, 28, "Wskaż z mapy",
                 "Wskaż na rysunku polilinię (poligon) określającą zakres szkiców");
-            ((DButton)wskaz).Znak = "\uE707";
+            wskaz.Znak = "\uE707";
             Wiersz(pole, wskaz);
 
             // Arkusz

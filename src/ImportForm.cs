@@ -61,9 +61,9 @@ namespace NORREMEX.UI
 			var brZaznacz = Btn("GraphicButton2", 100, 40, 30, 28, "", "Zaznacz / odznacz wszystkie punkty", false);
 			var brUsun = Btn("GraphicButton3", 134, 40, 30, 28, "", "Usuń zaznaczone punkty z listy", false);
 			var brCzysc = Btn("GraphicButton4", 168, 40, 30, 28, "", "Wyczyść listę", false);
-			((DButton)brZaznacz).Ikona = Ikony.ZaznaczWszystkie;
-			((DButton)brUsun).Ikona = Ikony.UsunZaznaczone;
-			((DButton)brCzysc).Ikona = Ikony.WyczyscListe;
+			brZaznacz.Ikona = Ikony.ZaznaczWszystkie;
+			brUsun.Ikona = Ikony.UsunZaznaczone;
+			brCzysc.Ikona = Ikony.WyczyscListe;
 			lv = Add<DListView>(new DListView
 			{
 				KolumnaWyboru = true,
@@ -115,9 +115,9 @@ namespace NORREMEX.UI
 			// --- Symbol (przycisk‑podgląd + nazwa) ------------------------------------------------
 			Lbl("LabelSymbolTytul", 328, 414, 112, 16, "Symbol");
 			var brSym = Btn("GraphicButton6", 328, 432, 112, 52, "", "Zmień symbol wstawiany w punktach", false);
-			((DButton)brSym).Rysunek = (g, r, kolor) => MiniaturaSymbolu.RysujWybor(g, r, kodSymbolu, kolor);
+			brSym.Rysunek = (g, r, kolor) => MiniaturaSymbolu.RysujWybor(g, r, kodSymbolu, kolor);
 			// The symbol name is shown below the button and wraps within the 112 px width.
-			lSymbol = (DLabel)Lbl("LabelSymbol", 328, 488, 112, 34, "Brak", false);
+			lSymbol = Lbl("LabelSymbol", 328, 488, 112, 34, "Brak", false);
 			lSymbol.Zawijaj = true;
 			lSymbol.TextAlign = ContentAlignment.TopCenter;
 

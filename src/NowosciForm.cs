@@ -14,7 +14,7 @@ namespace NORREMEX.UI
 		private const string IkonaGwiazdka = "\uE734";
 
 		public NowosciForm()
-			: base("Form23", Title, W, H, stale: true)
+			: base("Form23", Title, W, H, zmiennyRozmiar: true)
 		{
 			DCard karta = Frame("FrameNowosci", 12, 10, 576, 472, "Co nowego w NORREMEX");
 			karta.Znak = IkonaGwiazdka;

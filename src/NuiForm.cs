@@ -167,7 +167,7 @@ namespace NORREMEX.UI
             return c;
         }
 
-        protected Label Lbl(string name, int x, int y, int w, int h, string text, bool dim = true, bool bold = false)
+        protected DLabel Lbl(string name, int x, int y, int w, int h, string text, bool dim = true, bool bold = false)
         {
             DLabel l = Add(new DLabel { AutoSize = false, TextAlign = ContentAlignment.MiddleLeft }, name, x, y, w, h, text);
             l.ForeColor = dim ? Theme.TextDim : Theme.Text;
@@ -494,7 +494,7 @@ namespace NORREMEX.UI
             };
         }
 
-        protected Button Btn(string name, int x, int y, int w, int h, string text, string tip = null, bool primary = false)
+        protected DButton Btn(string name, int x, int y, int w, int h, string text, string tip = null, bool primary = false)
         {
             DButton b = Add(new DButton { Primary = primary }, name, x, y, w, h, text);
             if (primary) b.Font = new Font(FontName, FontSize, FontStyle.Bold);
@@ -664,12 +664,11 @@ namespace NORREMEX.UI
 
         internal bool JakoOkno => jakoOkno;
 
-        protected NuiForm(string name, string title, int width, int height, bool zmiennyRozmiar = false, int margin = 12,
-            bool stale = false)
+        protected NuiForm(string name, string title, int width, int height, bool zmiennyRozmiar = false, int margin = 12)
             : this(name, title, Guid.Empty, width, height, margin)
         {
             jakoOkno = true;
-            this.zmiennyRozmiar = zmiennyRozmiar || stale;
+            this.zmiennyRozmiar = zmiennyRozmiar;
         }
 
         private void UtworzOkno()

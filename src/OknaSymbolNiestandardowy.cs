@@ -343,9 +343,9 @@ namespace NORREMEX.UI
                 nazwa.Wyrownanie = HorizontalAlignment.Center;
                 nazwa.CzcionkaPola = new Font(FontName, 11f, FontStyle.Bold);
 
-                Button wskaz = Btn("GraphicButton" + n, x + 80, y, 30, 30, "",
+                DButton wskaz = Btn("GraphicButton" + n, x + 80, y, 30, 30, "",
                     "Wskaż na rysunku linię osi", false);
-                ((DButton)wskaz).Ikona = (g, r, fg, tlo) =>
+                wskaz.Ikona = (g, r, fg, tlo) =>
                 {
                     Theme.RysujZnakPogrubiony(g, Rectangle.Inflate(r, 4, 4), "\uE707",
                         wskaz.Enabled ? Theme.AkcentIkony : Theme.Disabled, 11f, 0.6f);

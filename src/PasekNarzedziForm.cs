@@ -342,7 +342,7 @@ namespace NORREMEX.UI
             Lbl("LabelWarstwaOdchylek", 24, odch + 30, WP, 16, "Warstwa, na której leżą linie do odchyłek", bold: true);
             var warstwaOdchylek = Add(new DComboWarstw(), "ComboBox2", 24, odch + 48, 262, 26);
             var wskazWarstwe = Btn("GraphicButton1", 290, odch + 48, 30, 26, "", "Wskaż obiekt na rysunku – jego warstwa trafi do listy");
-            ((DButton)wskazWarstwe).Ikona = Ikony.WarstwaZObiektu;
+            wskazWarstwe.Ikona = Ikony.WarstwaZObiektu;
             Wiersz(warstwaOdchylek, wskazWarstwe);
             Lbl("LabelProg", 24, odch + 80, W2, 16, "Próg odchyłki", bold: true);
             Add(new DInput { Jednostka = "m", Liczby = DInput.TrybLiczb.Dodatnie }, "TextBox8", 24, odch + 98, W2, 26, "0.015");
@@ -464,7 +464,7 @@ namespace NORREMEX.UI
         {
             // Kafel uses its label as the tooltip when no tip is given. Plaski passes tip through
             // unchanged, so a null tip stays null there.
-            var b = (DButton)Btn(nazwa, x, y, w, HK, tekst, tip ?? tekst, glowny);
+            var b = Btn(nazwa, x, y, w, HK, tekst, tip ?? tekst, glowny);
             b.Znak = ((char)znak).ToString();
             b.Kafelek = true;
             if (glowny) b.Font = new Font(FontName, 9f, FontStyle.Bold);
@@ -475,7 +475,7 @@ namespace NORREMEX.UI
         DButton Plaski(string nazwa, int x, int y, int w, string tekst, int znak, string tip = null, bool glowny = false)
         {
             // Flat buttons have a fixed height of 32, unlike tiles, which use HK.
-            var b = (DButton)Btn(nazwa, x, y, w, 32, tekst, tip, glowny);
+            var b = Btn(nazwa, x, y, w, 32, tekst, tip, glowny);
             b.Znak = ((char)znak).ToString();
             return b;
         }

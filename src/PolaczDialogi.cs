@@ -74,7 +74,7 @@ namespace NORREMEX.UI
             // is used.
             var tbZ = Add(new DInput { Liczby = DInput.TrybLiczb.ZeZnakiem }, "TextBox9", 125, 198, 163, 26);
             var gbZ = Btn("GraphicButton1", 292, 198, 28, 26, "", "Pobierz wartość z napisu na rysunku do pola Współrzędna Z");
-            ((DButton)gbZ).Ikona = Ikony.MapaTekst;
+            gbZ.Ikona = Ikony.MapaTekst;
             Add(new DInput(), "TextBox8", 24, 198, 93, 26);
             Tips.SetToolTip(lbZ, "Rzędna Z zapisywana do pikiety. Puste pole = rzędna Z wskazanego punktu.");
             Tips.SetToolTip(tbZ, "Rzędna Z zapisywana do pikiety. Puste pole = rzędna Z wskazanego punktu.");
@@ -117,7 +117,7 @@ namespace NORREMEX.UI
             Add(new DRadio { Last = true, Grupa = "rys" }, "OptionButtonRysNowe", 172, 504, 148, 28, "od najnowszego");
             var tbOs = Add(new DInput { ReadOnly = true, Znak = ZnakOs }, "TextBoxOs", 24, 536, 194, 28, "polilinia: nie wskazano");
             var gbOsW = Btn("GraphicButtonOsWskaz", 222, 536, 30, 28, "", "Wskaż polilinię numeracji na rysunku (także linię, łuk)");
-            ((DButton)gbOsW).Ikona = (g, r, c, t) => Theme.RysujZnakPogrubiony(g, Rectangle.Inflate(r, 4, 4), "\uE707",
+            gbOsW.Ikona = (g, r, c, t) => Theme.RysujZnakPogrubiony(g, Rectangle.Inflate(r, 4, 4), "\uE707",
                                                   gbOsW.Enabled ? Theme.AkcentIkony : Theme.Disabled, 11f, 0.6f);
             var gbOsO = Btn("GraphicButtonOsOdwroc", 256, 536, 30, 28, ZnakOdwroc, "Odwróć kierunek numeracji (polilinia na rysunku bez zmian)");
             var gbOsU = Btn("GraphicButtonOsUsun", 290, 536, 30, 28, "\uE711", "Usuń wybór polilinii");
@@ -130,7 +130,7 @@ namespace NORREMEX.UI
             Add(new DRadio { Last = true, Grupa = "rzad" }, "OptionButtonRzadDol", 250, 568, 70, 28, "od dołu");
             var tbStart = Add(new DInput { ReadOnly = true, Znak = ZnakStart }, "TextBoxStart", 24, 600, 228, 28, "start: nie wskazano");
             var gbStW = Btn("GraphicButtonStartWskaz", 256, 600, 30, 28, "", "Wskaż punkt startowy numeracji");
-            ((DButton)gbStW).Ikona = (g, r, c, t) => Theme.RysujZnakPogrubiony(g, Rectangle.Inflate(r, 4, 4), "\uE707",
+            gbStW.Ikona = (g, r, c, t) => Theme.RysujZnakPogrubiony(g, Rectangle.Inflate(r, 4, 4), "\uE707",
                                                   gbStW.Enabled ? Theme.AkcentIkony : Theme.Disabled, 11f, 0.6f);
             var gbStU = Btn("GraphicButtonStartUsun", 290, 600, 30, 28, "\uE711", "Usuń punkt startowy");
             Wiersz(tbStart, gbStU, gbStW);

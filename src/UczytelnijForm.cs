@@ -89,8 +89,8 @@ namespace NORREMEX.UI
 			{
 				ReadOnly = true
 			}, "TextBox1", 24, 152, 330, 28, "wskaż punkty i napisy..");
-			Button wskaz = Btn("TextButton1", 358, 152, 138, 28, "Wskaż z mapy", "Zaznacz na rysunku punkty i napisy do uczytelnienia");
-			((DButton)wskaz).Znak = "\uE707";
+			DButton wskaz = Btn("TextButton1", 358, 152, 138, 28, "Wskaż z mapy", "Zaznacz na rysunku punkty i napisy do uczytelnienia");
+			wskaz.Znak = "\uE707";
 			Wiersz(wskazane, wskaz);
 			Add(new DLabel
 			{

@@ -151,7 +151,7 @@ namespace NORREMEX.UI
 
             var anuluj = Btn("TextButton2", 664, 786, 100, 32, "Anuluj");
             var utworz = Btn("TextButton1", 772, 786, 136, 32, "Utwórz kartę", "Sprawdź dane i wskaż punkt początkowy karty na rysunku", primary: true);
-            ((DButton)utworz).Znak = IkonaUtworz;
+            utworz.Znak = IkonaUtworz;
             Anuluj = anuluj;
             Zapamietuj(polowe, kameralne);
 
@@ -171,7 +171,7 @@ namespace NORREMEX.UI
         private System.Windows.Forms.Button Wskaz(string nazwa, int x, int y, string tip)
         {
             var b = Btn(nazwa, x, y, 26, 26, "", tip);
-            ((DButton)b).Ikona = (g, r, linia, tekst) =>
+            b.Ikona = (g, r, linia, tekst) =>
                 Theme.RysujZnakPogrubiony(g, System.Drawing.Rectangle.Inflate(r, 4, 4),
                     "\uE707", b.Enabled ? Theme.AkcentIkony : Theme.Disabled, 11f, 0.6f);
             return b;
@@ -181,7 +181,7 @@ namespace NORREMEX.UI
         private System.Windows.Forms.Button Pobierz(string nazwa, int x, int y, string tip)
         {
             var b = Btn(nazwa, x, y, 26, 26, "", tip);
-            ((DButton)b).Ikona = Ikony.MapaTekst;
+            b.Ikona = Ikony.MapaTekst;
             return b;
         }
 
@@ -198,8 +198,8 @@ namespace NORREMEX.UI
         private System.Windows.Forms.Button Wyczysc(string nazwa, int y, string tip)
         {
             var b = Btn(nazwa, 812, y + 2, 84, 21, "Wyczyść", tip);
-            ((DButton)b).Znak = "\uE74D";   // Delete
-            ((DButton)b).Usuwanie = true;
+            b.Znak = "\uE74D";   // Delete
+            b.Usuwanie = true;
             return b;
         }
 
@@ -250,7 +250,7 @@ namespace NORREMEX.UI
             krzyz.Linia = true;
             var opisz = Btn("TextButton6", 24, 142, 372, 34, "Opisz krzyż",
                 "Wskazuj środki krzyży siatki – opis współrzędnych X, Y; Enter kończy");
-            ((DButton)opisz).RysunekZnaku = Ikony.KrzyzOpis;
+            opisz.RysunekZnaku = Ikony.KrzyzOpis;
             statyczne.Add(opisz);
 
             var anuluj = Btn("TextButton7", 308, 198, 100, 32, "Anuluj");

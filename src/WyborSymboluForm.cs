@@ -73,7 +73,7 @@ namespace NORREMEX.UI
 			var lPodp = Add<DLabel>(new DLabel { Zawijaj = true, AutoSize = false },
 				"LabelPodpowiedz", 12, 536, 456, 32, Podpowiedz);
 			lPodp.ForeColor = Theme.TextDim;
-			var brDziennik = (DButton)Btn("TextButton2", 12, 576, 200, 32, "Otwórz dziennik ustaw", "Otwórz Dziennik Ustaw (PDF) z opisem symboli");
+			var brDziennik = Btn("TextButton2", 12, 576, 200, 32, "Otwórz dziennik ustaw", "Otwórz Dziennik Ustaw (PDF) z opisem symboli");
 			brDziennik.Znak = "\uE8A5";
 			var brOk = Btn("TextButton1", 220, 576, 248, 32, "OK", "Wybierz zaznaczony symbol", true);
 			// Makes the OK button the confirm button for this window.

@@ -55,11 +55,11 @@ namespace NORREMEX.UI
 
 		private readonly DRadio obLinia;
 
-		private readonly Control brPoprzedni;
+		private readonly DButton brPoprzedni;
 
-		private readonly Control brNastepny;
+		private readonly DButton brNastepny;
 
-		private readonly Control brObroc;
+		private readonly DButton brObroc;
 
 		private readonly Control lSkarpaPodp;
 
@@ -138,8 +138,8 @@ namespace NORREMEX.UI
 			{
 				ReadOnly = true
 			}, "TextBox1", 24, 40, 228, 28, BrakObszaru);
-			Button wskaz = Btn("TextButton1", 256, 40, 124, 28, "Wskaż z mapy", "Wskaż na rysunku zamkniętą polilinię – obrys wypełnienia");
-			((DButton)wskaz).Znak = "\uE707";
+			DButton wskaz = Btn("TextButton1", 256, 40, 124, 28, "Wskaż z mapy", "Wskaż na rysunku zamkniętą polilinię – obrys wypełnienia");
+			wskaz.Znak = "\uE707";
 			Wiersz(obszar, wskaz);
 			kRodzaj = Frame("FrameRodzaj", 12, 90, 380, 228, "Rodzaj wypełnienia");
 			szukaj = Add(new DInput
@@ -211,9 +211,9 @@ namespace NORREMEX.UI
 			brPoprzedni = Btn("TextButton2", 24, YB, 114, 28, "Poprzedni bok", "Kreski wzdłuż poprzedniego boku obrysu");
 			brNastepny = Btn("TextButton3", 142, YB, 114, 28, "Następny bok", "Kreski wzdłuż następnego boku obrysu");
 			brObroc = Btn("TextButton4", 260, YB, 120, 28, "Obróć o 90°", "Kreski prostopadle do obecnego kierunku");
-			((DButton)brPoprzedni).Znak = ((char)ZnPoprzedni).ToString();
-			((DButton)brNastepny).Znak = ((char)ZnNastepny).ToString();
-			((DButton)brObroc).Znak = ((char)ZnObrot).ToString();
+			brPoprzedni.Znak = ((char)ZnPoprzedni).ToString();
+			brNastepny.Znak = ((char)ZnNastepny).ToString();
+			brObroc.Znak = ((char)ZnObrot).ToString();
 			lPodp = Add(new DLabel
 			{
 				AutoSize = false
