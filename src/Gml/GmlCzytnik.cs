@@ -159,8 +159,8 @@ namespace NORREMEX.UI.Gml
             if (geo != null) Geometria(geo, l, zamienOsie);
             // A label position without a point is an error. It is caught in Dodaj and reported as
             // a warning for the whole feature.
-            if (l.Count == 0 || l[0].W.Count == 0) throw new FormatException("etykieta bez punktu");
-            return l[0].W[0];
+            if (l.Count == 0 || l[0].Wierzcholki.Count == 0) throw new FormatException("etykieta bez punktu");
+            return l[0].Wierzcholki[0];
         }
 
         internal static bool Liczba(string s, out double v)
@@ -174,7 +174,7 @@ namespace NORREMEX.UI.Gml
             {
                 case "Point":
                     var pt = Wspolrzedne(g, zamienOsie);
-                    if (pt.Count > 0) wynik.Add(new GmlCzesc { Rodzaj = GmlRodzajCzesci.Punkt, W = { pt[0] } });
+                    if (pt.Count > 0) wynik.Add(new GmlCzesc { Rodzaj = GmlRodzajCzesci.Punkt, Wierzcholki = { pt[0] } });
                     break;
                 case "MultiPoint":
                 case "MultiCurve":
@@ -189,8 +189,8 @@ namespace NORREMEX.UI.Gml
                 case "CompositeCurve":
                 case "OrientableCurve":
                     var cz = new GmlCzesc { Rodzaj = GmlRodzajCzesci.Linia };
-                    Krzywa(g, cz.W, zamienOsie);
-                    if (cz.W.Count >= 2) wynik.Add(cz);
+                    Krzywa(g, cz.Wierzcholki, zamienOsie);
+                    if (cz.Wierzcholki.Count >= 2) wynik.Add(cz);
                     break;
                 case "PolygonPatch":
                 case "Polygon":
@@ -205,9 +205,9 @@ namespace NORREMEX.UI.Gml
                 case "LinearRing":
                 case "Ring":
                     var pr = new GmlCzesc { Rodzaj = GmlRodzajCzesci.PierscienZewnetrzny };
-                    Krzywa(g, pr.W, zamienOsie);
+                    Krzywa(g, pr.Wierzcholki, zamienOsie);
                     Zamknij(pr);
-                    if (pr.W.Count >= 3) wynik.Add(pr);
+                    if (pr.Wierzcholki.Count >= 3) wynik.Add(pr);
                     break;
                 default:
                     throw new NotSupportedException("nieobsługiwana geometria gml:" + g.Name.LocalName);
@@ -224,17 +224,17 @@ namespace NORREMEX.UI.Gml
                 var ob = pierscien.Elements().FirstOrDefault(JestGml);
                 if (ob == null) continue;
                 var cz = new GmlCzesc { Rodzaj = zewn ? GmlRodzajCzesci.PierscienZewnetrzny : GmlRodzajCzesci.PierscienWewnetrzny };
-                Krzywa(ob, cz.W, zamienOsie);
+                Krzywa(ob, cz.Wierzcholki, zamienOsie);
                 Zamknij(cz);
                 // Rings with fewer than 2 vertices after closing are skipped. Here a two-vertex
                 // ring is still kept, while a bare Ring in Geometria needs 3.
-                if (cz.W.Count >= 2) wynik.Add(cz);
+                if (cz.Wierzcholki.Count >= 2) wynik.Add(cz);
             }
         }
 
         private static void Zamknij(GmlCzesc cz)
         {
-            var w = cz.W;
+            var w = cz.Wierzcholki;
             // The closing vertex repeats the first one and is removed, so a ring is stored open.
             // The closure is implied by the part type.
             if (w.Count >= 2 &&

@@ -36,7 +36,7 @@ namespace NORREMEX.UI.Gml
         /// </summary>
         public bool Zamknieta => Rodzaj == GmlRodzajCzesci.PierscienZewnetrzny
                               || Rodzaj == GmlRodzajCzesci.PierscienWewnetrzny;
-        public List<GmlWierzcholek> W = new List<GmlWierzcholek>();
+        public List<GmlWierzcholek> Wierzcholki = new List<GmlWierzcholek>();
     }
 
     internal sealed class GmlEtykieta

@@ -197,20 +197,20 @@ namespace NORREMEX.UI.Gml
         {
             if (cz.Rodzaj == GmlRodzajCzesci.Punkt)
             {
-                GmlWierzcholek w = cz.W[0];
+                GmlWierzcholek w = cz.Wierzcholki[0];
                 return new DBPoint(new Point3d(w.X, w.Y, w.Z));
             }
             // A point part uses only its first vertex. A line needs at least two vertices to make
             // a polyline, so shorter ones are skipped and the object may end up with no graphics.
-            if (cz.W.Count < 2) return null;
-            var pl = new Polyline(cz.W.Count);
-            for (int i = 0; i < cz.W.Count; i++)
+            if (cz.Wierzcholki.Count < 2) return null;
+            var pl = new Polyline(cz.Wierzcholki.Count);
+            for (int i = 0; i < cz.Wierzcholki.Count; i++)
             {
-                GmlWierzcholek w = cz.W[i];
+                GmlWierzcholek w = cz.Wierzcholki[i];
                 // On an open polyline, the bulge of the last vertex would describe a segment that
                 // does not exist, so it is forced to 0. A closed polyline keeps it for the closing
                 // segment.
-                double wypuklosc = (cz.Zamknieta || i < cz.W.Count - 1) ? w.Wypuklosc : 0;
+                double wypuklosc = (cz.Zamknieta || i < cz.Wierzcholki.Count - 1) ? w.Wypuklosc : 0;
                 pl.AddVertexAt(i, new Point2d(w.X, w.Y), wypuklosc, 0, 0);
             }
             pl.Closed = cz.Zamknieta;

@@ -119,10 +119,10 @@ namespace NORREMEX.UI.Tests
             string plik = Plik(Gml(Obiekt("Dzialka", "D", Geom("<gml:Polygon><gml:exterior><gml:LinearRing><gml:posList srsDimension=\"3\">1 2 9 1 5 9 4 5 9 1 2 9</gml:posList></gml:LinearRing></gml:exterior></gml:Polygon>"))));
             GmlCzesc zamienione = GmlCzytnik.Czytaj(plik, true).Obiekty[0].Czesci[0];
             GmlCzesc wprost = GmlCzytnik.Czytaj(plik, false).Obiekty[0].Czesci[0];
-            Assert.Equal(3, zamienione.W.Count);
+            Assert.Equal(3, zamienione.Wierzcholki.Count);
             Assert.True(zamienione.Zamknieta);
-            Assert.Equal((2.0, 1.0, 9.0), (zamienione.W[0].X, zamienione.W[0].Y, zamienione.W[0].Z));
-            Assert.Equal((1.0, 2.0), (wprost.W[0].X, wprost.W[0].Y));
+            Assert.Equal((2.0, 1.0, 9.0), (zamienione.Wierzcholki[0].X, zamienione.Wierzcholki[0].Y, zamienione.Wierzcholki[0].Z));
+            Assert.Equal((1.0, 2.0), (wprost.Wierzcholki[0].X, wprost.Wierzcholki[0].Y));
         }
 
         [Theory]
@@ -132,7 +132,7 @@ namespace NORREMEX.UI.Tests
         public void WypukloscLuku(string posList, double oczekiwana)
         {
             string plik = Plik(Gml(Obiekt("Luk", "L", Geom("<gml:Curve><gml:segments><gml:Arc><gml:posList>" + posList + "</gml:posList></gml:Arc></gml:segments></gml:Curve>"))));
-            var w = GmlCzytnik.Czytaj(plik, false).Obiekty[0].Czesci[0].W;
+            var w = GmlCzytnik.Czytaj(plik, false).Obiekty[0].Czesci[0].Wierzcholki;
             Assert.Equal(2, w.Count);
             Assert.Equal(oczekiwana, w[0].Wypuklosc, 6);
         }
