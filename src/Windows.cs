@@ -27,7 +27,7 @@ namespace NORREMEX.UI
         {
             // Left edges of the four 209-pixel columns shared by the card and manhole sections,
             // 221 pixels apart: 24, 245, 466, 687.
-            int[] wlazx = { 24, 245, 466, 687 };
+            int[] kolumnyX = { 24, 245, 466, 687 };
 
             // === Rodzaj włazu ===
             Sekcja(Frame("FrameWlaz", 12, 10, 896, 154, "Rodzaj włazu"), null, Ikony.StudniaMala);
@@ -50,53 +50,53 @@ namespace NORREMEX.UI
             // ones handed to Zapamietuj below.
             var wyczPrac = Wyczysc("GraphicButton27", 172, "Wyczyść numer, rok, godło, ID zgłoszenia i adres; " +
                                                           "kanalizacja deszczowa (wykonawcy prac zostają)");
-            Lbl("LabelNumer", wlazx[0], 202, 209, 16, "Numer studni", true);
-            Lbl("LabelRok", wlazx[1], 202, 209, 16, "Rok wykonania studni", true);
-            Lbl("LabelGodlo", wlazx[2], 202, 209, 16, "Godło mapy", true);
-            Lbl("LabelKerg", wlazx[3], 202, 209, 16, "ID zgłoszenia (KERG)", true);
-            var numer = Add(new DInput(), "TextBox7", wlazx[0], 220, 179, 26);                // numer studni
-            var btnNum = Pobierz("GraphicButton25", wlazx[0] + 183, 220, "Pobierz numer studni z napisu na rysunku");
+            Lbl("LabelNumer", kolumnyX[0], 202, 209, 16, "Numer studni", true);
+            Lbl("LabelRok", kolumnyX[1], 202, 209, 16, "Rok wykonania studni", true);
+            Lbl("LabelGodlo", kolumnyX[2], 202, 209, 16, "Godło mapy", true);
+            Lbl("LabelKerg", kolumnyX[3], 202, 209, 16, "ID zgłoszenia (KERG)", true);
+            var numer = Add(new DInput(), "TextBox7", kolumnyX[0], 220, 179, 26);                // numer studni
+            var btnNum = Pobierz("GraphicButton25", kolumnyX[0] + 183, 220, "Pobierz numer studni z napisu na rysunku");
             Wiersz(numer, btnNum);
-            Add(new DInput(), "TextBox5", wlazx[1], 220, 209, 26);                            // rok wykonania
-            Add(new DInput(), "TextBox3", wlazx[2], 220, 209, 26);                            // godło mapy
-            Add(new DInput(), "TextBox4", wlazx[3], 220, 209, 26);                            // ID zgłoszenia KERG
+            Add(new DInput(), "TextBox5", kolumnyX[1], 220, 209, 26);                            // rok wykonania
+            Add(new DInput(), "TextBox3", kolumnyX[2], 220, 209, 26);                            // godło mapy
+            Add(new DInput(), "TextBox4", kolumnyX[3], 220, 209, 26);                            // ID zgłoszenia KERG
 
-            Lbl("LabelKanalizacja", wlazx[0], 252, 209, 16, "Rodzaj kanalizacji", true);
-            Lbl("LabelAdres", wlazx[1], 252, 651, 16, "Miasto, ulica, numer domu", true);
-            Add(new DRadio { Checked = true, First = true, Grupa = "kan" }, "OptionButton6", wlazx[0], 270, 105, 26, "deszczowa");
-            Add(new DRadio { Last = true, Grupa = "kan" }, "OptionButton7", wlazx[0] + 105, 270, 104, 26, "sanitarna");
-            Add(new DInput(), "TextBox6", wlazx[1], 270, 651, 26);                            // adres
+            Lbl("LabelKanalizacja", kolumnyX[0], 252, 209, 16, "Rodzaj kanalizacji", true);
+            Lbl("LabelAdres", kolumnyX[1], 252, 651, 16, "Miasto, ulica, numer domu", true);
+            Add(new DRadio { Checked = true, First = true, Grupa = "kan" }, "OptionButton6", kolumnyX[0], 270, 105, 26, "deszczowa");
+            Add(new DRadio { Last = true, Grupa = "kan" }, "OptionButton7", kolumnyX[0] + 105, 270, 104, 26, "sanitarna");
+            Add(new DInput(), "TextBox6", kolumnyX[1], 270, 651, 26);                            // adres
 
-            Lbl("LabelPolowe", wlazx[0], 302, 430, 16, "Wykonawca prac polowych", true);
-            Lbl("LabelKameralne", wlazx[2], 302, 430, 16, "Wykonawca prac kameralnych", true);
-            var polowe = Add(new DInput(), "TextBox1", wlazx[0], 320, 430, 26);               // prace polowe
-            var kameralne = Add(new DInput(), "TextBox2", wlazx[2], 320, 430, 26);            // prace kameralne
+            Lbl("LabelPolowe", kolumnyX[0], 302, 430, 16, "Wykonawca prac polowych", true);
+            Lbl("LabelKameralne", kolumnyX[2], 302, 430, 16, "Wykonawca prac kameralnych", true);
+            var polowe = Add(new DInput(), "TextBox1", kolumnyX[0], 320, 430, 26);               // prace polowe
+            var kameralne = Add(new DInput(), "TextBox2", kolumnyX[2], 320, 430, 26);            // prace kameralne
 
             // === Dane studni ===
             Sekcja(Frame("FrameStudnia", 12, 366, 896, 136, "Dane studni"), "\uE707");
             var wyczSt = Wyczysc("GraphicButton9", 366, "Wyczyść współrzędne, rzędne i średnicę studni");
-            Lbl("LabelXYWlazu", wlazx[0], 396, 209, 16, "Współrzędne włazu", true);
-            Lbl("LabelXYStudni", wlazx[1], 396, 209, 16, "Współrzędne studni", true);
-            Lbl("LabelSrednica", wlazx[2], 396, 209, 16, "Średnica studni", true);
-            Wspolrzedna("TextBox49", wlazx[0], 414, "X", 87);                                // X włazu
-            Wspolrzedna("TextBox50", wlazx[0] + 91, 414, "Y", 87);                            // Y włazu
-            var wskWl = Wskaz("GraphicButton10", wlazx[0] + 183, 414, "Wskaż na rysunku współrzędne włazu");
-            Wspolrzedna("TextBox8", wlazx[1], 414, "X", 87);                                  // X studni
-            Wspolrzedna("TextBox9", wlazx[1] + 91, 414, "Y", 87);                             // Y studni
-            var wskSt = Wskaz("GraphicButton1", wlazx[1] + 183, 414, "Wskaż na rysunku współrzędne studni");
+            Lbl("LabelXYWlazu", kolumnyX[0], 396, 209, 16, "Współrzędne włazu", true);
+            Lbl("LabelXYStudni", kolumnyX[1], 396, 209, 16, "Współrzędne studni", true);
+            Lbl("LabelSrednica", kolumnyX[2], 396, 209, 16, "Średnica studni", true);
+            Wspolrzedna("TextBox49", kolumnyX[0], 414, "X", 87);                                // X włazu
+            Wspolrzedna("TextBox50", kolumnyX[0] + 91, 414, "Y", 87);                            // Y włazu
+            var wskWl = Wskaz("GraphicButton10", kolumnyX[0] + 183, 414, "Wskaż na rysunku współrzędne włazu");
+            Wspolrzedna("TextBox8", kolumnyX[1], 414, "X", 87);                                  // X studni
+            Wspolrzedna("TextBox9", kolumnyX[1] + 91, 414, "Y", 87);                             // Y studni
+            var wskSt = Wskaz("GraphicButton1", kolumnyX[1] + 183, 414, "Wskaż na rysunku współrzędne studni");
             // Default manhole diameter in millimetres, accepted only as a positive number.
-            Add(new DInput { Jednostka = "mm", Liczby = DInput.TrybLiczb.Dodatnie }, "TextBox48", wlazx[2], 414, 209, 26, SrednicaStudni); // średnica studni
+            Add(new DInput { Jednostka = "mm", Liczby = DInput.TrybLiczb.Dodatnie }, "TextBox48", kolumnyX[2], 414, 209, 26, SrednicaStudni); // średnica studni
 
-            Lbl("LabelRzWlazu", wlazx[0], 446, 209, 16, "Rzędna włazu", true);
-            Lbl("LabelRzDna", wlazx[1], 446, 209, 16, "Dno studni", true);
-            Lbl("LabelDnoJako", wlazx[2], 446, 209, 16, "Dno podane jako", true);
+            Lbl("LabelRzWlazu", kolumnyX[0], 446, 209, 16, "Rzędna włazu", true);
+            Lbl("LabelRzDna", kolumnyX[1], 446, 209, 16, "Dno studni", true);
+            Lbl("LabelDnoJako", kolumnyX[2], 446, 209, 16, "Dno podane jako", true);
             // Levels may be negative, so these boxes take signed numbers.
-            Add(new DInput { Jednostka = "m", Liczby = DInput.TrybLiczb.ZeZnakiem }, "TextBox10", wlazx[0], 464, 179, 26);   // rzędna włazu
-            var rzWl = Pobierz("GraphicButton11", wlazx[0] + 183, 464, "Pobierz rzędną włazu z napisu na rysunku");
-            Add(new DInput { Jednostka = "m", Liczby = DInput.TrybLiczb.ZeZnakiem }, "TextBox11", wlazx[1], 464, 179, 26);   // rzędna dna
-            var rzDna = Pobierz("GraphicButton12", wlazx[1] + 183, 464, "Pobierz wartość dna z napisu na rysunku");
-            Add(new DRadio { First = true, Grupa = "dno" }, "OptionButton8", wlazx[2], 464, 105, 26, "głębokość");
-            Add(new DRadio { Checked = true, Last = true, Grupa = "dno" }, "OptionButton9", wlazx[2] + 105, 464, 104, 26, "rzędna");
+            Add(new DInput { Jednostka = "m", Liczby = DInput.TrybLiczb.ZeZnakiem }, "TextBox10", kolumnyX[0], 464, 179, 26);   // rzędna włazu
+            var rzWl = Pobierz("GraphicButton11", kolumnyX[0] + 183, 464, "Pobierz rzędną włazu z napisu na rysunku");
+            Add(new DInput { Jednostka = "m", Liczby = DInput.TrybLiczb.ZeZnakiem }, "TextBox11", kolumnyX[1], 464, 179, 26);   // rzędna dna
+            var rzDna = Pobierz("GraphicButton12", kolumnyX[1] + 183, 464, "Pobierz wartość dna z napisu na rysunku");
+            Add(new DRadio { First = true, Grupa = "dno" }, "OptionButton8", kolumnyX[2], 464, 105, 26, "głębokość");
+            Add(new DRadio { Checked = true, Last = true, Grupa = "dno" }, "OptionButton9", kolumnyX[2] + 105, 464, 104, 26, "rzędna");
 
             // === Wloty i wyloty ===
             Sekcja(Frame("FrameWloty", 12, 510, 896, 264, "Wloty i wyloty"), IkonaWloty);
