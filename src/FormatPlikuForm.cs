@@ -74,7 +74,7 @@ namespace NORREMEX.UI
             Zatwierdz = ok; Anuluj = anuluj;
 
             Zapamietuj(Find("OptionButton1"), Find("OptionButton2"), Find("OptionButton3"), sepWlasny);
-            Stretch(new Control[0]);
+            Stretch();
             var pasInny = UkrywanyPas(296, 326, kSep);
             ob3.CheckedChanged += (s, e) => PokazPas(pasInny, ob3.Checked);
             PokazPas(pasInny, ob3.Checked);

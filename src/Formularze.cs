@@ -177,7 +177,7 @@ namespace NORREMEX.UI
         public SzkicePrzegladoweForm() : base("Form19", Title, W, H, false, 12)
         {
             // Zakres szkiców
-            var zakres = Frame("FrameZakres", 12, 10, 496, 72, "Zakres szkiców");
+            Frame("FrameZakres", 12, 10, 496, 72, "Zakres szkiców");
             // The placeholder text is shown until a polygon is picked.
             var pole = Add<DInput>(new DInput { ReadOnly = true }, "TextBox1", 24, 40, 344, 28, BrakZakresu);
             var wskaz = Btn("TextButton1", 372, 40, 124, 28, "Wskaż z mapy",
@@ -186,7 +186,7 @@ namespace NORREMEX.UI
             Wiersz(pole, wskaz);
 
             // Arkusz
-            var arkusz = Frame("FrameArkusz", 12, 90, 496, 170, "Arkusz");
+            Frame("FrameArkusz", 12, 90, 496, 170, "Arkusz");
             Lbl("LabelPapier", 24, 120, 472, 16, "Rozmiar papieru", bold: true);
             var papier = Add<DCombo>(new DCombo { MaxDropDownItems = 20 },
                 "ComboBox1", 24, 138, 472, 26);
@@ -216,7 +216,7 @@ namespace NORREMEX.UI
                 "Ukryj wszystkie warstwy na szkicu przeglądowym");
 
             // Dane do tabelki
-            var dane = Frame("FrameDane", 12, 268, 496, 280, "Dane do tabelki");
+            Frame("FrameDane", 12, 268, 496, 280, "Dane do tabelki");
             // These controls keep their values through Zapamietuj. The paper choice is not among
             // them because it is saved on every change.
             var doZapamietania = new System.Collections.Generic.List<Control>

@@ -406,7 +406,7 @@ namespace NORREMEX.UI
             // The category radios and the layer choice are remembered too, so the symbol tab
             // reopens on the last category.
             Zapamietuj(kategorie[0], kategorie[1], kategorie[2], kategorie[3], Find("ComboBox40"));
-            Stretch(new Control[0]);
+            Stretch();
             // These buttons use the general settings but sit on cards without markers, so they are
             // marked one by one here.
             Uzywa(ortogonalna, Ust.Wys); Uzywa(odnosnik, Ust.Wys); Uzywa(kilometraz, Ust.Wys);

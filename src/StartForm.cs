@@ -43,7 +43,7 @@ namespace NORREMEX.UI
 
 			// Called with empty groups, so no control stretches or moves when the window is
 			// resized.
-			Stretch(new Control[] { }, new Control[] { });
+			Stretch();
 			foreach (var c in new Control[] { brZamknij, brDodaj, brCoNowego })
 			{
 				Click(c);
